@@ -1,0 +1,7 @@
+public class PlaceTreeShadowCasters
+{
+
+    public PlaceTreeShadowCasters()
+    {
+    }
+}
