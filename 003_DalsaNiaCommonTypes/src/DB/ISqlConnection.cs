@@ -1,0 +1,10 @@
+using System;
+
+namespace DalsaNia.CommonTypes.DB
+{
+	public interface ISqlConnection : IDisposable
+	{
+		ISqlCommand CreateCommand(string commandText);
+		ISqlTransaction BeginTransaction();
+	}
+}

@@ -1,0 +1,7 @@
+namespace DalsaNia.CommonTypes.DB
+{
+	public interface ISqlDB
+	{
+		ISqlConnection Open();
+	}
+}

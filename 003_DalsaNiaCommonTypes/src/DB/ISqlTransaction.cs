@@ -1,0 +1,9 @@
+using System;
+
+namespace DalsaNia.CommonTypes.DB
+{
+	public interface ISqlTransaction : IDisposable
+	{
+		void Commit();
+	}
+}

@@ -1,0 +1,15 @@
+namespace DalsaNia.CommonTypes.Geometry
+{
+	public struct Vector2TG
+	{
+		public float X { get; private set; }
+		public float Y { get; private set; }
+
+		public Vector2TG(float x, float y)
+			: this()
+		{
+			X = x;
+			Y = y;
+		}
+	}
+}
