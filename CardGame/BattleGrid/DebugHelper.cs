@@ -1,0 +1,6 @@
+namespace CardGame.BattleGrid
+{
+	public static class DebugHelper
+	{
+	}
+}

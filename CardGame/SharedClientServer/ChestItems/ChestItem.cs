@@ -1,0 +1,7 @@
+namespace CardGame.SharedClientServer.ChestItems
+{
+	public abstract class ChestItem
+	{
+		public abstract ChestItemTypes Type { get; }
+	}
+}

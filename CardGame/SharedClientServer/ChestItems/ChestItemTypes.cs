@@ -1,0 +1,9 @@
+namespace CardGame.SharedClientServer.ChestItems
+{
+	public enum ChestItemTypes
+	{
+		Coins = 1,
+		Spells = 2,
+		Card = 3
+	}
+}

@@ -1,0 +1,7 @@
+namespace CardGame.SharedClientServer
+{
+	public enum ChestTypes
+	{
+		Standard = 1
+	}
+}
