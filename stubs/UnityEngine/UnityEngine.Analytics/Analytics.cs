@@ -1,0 +1,25 @@
+// Plain stand-in of Unity Analytics (UnityEngine.Analytics) for the Player: records nothing.
+using System.Collections.Generic;
+
+namespace UnityEngine.Analytics
+{
+	public enum AnalyticsResult
+	{
+		Ok,
+		NotInitialized,
+		AnalyticsDisabled
+	}
+
+	public static class Analytics
+	{
+		public static AnalyticsResult CustomEvent(string customEventName)
+		{
+			return AnalyticsResult.Ok;
+		}
+
+		public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+		{
+			return AnalyticsResult.Ok;
+		}
+	}
+}

@@ -1,0 +1,110 @@
+// Plain stand-in of Unity (UnityEngine) for the Player: the application, its paths and the log.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+	public enum RuntimePlatform
+	{
+		OSXEditor = 0,
+		OSXPlayer = 1,
+		WindowsPlayer = 2,
+		WindowsEditor = 7,
+		IPhonePlayer = 8,
+		Android = 11,
+		LinuxPlayer = 13,
+		LinuxEditor = 16,
+		WebGLPlayer = 17,
+		WSAPlayerX86 = 18,
+		WSAPlayerX64 = 19,
+		WSAPlayerARM = 20
+	}
+
+	public enum SystemLanguage
+	{
+		English = 10,
+		Russian = 30,
+		Unknown = 42
+	}
+
+	public enum LogType
+	{
+		Error,
+		Assert,
+		Warning,
+		Log,
+		Exception
+	}
+
+	public static class Application
+	{
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+		public static event LogCallback logMessageReceived;
+
+		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+		public static bool isMobilePlatform { get { return false; } }
+		public static bool isEditor { get { return false; } }
+		public static bool isPlaying { get { return true; } }
+		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
+		public static string dataPath { get { return AppContext.BaseDirectory; } }
+
+		/// <summary>
+		/// The folder named by CARDGAME_DATA_PATH, else PlayerData under the current directory.
+		/// </summary>
+		public static string persistentDataPath
+		{
+			get
+			{
+				var path = Environment.GetEnvironmentVariable("CARDGAME_DATA_PATH");
+				if (string.IsNullOrEmpty(path))
+					path = Path.Combine(Directory.GetCurrentDirectory(), "PlayerData");
+				path = Path.GetFullPath(path);
+				Directory.CreateDirectory(path);
+				return path;
+			}
+		}
+
+		public static void OpenURL(string url)
+		{
+			Console.WriteLine("OpenURL " + url);
+		}
+
+		public static void Quit()
+		{
+			EngineHost.QuitRequested = true;
+		}
+
+		internal static void Log(string condition, string stackTrace, LogType type)
+		{
+			Console.Error.WriteLine(type + ": " + condition);
+			var handler = logMessageReceived;
+			if (handler != null)
+				handler(condition, stackTrace, type);
+		}
+	}
+
+	public static class Debug
+	{
+		public static void Log(object message)
+		{
+			Application.Log(message + "", "", LogType.Log);
+		}
+
+		public static void LogWarning(object message)
+		{
+			Application.Log(message + "", "", LogType.Warning);
+		}
+
+		public static void LogError(object message)
+		{
+			Application.Log(message + "", "", LogType.Error);
+		}
+
+		public static void LogException(Exception exception)
+		{
+			Application.Log(exception.GetType().FullName + ": " + exception.Message, exception.StackTrace, LogType.Exception);
+		}
+	}
+}
