@@ -160,7 +160,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
             // deadlines increase along the queue.
             while (_closePendingQueue.Count > 0)
             {
-                if (_closePendingQueue.Peek().Value <= DateTime.UtcNow) break;
+                if (_closePendingQueue.Peek().Value > DateTime.UtcNow) break;
 
                 var pair = _closePendingQueue.Dequeue();
                 _closePendingDic.Remove(pair.Key);

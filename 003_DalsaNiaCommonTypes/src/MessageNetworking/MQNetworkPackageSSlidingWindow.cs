@@ -206,9 +206,8 @@ namespace DalsaNia.CommonTypes.MessageNetworking {
                     return;
                 }
 
-                // Stopwatch ticks are turned into a TimeSpan as if they were TimeSpan ticks; these
-                // units agree only when Stopwatch.Frequency is 10,000,000.
-                Latency = new TimeSpan(_swPing.ElapsedTicks - _lastPingSentAt);
+                // Stopwatch ticks are converted by Stopwatch.Frequency, which is not always 10 MHz.
+                Latency = new TimeSpan((_swPing.ElapsedTicks - _lastPingSentAt) * TimeSpan.TicksPerSecond / Stopwatch.Frequency);
             }
         }
 

@@ -123,9 +123,13 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 
         public static MQChannel Connect(IPEndPoint ipEndpoint, long userId, IMQChannelToken token)
         {
+            // Client sockets are dual-mode IPv6 like the listener: a pooled args keeps the address
+            // size of the socket it last served, and an IPv4-sized one garbles the listener's senders.
+            ipEndpoint = new IPEndPoint(ipEndpoint.Address.MapToIPv6(), ipEndpoint.Port);
             var socket = new Socket(ipEndpoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
             try
             {
+                socket.DualMode = true;
                 if (ipEndpoint.AddressFamily == AddressFamily.InterNetworkV6)
                 {
                     // Port 0 lets the OS choose a free local port for the outgoing connection.

@@ -1,0 +1,8 @@
+namespace DalsaNia.CommonTypes.MessageNetworking
+{
+    public interface IMQChannelToken
+    {
+        long Id { get; }
+        byte[] PrivateBytes { get; }
+    }
+}

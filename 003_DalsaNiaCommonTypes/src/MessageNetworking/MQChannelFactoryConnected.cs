@@ -1,0 +1,4 @@
+namespace DalsaNia.CommonTypes.MessageNetworking
+{
+    public delegate void MQChannelFactoryConnected(MQChannel channel);
+}
