@@ -1,0 +1,8 @@
+namespace CardGame.BattleEngine.BattleAbilities
+{
+	public interface IBattleAbility
+	{
+		int Id { get; }
+		bool IsConsumable { get; }
+	}
+}

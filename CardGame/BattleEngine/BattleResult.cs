@@ -1,0 +1,10 @@
+namespace CardGame.BattleEngine
+{
+	public enum BattleResult
+	{
+		None,
+		TopWon,
+		BottomWon,
+		Draw
+	}
+}

@@ -1,0 +1,8 @@
+namespace CardGame.BattleEngine
+{
+	public enum BattleUserLocations
+	{
+		Top,
+		Bottom
+	}
+}

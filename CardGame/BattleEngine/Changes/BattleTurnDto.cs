@@ -1,0 +1,7 @@
+namespace CardGame.BattleEngine.Changes
+{
+	public class BattleTurnDto
+	{
+		public int Turn { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace CardGame.BattleEngine.Changes
+{
+	public interface IBattleChange
+	{
+		BattleChangeTypes TypeId { get; }
+	}
+}
