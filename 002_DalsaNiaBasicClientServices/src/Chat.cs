@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DalsaNia.CommonTypes;
 using DalsaNia.CommonTypes.MessageNetworking;
+using CpdrDependencies = DalsaNia.CommonTypes.CpdrDependencies;
 using DalsaNia.CommonTypes.MessageNetworking.KnownMessages;
 
 namespace DalsaNia.BasicClientServices
