@@ -22,9 +22,9 @@ namespace Tests.CardGame
 			Directory.Delete(_folder, true);
 		}
 
-		private SQLiteDB LoadContentDB()
+		internal static SQLiteDB LoadContentDB(string folder)
 		{
-			var db = SQLiteDB.Create(Path.Combine(_folder, "content.sqlite3"));
+			var db = SQLiteDB.Create(Path.Combine(folder, "content.sqlite3"));
 			using(var connection = db.Open())
 			{
 				var statement = new StringBuilder();
@@ -47,7 +47,7 @@ namespace Tests.CardGame
 		[Fact]
 		public void EveryCatalogueIdHasEnglishTextsAndTooltipsTakeTheirArguments()
 		{
-			var db = LoadContentDB();
+			var db = LoadContentDB(_folder);
 			var abilities = new AbilityCollection(db);
 			var templates = new CardTemplateClientCollection(db);
 			var attributes = new CardAttributeCollection(db);
