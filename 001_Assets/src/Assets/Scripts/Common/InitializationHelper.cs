@@ -58,7 +58,7 @@ namespace Assets.Scripts.Common
 
             TranslationHelper.TranslationDB = DBHelper.ContentDB;
 
-            ClientTGHelper.Initialize(ApplicationsTG.Azedeem);
+            ClientTGHelper.Initialize(ApplicationsTG.AzedeemCardGame);
 
             Purchasing.Initialize(PurchaseType.GetAll().Where(p => p.IsRealMoney).Select(p => p.Id), 1);
             Purchasing.PurchaseFailed += (product, error) =>

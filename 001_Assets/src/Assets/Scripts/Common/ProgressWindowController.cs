@@ -57,14 +57,14 @@ namespace Assets.Scripts.Common
             _initialized = true;
         }
 
-        public void Show(Action work, Action<Exception, object> finished, bool noMessageOnError)
+        public void Show(Action work, Action<Exception, object> finished, bool noMessageOnError = false)
         {
             // Adapter for work that returns nothing; finished then receives a null result.
             Show(() => { work(); return null; }, finished, noMessageOnError);
         }
 
 
-        public void Show(Func<object> work, Action<Exception, object> finished, bool noMessageOnError)
+        public void Show(Func<object> work, Action<Exception, object> finished, bool noMessageOnError = false)
         {
             // Shown on the calling thread before queuing, because the worker must not touch Unity
             // objects.

@@ -1,5 +1,6 @@
 using DalsaNia.BasicClientServices;
 using DalsaNia.CommonTypes;
+using CpdrDependencies = DalsaNia.CommonTypes.CpdrDependencies;
 
 namespace Assets.Scripts.UnityHelpers
 {
@@ -42,11 +43,13 @@ namespace Assets.Scripts.UnityHelpers
                 if (_serviceResolver == null)
                 {
                     if (!_application.HasValue) throw new System.InvalidOperationException("Not initialized.");
-                    // Test mode uses a separate service address.
+                    // Test mode uses a separate service address. The CARDGAME_SERVICES_URL setting
+                    // points both modes at another server, such as the stand-in on this machine.
+                    var url = System.Environment.GetEnvironmentVariable("CARDGAME_SERVICES_URL");
                     if (IsTest)
-                        _serviceResolver = ServiceResolver.Create(ApplicationsTG.GunsOfGlory, string.Empty, "https://qa-sharedwebservices.example/api/");
+                        _serviceResolver = ServiceResolver.Create(Application, string.Empty, url ?? "https://qa-sharedwebservices.example/api/");
                     else
-                        _serviceResolver = ServiceResolver.Create(ApplicationsTG.GunsOfGlory);
+                        _serviceResolver = ServiceResolver.Create(Application, null, url);
                 }
 
                 return _serviceResolver;

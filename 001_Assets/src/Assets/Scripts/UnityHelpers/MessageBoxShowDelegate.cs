@@ -1,4 +1,3 @@
-using Assets.Scripts.WindowsMessages;
 
 namespace Assets.Scripts.UnityHelpers
 {

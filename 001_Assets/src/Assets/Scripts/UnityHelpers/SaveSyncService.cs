@@ -66,7 +66,7 @@ namespace Assets.Scripts.UnityHelpers {
 		/// Инициализация.
 		/// </summary>
 		public static void Initialize() {
-			if (State != SaveSyncServiceStates.None) {
+			if (State != SaveSyncServiceStates.NotInitialized) {
 				throw new InvalidOperationException("Already initialized.");
 			}
 			if (Cpdr.Get<IThreading>() == null) {
