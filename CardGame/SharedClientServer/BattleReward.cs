@@ -31,12 +31,13 @@ namespace CardGame.SharedClientServer
 		/// <summary>
 		/// The reward of a battle at the given level: a loss gives a little and no bonus; a win may add a bonus:
 		/// extra experience or coins, a spell of the hero's class (silver) or a base card of the hero's race (gold).
+		/// A rested battle (multiplayer) doubles the base experience.
 		/// </summary>
-		public static BattleReward Create(bool isWinner, int level, Races race, CardClasses heroClass)
+		public static BattleReward Create(bool isWinner, int level, Races race, CardClasses heroClass, bool rested = false)
 		{
 			if(!isWinner)
 			{
-				return new BattleReward(5 + level, 5 * level, BattleRewardBonusType.None, 0, 0, null, null, 0);
+				return new BattleReward(5 + level, 5 * level, BattleRewardBonusType.None, 0, 0, null, null, rested ? 5 + level : 0);
 			}
 
 			int experience = 20 + 5 * level;
@@ -55,7 +56,7 @@ namespace CardGame.SharedClientServer
 				bonusType == BattleRewardBonusType.Gold ? coins / 2 : 0,
 				bonusType == BattleRewardBonusType.GoldCard ? CardTemplate.GetAll().First(t => t.Race == race && !t.IsHero && !t.IsEvolved) : null,
 				bonusType == BattleRewardBonusType.SilverCard ? AbilityTemplate.GetById(AbilityTemplate.GetRandomSpellIds(heroClass, 1).First()) : null,
-				0);
+				rested ? experience : 0);
 		}
 	}
 }

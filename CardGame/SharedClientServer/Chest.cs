@@ -12,7 +12,7 @@ namespace CardGame.SharedClientServer
 	{
 		private readonly ChestItem[] _items;
 
-		private Chest(ChestItem[] items)
+		internal Chest(ChestItem[] items)
 		{
 			_items = items;
 		}

@@ -39,7 +39,14 @@ namespace Tests.ClientServices
 		public readonly ConcurrentQueue<string> Output = new ConcurrentQueue<string>();
 		public readonly string Url;
 
-		public ServerFixture()
+		public ServerFixture() : this(null)
+		{
+		}
+
+		/// <summary>
+		/// turnSeconds: the game server's turn limit, when not its own.
+		/// </summary>
+		protected ServerFixture(string turnSeconds)
 		{
 			if(Cpdr.Get<IHttpNetworking>() == null)
 			{
@@ -48,11 +55,17 @@ namespace Tests.ClientServices
 
 			var httpPort = FreePort(SocketType.Stream, ProtocolType.Tcp);
 			var socketPort = FreePort(SocketType.Dgram, ProtocolType.Udp);
+			var gamePort = FreePort(SocketType.Dgram, ProtocolType.Udp);
 			Url = string.Format("http://127.0.0.1:{0}/api/", httpPort);
-			_server = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" {1} {2}", Path.Combine(AppContext.BaseDirectory, "TGServer.dll"), httpPort, socketPort))
+			var start = new ProcessStartInfo("dotnet", string.Format("\"{0}\" {1} {2} {3}", Path.Combine(AppContext.BaseDirectory, "TGServer.dll"), httpPort, socketPort, gamePort))
 			{
 				RedirectStandardOutput = true
-			});
+			};
+			if(turnSeconds != null)
+			{
+				start.Environment["TGSERVER_TURN_SECONDS"] = turnSeconds;
+			}
+			_server = Process.Start(start);
 			_server.OutputDataReceived += (sender, args) => Output.Enqueue(args.Data);
 			_server.BeginOutputReadLine();
 			Tests.MessageNetworking.LoopbackFixture.WaitUntil(() => Output.Any(line => line != null && line.StartsWith("TGServer:")));

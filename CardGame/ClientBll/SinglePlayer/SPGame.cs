@@ -11,8 +11,9 @@ namespace CardGame.ClientBll.SinglePlayer
 {
 	/// <summary>
 	/// A single-player save, one per race in ChangeableDB. Each change rewrites the race's rows in one transaction and adds
-	/// a TableChanges row (UTC ticks), which SaveSyncService watches. A new game has the hero and two base cards of its
-	/// race in the hand, StartCoins coins and two spells of the hero's class.
+	/// a TableChanges row (UTC ticks), which SaveSyncService watches; without a ChangeableDB the game lives in memory only
+	/// (the stand-in server's multiplayer profiles). A new game has the hero and two base cards of its race in the hand,
+	/// StartCoins coins and two spells of the hero's class.
 	/// </summary>
 	public class SPGame : IClientGame
 	{
@@ -125,7 +126,10 @@ namespace CardGame.ClientBll.SinglePlayer
 			game.AddCard(hero, Rarities.Standard, 9).PointsToSpend = UserCard.PointsPerLevel;
 			game.AddCard(baseCard, Rarities.Standard, 10);
 			game.AddSpells(AbilityTemplate.GetRandomSpellIds(hero.CardClass, 1).First(), 2);
-			Open(changeableDB).Dispose();
+			if(changeableDB != null)
+			{
+				Open(changeableDB).Dispose();
+			}
 			game.Save();
 			return game;
 		}
@@ -226,9 +230,10 @@ namespace CardGame.ClientBll.SinglePlayer
 
 		/// <summary>
 		/// Credits the battle's reward once (a second call returns it again): experience to the hero and the hand,
-		/// coins, the bonus card or spell. The reward's level is the quest's, or the hero's without a quest.
+		/// coins, the bonus card or spell. The reward's level is the quest's, or the hero's without a quest; a rested
+		/// battle doubles the experience.
 		/// </summary>
-		public BattleReward GetReward(IBattle battle, MainQuest mainQuest, MainQuestDifficulties? difficulty, SideQuest sideQuest)
+		public BattleReward GetReward(IBattle battle, MainQuest mainQuest, MainQuestDifficulties? difficulty, SideQuest sideQuest, bool rested = false)
 		{
 			if(battle == _rewardedBattle)
 			{
@@ -236,7 +241,7 @@ namespace CardGame.ClientBll.SinglePlayer
 			}
 
 			var level = mainQuest != null ? mainQuest.GetLevel(difficulty.Value) : sideQuest != null ? sideQuest.Level : Hero.LocalLevel;
-			var reward = BattleReward.Create(battle.IsWinner(this), level, Race, Hero.Template.CardClass);
+			var reward = BattleReward.Create(battle.IsWinner(this), level, Race, Hero.Template.CardClass, rested);
 			var experience = reward.Experience + reward.BonusExperience + reward.RestedExperianceBonus;
 			foreach(var card in Cards.Where(c => c.HandPosition != null).Union(new[] { Hero }).ToArray())
 			{
@@ -296,6 +301,10 @@ namespace CardGame.ClientBll.SinglePlayer
 		internal void Save()
 		{
 			_cards.RemoveAll(c => c.IsDeleted);
+			if(_changeableDB == null)
+			{
+				return;
+			}
 			using(var connection = _changeableDB.Open())
 			using(var transaction = connection.BeginTransaction())
 			{

@@ -43,7 +43,7 @@ namespace CardGame.ClientBll.SinglePlayer
 		public int PointsToSpend { get; internal set; }
 		public bool IsDeleted { get; internal set; }
 		internal int? HandPosition { get; set; }
-		public bool EvolutionPending { get { return !Template.IsHero && LocalLevel >= Template.MaxLocalLevel && Template.EvolvesTo1 != null; } }
+		public bool EvolutionPending { get { return IsEvolutionPending(Template, LocalLevel); } }
 		public int SellPrice { get { return Template.GetSellPrice(LocalLevel, MergeLevel, Rarity); } }
 		public int UpgradePrice { get { return Template.GetUpgradePrice(LocalLevel, Rarity); } }
 		public IEnumerable<int> AbilityIds { get { return Template.AbilityIds; } }
@@ -114,13 +114,23 @@ namespace CardGame.ClientBll.SinglePlayer
 			_game.Save();
 		}
 
-		/// <summary>
-		/// Two different cards of one template that is not a hero's, both below MaxMergeLevel.
-		/// </summary>
 		public bool CanMerge(IUserCard other)
 		{
-			return other != null && other != this && other.TemplateId == TemplateId && !Template.IsHero
-				&& MergeLevel < MaxMergeLevel && other.MergeLevel < MaxMergeLevel && !IsDeleted && !other.IsDeleted;
+			return CanMerge(this, other);
+		}
+
+		/// <summary>
+		/// Two different cards of one template that is not a hero's, both below MaxMergeLevel (the rule of both games).
+		/// </summary>
+		internal static bool CanMerge(IUserCard card, IUserCard other)
+		{
+			return other != null && other != card && other.TemplateId == card.TemplateId && !card.Template.IsHero
+				&& card.MergeLevel < MaxMergeLevel && other.MergeLevel < MaxMergeLevel && !card.IsDeleted && !other.IsDeleted;
+		}
+
+		internal static bool IsEvolutionPending(CardTemplate template, int localLevel)
+		{
+			return !template.IsHero && localLevel >= template.MaxLocalLevel && template.EvolvesTo1 != null;
 		}
 
 		internal void AddExperience(int experience)

@@ -27,6 +27,14 @@ namespace CardGame.ClientBll.SinglePlayer
 
 		public UserCardMergeInfo GetMergeInfo(IUserCard a, IUserCard b)
 		{
+			return CreateMergeInfo(a, b);
+		}
+
+		/// <summary>
+		/// The merge rule of both games.
+		/// </summary>
+		internal static UserCardMergeInfo CreateMergeInfo(IUserCard a, IUserCard b)
+		{
 			if(!a.CanMerge(b))
 			{
 				throw new InvalidOperationException("The cards do not merge.");

@@ -113,8 +113,7 @@ namespace Assets.Scripts.Scenes.Multiplayer
             goldTransactionsInfo.OnClick(Info_Click);
             GOHelper.Find("ChatCanvas/ChatContainer/SendButton").First().OnClick(Send_Click);
 
-            var inputFieldGO = rootCanvas.FindSingle("Background/ChatContainer/InputContainer/Text");
-            InputHelper.RegisterForHelperInput(inputFieldGO);
+            InputHelper.RegisterForHelperInput(_chatMessageText);
 
             // With no current player a login is started. Both loops skip their work until
             // CurrentMP is set.
@@ -150,7 +149,7 @@ namespace Assets.Scripts.Scenes.Multiplayer
             // The message is shown at once with no id or time. Chat_MessagePosted later fills both
             // in on the same item, which is passed as the tag.
             var item = AddChatMessageToView(null, null, text, GameHelper.CurrentMP.ClientTG.GetUserById(GameHelper.CurrentMP.ClientTG.Id));
-            _chat.Send(ChatChannels.Global, text, item);
+            _chat.Send(ChatChannels.Azedeem, text, item);
 
             if (_chatMessageText.GetComponent<InputField>() != null && _chatMessageText.GetComponent<InputField>().enabled)
             {
@@ -237,7 +236,6 @@ namespace Assets.Scripts.Scenes.Multiplayer
                     GameHelper.CurrentMP.StopSearchingBattle();
                     break;
                 case BattleSearchState.Found:
-                    SceneManager.LoadScene("Battle");
                     break;
             }
 
@@ -260,8 +258,8 @@ namespace Assets.Scripts.Scenes.Multiplayer
 
                     _nextBattleText.SetText(TranslationHelper.GetText("Multiplayer.Searching") + seconds);
                     break;
-                // This runs on every 2 second poll while the state stays Found, so the battle load
-                // is asked for again each time.
+                // Both the click and the 2 second poll join here; GetBattle ends the Found state, so
+                // the battle is loaded once.
                 case BattleSearchState.Found:
                     _nextBattleText.SetText(TranslationHelper.GetText("Multiplayer.Joining"));
                     SceneHelper.LoadBattleMP(GameHelper.CurrentMP.GetBattle());
@@ -285,7 +283,7 @@ namespace Assets.Scripts.Scenes.Multiplayer
                     _chat = Chat.Create(GameHelper.CurrentMP.ClientTG);
                     _chat.NewMessagesArrived += Chat_NewMessagesArrived;
                     _chat.MessagePosted += Chat_MessagePosted;
-                    _chat.JoinChannel(ChatChannels.Global, autoRead: true);
+                    _chat.JoinChannel(ChatChannels.Azedeem, withHistory: true);
                 }
 
                 DisplayNextBattleText();
@@ -460,7 +458,7 @@ namespace Assets.Scripts.Scenes.Multiplayer
             InstanceId = InstanceId + 1;
             if (_chat != null)
             {
-                _chat.LeaveChannel(ChatChannels.Global);
+                _chat.LeaveChannel(ChatChannels.Azedeem);
                 _chat.Dispose();
             }
 

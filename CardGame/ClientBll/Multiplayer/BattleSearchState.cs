@@ -1,0 +1,9 @@
+namespace CardGame.ClientBll.Multiplayer
+{
+	public enum BattleSearchState
+	{
+		None,
+		Searching,
+		Found
+	}
+}
