@@ -78,7 +78,7 @@ namespace UnityEngine
 
 		internal static void Log(string condition, string stackTrace, LogType type)
 		{
-			Console.Error.WriteLine(type + ": " + condition);
+			Console.Error.WriteLine(type + ": " + condition + (type == LogType.Exception ? "\n" + stackTrace : ""));
 			var handler = logMessageReceived;
 			if (handler != null)
 				handler(condition, stackTrace, type);

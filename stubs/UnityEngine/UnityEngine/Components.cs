@@ -87,7 +87,7 @@ namespace UnityEngine
 
 	public sealed class Animator : Behaviour
 	{
-		Dictionary<string, bool> _bools = new Dictionary<string, bool>();
+		internal Dictionary<string, bool> _bools = new Dictionary<string, bool>();
 
 		public void SetBool(string name, bool value)
 		{

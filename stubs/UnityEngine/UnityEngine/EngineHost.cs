@@ -116,6 +116,14 @@ namespace UnityEngine
 			keyFrames[key] = frameCount + 1;
 		}
 
+		/// <summary>
+		/// The names of the animator's bools that are set, for the Player's dump.
+		/// </summary>
+		public static IEnumerable<string> GetSetBools(Animator animator)
+		{
+			return animator._bools.Where(b => b.Value).Select(b => b.Key).ToArray();
+		}
+
 		public static void SetScreenSize(int width, int height)
 		{
 			screenWidth = width;

@@ -108,13 +108,20 @@ namespace Assets.Scripts.UnityHelpers
             ScreenEventHelper.RegisterOnObjectLongClick(go, handler);
         }
 
+        /// <summary>
+        /// Matches by the path relative to the parent's parent (includeParent) or to the parent; an
+        /// exact relative path comes before a match deeper down.
+        /// </summary>
         private static IEnumerable<GameObject> FindUnder(GameObject parent, string path, bool includeParent)
         {
-            var parentPath = includeParent && parent.transform.parent != null ? parent.transform.parent.gameObject.GetFullPath() : parent.GetFullPath();
+            var start = includeParent ? parent.transform.parent : parent.transform;
+            var prefixLength = start == null ? 0 : start.gameObject.GetFullPath().Length;
             return parent.GetComponentsInChildren<Transform>(true)
                 .Where(t => includeParent || t != parent.transform)
-                .Select(t => t.gameObject)
-                .Where(g => ("/" + g.GetFullPath().Substring(parentPath.Length + 1)).EndsWith("/" + path));
+                .Select(t => new { GameObject = t.gameObject, Relative = t.gameObject.GetFullPath().Substring(prefixLength) })
+                .Where(found => found.Relative.EndsWith("/" + path))
+                .OrderBy(found => found.Relative == "/" + path ? 0 : 1)
+                .Select(found => found.GameObject);
         }
     }
 }
