@@ -15,13 +15,18 @@ namespace Player
 	/// buttons wired to public handlers, and the scripts of the prefabs in Resources. The scripts find
 	/// or create everything else by path.
 	/// </summary>
-	internal static class Scenes
+	internal static partial class Scenes
 	{
 		private static readonly Dictionary<string, Action> _scenes = new Dictionary<string, Action>
 		{
 			{ "MainMenu", MainMenu },
 			{ "Loading", Loading },
 			{ "GlobalMap", GlobalMap },
+			{ "Battle", Battle },
+			{ "Inventory", Inventory },
+			{ "CardCollection", CardCollection },
+			{ "Shop", Shop },
+			{ "Multiplayer", Multiplayer },
 		};
 
 		private static readonly Dictionary<string, Action<GameObject>> _prefabs = new Dictionary<string, Action<GameObject>>

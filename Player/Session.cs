@@ -127,6 +127,9 @@ namespace Player
 				case "scene":
 					_output.WriteLine(SceneManager.GetActiveScene().name);
 					return new object[0];
+				case "echo":
+					_output.WriteLine(argument);
+					return new object[0];
 				case "quit":
 					_quit = true;
 					return new object[0];

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Tests.Player
+{
+	/// <summary>
+	/// The game as a player runs it: `dotnet Player.dll` with its own data folder, driven by typed
+	/// commands. Script errors the engine logs are collected in Errors.
+	/// </summary>
+	public class PlayerProcess : IDisposable
+	{
+		private readonly Process _process;
+		private readonly BlockingCollection<string> _output = new BlockingCollection<string>();
+		public readonly ConcurrentQueue<string> Errors = new ConcurrentQueue<string>();
+		public readonly string DataPath;
+
+		public PlayerProcess(string dataPath = null, string servicesUrl = null)
+		{
+			DataPath = dataPath ?? Directory.CreateTempSubdirectory("player").FullName;
+			var startInfo = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\"")
+			{
+				RedirectStandardInput = true,
+				RedirectStandardOutput = true,
+				RedirectStandardError = true,
+				WorkingDirectory = AppContext.BaseDirectory
+			};
+			startInfo.Environment["CARDGAME_DATA_PATH"] = DataPath;
+			startInfo.Environment["CARDGAME_SERVICES_URL"] = servicesUrl;
+			_process = Process.Start(startInfo);
+			_process.OutputDataReceived += (sender, args) =>
+			{
+				if(args.Data != null)
+				{
+					_output.Add(args.Data);
+				}
+			};
+			_process.ErrorDataReceived += (sender, args) =>
+			{
+				if(args.Data != null && (args.Data.StartsWith("Exception:") || args.Data.StartsWith("Error:")))
+				{
+					Errors.Enqueue(args.Data);
+				}
+			};
+			_process.BeginOutputReadLine();
+			_process.BeginErrorReadLine();
+		}
+
+		/// <summary>
+		/// Carries out the commands and returns what they printed.
+		/// </summary>
+		public List<string> Do(params string[] commands)
+		{
+			var end = Guid.NewGuid().ToString();
+			foreach(var command in commands.Concat(new[] { "echo " + end }))
+			{
+				_process.StandardInput.WriteLine(command);
+			}
+
+			var lines = new List<string>();
+			string line;
+			while(_output.TryTake(out line, TimeSpan.FromSeconds(60)) && line != end)
+			{
+				lines.Add(line);
+			}
+			Assert.True(line == end, "The Player did not answer: " + string.Join("\n", commands));
+			return lines;
+		}
+
+		public string Dump(string path = "")
+		{
+			return string.Join("\n", Do("dump " + path));
+		}
+
+		/// <summary>
+		/// Dumps the path until the screen shows the text, for up to the given seconds.
+		/// </summary>
+		public string WaitFor(string path, string text, double seconds = 20)
+		{
+			var deadline = DateTime.UtcNow.AddSeconds(seconds);
+			string screen;
+			while(!(screen = Dump(path)).Contains(text) && DateTime.UtcNow < deadline)
+			{
+				Do("wait 0.2");
+			}
+			Assert.True(screen.Contains(text), "Not on screen: " + text + "\n" + screen);
+			return screen;
+		}
+
+		/// <summary>
+		/// Quits and waits for the Player to end.
+		/// </summary>
+		public bool Quit()
+		{
+			_process.StandardInput.WriteLine("quit");
+			return _process.WaitForExit(20000);
+		}
+
+		public void Dispose()
+		{
+			if(!_process.HasExited)
+			{
+				_process.Kill();
+			}
+		}
+	}
+}
