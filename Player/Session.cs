@@ -225,9 +225,9 @@ namespace Player
 		private void Dump(GameObject go, int depth)
 		{
 			var line = new StringBuilder(new string(' ', depth * 2)).Append(go.name);
-			foreach(var text in go.GetComponents<Text>().Where(t => !string.IsNullOrEmpty(t.text)))
+			foreach(var text in go.GetComponents<Text>().Select(t => t.text).Concat(go.GetComponents<TextMesh>().Select(t => t.text)).Where(t => !string.IsNullOrEmpty(t)))
 			{
-				line.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+				line.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
 			}
 			foreach(var inputField in go.GetComponents<InputField>())
 			{

@@ -93,6 +93,16 @@ namespace Tests.Player
 		}
 
 		/// <summary>
+		/// Starts a single-player game from the main menu and waits for the map.
+		/// </summary>
+		public void NewGame(string race = "Human", string cardClass = "Warrior", string name = "Arthur")
+		{
+			WaitFor("Canvas/Version", ".");
+			Do("click btnOk", "click NewGameButton", "click " + race + "RaceButton", "click " + cardClass + "ClassButton", "type HeroNameInputField " + name, "click StartGameButton");
+			WaitFor("Canvas/Hud", "MoneyText");
+		}
+
+		/// <summary>
 		/// Quits and waits for the Player to end.
 		/// </summary>
 		public bool Quit()

@@ -20,6 +20,10 @@ namespace Assets.Scripts.Common
 
         public static void LoadBattleMP(IBattle battle)
         {
+            // A multiplayer battle has no quest, so one from an earlier battle must not linger.
+            BattleMainQuestDifficulty = null;
+            BattleMainQuest = null;
+            BattleSideQuest = null;
             Battle = battle;
             LoadingController.LoadScene(ScenesAzedeem.Battle);
         }

@@ -366,7 +366,8 @@ namespace Assets.Scripts.Scenes.Battle
             // arrive again.
             if (!_weatherInfoWasShown && c.GlobalEffect != BattleGlobaleEffects.None)
             {
-                var container = GameObject.Find("Canvas/WeatherWindow/EnabledContainer");
+                // The window is hidden until now, so it is looked up with its inactive objects.
+                var container = GOHelper.FindSingle("Canvas/WeatherWindow/EnabledContainer");
                 var weatherIcon = container.FindChild("Panel/DescriptionContainer/WeatherIcon");
                 var weatherDescription = container.FindChild("Panel/DescriptionContainer/WeatherDescription");
 
