@@ -72,6 +72,7 @@ namespace Player
 			{
 				Button(panel + "MenuPanelContainer/PanelContainer/" + name, menu.MenuButton_Click);
 			}
+			At(panel + "MenuPanelContainer/PanelContainer/ExitButton");
 			Button(panel + "SettingsContainer/SoundButton", go => menu.SoundOnOff_Click());
 			Button(panel + "SettingsContainer/MusicButton", go => menu.MusicOnOff_Click());
 			Button(panel + "SettingsContainer/TestServerButton", go => menu.TestServerOnOff_Click());

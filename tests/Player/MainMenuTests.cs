@@ -19,7 +19,7 @@ namespace Tests.Player
 				Assert.Contains("[SecondWindowOpen]", player.Dump("Canvas/Panel").Split('\n')[0]);
 				Assert.Contains("Music: off", player.Dump("MusicButton"));
 				Assert.Contains("OpenURL https://community.example/cardgame", player.Do("click VKButton"));
-				Assert.True(player.Quit());
+				Assert.True(player.Ends());
 				Assert.Empty(player.Errors);
 			}
 
@@ -28,8 +28,7 @@ namespace Tests.Player
 				Assert.Contains("Music: off", player.WaitFor("MusicButton", "Music:"));
 				Assert.Contains("Sound: off", player.Dump("SoundButton"));
 				Assert.DoesNotContain("PopupWhatsNewCanvas", player.Dump());
-				player.Do("click ExitButton");
-				Assert.True(player.Quit());
+				Assert.True(player.Ends("click ExitButton"));
 			}
 		}
 	}

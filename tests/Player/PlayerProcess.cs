@@ -103,11 +103,11 @@ namespace Tests.Player
 		}
 
 		/// <summary>
-		/// Quits and waits for the Player to end.
+		/// Gives the command and tells whether the Player ends on it.
 		/// </summary>
-		public bool Quit()
+		public bool Ends(string command = "quit")
 		{
-			_process.StandardInput.WriteLine("quit");
+			_process.StandardInput.WriteLine(command);
 			return _process.WaitForExit(20000);
 		}
 

@@ -1,0 +1,49 @@
+using Xunit;
+
+namespace Tests.Player
+{
+	[Collection("Player")]
+	public class GameTests
+	{
+		[Fact]
+		public void NewGameTutorialOverwriteAndContinue()
+		{
+			string dataPath;
+			using(var player = new PlayerProcess())
+			{
+				dataPath = player.DataPath;
+				player.Do("click btnOk", "click NewGameButton", "click OrcRaceButton", "click MageClassButton");
+				Assert.Contains("[disabled]", player.Dump("StartGameButton"));
+				player.NewGame("Orc", "Mage", "Grom");
+
+				Assert.Contains("Welcome", player.Dump("TutorialCanvas(Clone)"));
+				player.Do("click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker");
+				Assert.Contains("TextContainer", player.Dump("TutorialCanvas(Clone)"));
+				player.Do("click TutorialBlocker");
+				Assert.DoesNotContain("TextContainer", player.Dump("TutorialCanvas(Clone)"));
+
+				player.Do("key escape");
+				Assert.Contains("\"Grom\"", player.WaitFor("LoadOrcGame", "Grom"));
+				Assert.DoesNotContain("[disabled]", player.Dump("ContinueButton"));
+				player.Do("click NewGameButton", "click OrcRaceButton", "click ButtonContainer/Cancel");
+				Assert.DoesNotContain("ClassWindowOpen", player.Dump("Canvas/Panel").Split('\n')[0]);
+				player.Do("click OrcRaceButton", "click ButtonContainer/Ok");
+				Assert.Contains("ClassWindowOpen", player.Dump("Canvas/Panel").Split('\n')[0]);
+				Assert.True(player.Ends());
+				Assert.Empty(player.Errors);
+			}
+
+			using(var player = new PlayerProcess(dataPath))
+			{
+				player.WaitFor("LoadOrcGame", "Grom");
+				player.Do("click ContinueButton", "click LoadOrcGame");
+				player.WaitFor("Canvas/Hud", "MoneyText");
+				Assert.DoesNotContain("TextContainer", player.Dump("TutorialCanvas(Clone)"));
+				player.Do("key escape");
+				player.WaitFor("LoadOrcGame", "Grom");
+				Assert.True(player.Ends("key escape"));
+				Assert.Empty(player.Errors);
+			}
+		}
+	}
+}
