@@ -38,9 +38,9 @@ namespace Tests.MessageNetworking
 			MQChannelFactory.Initialize(2, 10);
 		}
 
-		public static bool WaitUntil(Func<bool> condition)
+		public static bool WaitUntil(Func<bool> condition, double seconds = 5)
 		{
-			var deadline = DateTime.UtcNow.AddSeconds(5);
+			var deadline = DateTime.UtcNow.AddSeconds(seconds);
 			while(!condition())
 			{
 				if(DateTime.UtcNow > deadline)

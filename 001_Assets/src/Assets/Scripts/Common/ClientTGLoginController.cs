@@ -412,7 +412,7 @@ namespace Assets.Scripts.Common
         private void ChangeState(LoginControllerState state)
         {
             _registerEnabledContainer.SetActive(state != LoginControllerState.Connecting && state != LoginControllerState.None);
-            _content.SetActive(state == LoginControllerState.Register || state == LoginControllerState.Login || state == LoginControllerState.ForgotPassword);
+            _content.SetActive(state == LoginControllerState.Register || state == LoginControllerState.Login || state == LoginControllerState.ForgotPassword || state == LoginControllerState.FacebookLogin);
             _blocker.SetActive(state != LoginControllerState.None);
 
             

@@ -6,8 +6,8 @@ using UnityEngine;
 namespace Assets.Scripts.UnityHelpers.UnityCpdrDependencies
 {
     /// <summary>
-    /// PlayerPrefs access goes through ThreadHelper.Invoke. The public methods read the result
-    /// right after Invoke returns, so it is current only if the callback has run by then.
+    /// PlayerPrefs access goes through ThreadHelper.Invoke, which returns once the callback has
+    /// run on the main thread, so the public methods read a current result.
     /// </summary>
     class PlatformStorage : IPlatformStorage
     {

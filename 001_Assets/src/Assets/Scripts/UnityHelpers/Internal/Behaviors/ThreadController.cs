@@ -35,7 +35,8 @@ namespace Assets.Scripts.UnityHelpers.Internal.Behaviors
         }
 
         /// <summary>
-        /// On the main thread the action runs at once; from another thread it waits for the next Update.
+        /// On the main thread the action runs at once; another thread waits until the next Update
+        /// has run it.
         /// </summary>
         public void Invoke(Action action)
         {
@@ -45,8 +46,22 @@ namespace Assets.Scripts.UnityHelpers.Internal.Behaviors
                 return;
             }
 
-            lock (_actions)
-                _actions.Enqueue(action);
+            using (var done = new ManualResetEventSlim())
+            {
+                lock (_actions)
+                    _actions.Enqueue(() =>
+                    {
+                        try
+                        {
+                            action();
+                        }
+                        finally
+                        {
+                            done.Set();
+                        }
+                    });
+                done.Wait();
+            }
         }
 
         private void Update()

@@ -1,0 +1,96 @@
+using System;
+using System.Linq;
+using DalsaNia.BasicClientServices;
+using Tests.ClientServices;
+using Xunit;
+
+namespace Tests.Player
+{
+	[Collection("Player")]
+	public class AccountTests : IClassFixture<ServerFixture>
+	{
+		private readonly ServerFixture _server;
+
+		public AccountTests(ServerFixture server)
+		{
+			_server = server;
+		}
+
+		private static void LogIn(PlayerProcess player, string email, string password)
+		{
+			player.Do("click LoginDisabled", "type InsertEmail/Text " + email, "type InsertPassword/Text " + password, "click OkButton");
+		}
+
+		[Fact]
+		public void AccountPopupRegistersLogsInRemindsAndSignsInWithFacebook()
+		{
+			var email = Guid.NewGuid().ToString("N") + "@mail.example";
+			using(var player = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				player.WaitFor("CloudSavesLabel", "not authorized");
+				player.Do("click CloudSavesLabel", "type InsertName/Text Ann", "type InsertEmail/Text " + email, "type InsertPassword/Text secret", "click OkButton");
+				player.WaitFor("CloudSavesLabel", "synced");
+				Assert.Empty(player.Errors);
+			}
+
+			using(var player = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				player.WaitFor("CloudSavesLabel", "not authorized");
+				player.Do("click CloudSavesLabel");
+				LogIn(player, email, "wrong");
+				player.WaitFor("PoupOkCancelCanvas(Clone)", "Wrong email or password");
+				player.Do("click ButtonContainer/Ok", "click ForgetPasswordDisabled", "type InsertEmail/Text " + email, "click OkButton");
+				player.WaitFor("PoupOkCancelCanvas(Clone)", "New password was sent to your email.");
+				string mail = null;
+				Assert.True(Tests.MessageNetworking.LoopbackFixture.WaitUntil(() => (mail = _server.Output.LastOrDefault(l => l != null && l.StartsWith("Mail to " + email))) != null));
+				player.Do("click ButtonContainer/Ok");
+				LogIn(player, email, mail.Split(' ').Last());
+				player.WaitFor("CloudSavesLabel", "synced");
+				Assert.Empty(player.Errors);
+			}
+
+			for(int run = 0; run < 2; run++)
+			{
+				using(var player = new PlayerProcess(servicesUrl: _server.Url))
+				{
+					player.WaitFor("CloudSavesLabel", "not authorized");
+					player.Do("click CloudSavesLabel", "click FBLoginDisabled");
+					if(run == 0)
+					{
+						player.WaitFor("Content", "InsertName");
+						player.Do("type InsertName/Text Fay", "click OkButton");
+					}
+					player.WaitFor("CloudSavesLabel", "synced");
+					Assert.Empty(player.Errors);
+				}
+			}
+		}
+
+		[Fact]
+		public void SavesAreBackedUpAndRestoredOnAnotherInstallation()
+		{
+			var email = Guid.NewGuid().ToString("N") + "@mail.example";
+			using(var player = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				player.WaitFor("CloudSavesLabel", "not authorized");
+				player.Do("click CloudSavesLabel", "type InsertName/Text Sam", "type InsertEmail/Text " + email, "type InsertPassword/Text secret", "click OkButton");
+				player.WaitFor("CloudSavesLabel", "synced");
+				player.NewGame("Elf", "Healer", "Lira");
+				var client = ClientTG.LogIn(_server.CreateResolver(), email, "secret");
+				Assert.True(Tests.MessageNetworking.LoopbackFixture.WaitUntil(() => client.GetSaves().Any(), 30));
+				Assert.Empty(player.Errors);
+			}
+
+			using(var player = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				player.WaitFor("CloudSavesLabel", "not authorized");
+				player.Do("click btnOk", "click NewGameButton", "click LoadFromCloud");
+				LogIn(player, email, "secret");
+				player.WaitFor("PoupOkCancelCanvas(Clone)", "Yes");
+				player.Do("click ButtonContainer/Ok");
+				player.WaitFor("LoadElfGame", "Lira");
+				Assert.Empty(player.Errors);
+			}
+		}
+	}
+}
