@@ -120,13 +120,24 @@ namespace Player
 		}
 
 		/// <summary>
-		/// The navigation drawer of the game scenes, with the help window its menu opens.
+		/// The navigation drawer of the game scenes, with the help panel its menu opens: the panel's
+		/// button shows the scene's help.
 		/// </summary>
 		private static void Drawer()
 		{
-			At("SwipePanel/PopupHelp").AddComponent<PopUpHelpWindow>();
+			const string help = "SwipePanel/PopupHelp/EnabledContainer/";
+			foreach(var name in new[] { "SceneDescription", "BookMarkText", "CustomIcon", "CustomIconText", "Custom2Icon", "Custom2IconText" })
+			{
+				At(help + name);
+			}
+			for(int i = 3; i <= 12; i++)
+			{
+				At(help + "Custom" + i + "IconContainer/Custom" + i + "Icon");
+				At(help + "Custom" + i + "IconContainer/Custom" + i + "IconText");
+			}
+			var window = At("SwipePanel/PopupHelp").AddComponent<PopUpHelpWindow>();
+			Button("SwipePanel/PopupHelp/HelpButton", go => window.Show());
 			At("SwipePanel").AddComponent<VericalSwipePanel>();
-			Button("SwipePanel/PopUpMenu/Menu/Help", go => PopUpHelpWindow.Instance.Show());
 		}
 
 		private static void LoginWindow(GameObject prefab)

@@ -149,19 +149,21 @@ namespace Player
 
 			var position = go.transform.position;
 			var eventData = new PointerEventData(EventSystem.current);
+			// The UI's pointer events come first in a frame, as the engine's event system runs
+			// before the scripts' Update.
 			for(int i = 0; i < clicks; i++)
 			{
 				EngineHost.SetPointer(position, true, go);
-				yield return null;
 				Send<IPointerDownHandler>(go, h => h.OnPointerDown(eventData));
+				yield return null;
 				foreach(var frame in Wait(holdSeconds))
 				{
 					yield return frame;
 				}
 				EngineHost.SetPointer(position, false, go);
-				yield return null;
 				Send<IPointerUpHandler>(go, h => h.OnPointerUp(eventData));
 				Send<IPointerClickHandler>(go, h => h.OnPointerClick(eventData));
+				yield return null;
 				yield return null;
 			}
 			EngineHost.SetPointer(position, false, null);
@@ -303,7 +305,14 @@ namespace Player
 		{
 			foreach(var handler in go.GetComponents<MonoBehaviour>().OfType<T>().ToList())
 			{
-				send(handler);
+				try
+				{
+					send(handler);
+				}
+				catch(Exception ex)
+				{
+					UnityEngine.Debug.LogException(ex);
+				}
 			}
 		}
 	}

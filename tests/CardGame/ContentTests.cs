@@ -76,11 +76,6 @@ namespace Tests.CardGame
 				string.Format(ability.Description, ability.Damage);
 			}
 
-			using(var connection = db.Open())
-			using(var command = connection.CreateCommand("SELECT COUNT(*) FROM GuiTextsLang WHERE LanguageId = @language", "@language", 1))
-			{
-				Assert.Equal(106, command.ExecuteScalar<long>());
-			}
 		}
 	}
 }

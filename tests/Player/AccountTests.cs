@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
-using DalsaNia.BasicClientServices;
+using System.Net.Http;
+using DalsaNia.CommonTypes;
 using Tests.ClientServices;
 using Xunit;
 
@@ -14,6 +15,21 @@ namespace Tests.Player
 		public AccountTests(ServerFixture server)
 		{
 			_server = server;
+		}
+
+		/// <summary>
+		/// The account's cloud saves as the server lists them (asked without the client's Cpdr
+		/// registrations, which tests running beside this one clear).
+		/// </summary>
+		private string GetSaves(string email)
+		{
+			using(var http = new HttpClient())
+			{
+				var request = new HttpRequestMessage(HttpMethod.Post, _server.Url + "SinglePlayerSaves.GetSaves") { Content = new StringContent("{}") };
+				request.Headers.Add("Email", email);
+				request.Headers.Add("Password", PasswordHelper.SaltAndCompute(email, "secret"));
+				return http.Send(request).Content.ReadAsStringAsync().Result;
+			}
 		}
 
 		private static void LogIn(PlayerProcess player, string email, string password)
@@ -76,8 +92,7 @@ namespace Tests.Player
 				player.Do("click CloudSavesLabel", "type InsertName/Text Sam", "type InsertEmail/Text " + email, "type InsertPassword/Text secret", "click OkButton");
 				player.WaitFor("CloudSavesLabel", "synced");
 				player.NewGame("Elf", "Healer", "Lira");
-				var client = ClientTG.LogIn(_server.CreateResolver(), email, "secret");
-				Assert.True(Tests.MessageNetworking.LoopbackFixture.WaitUntil(() => client.GetSaves().Any(), 30));
+				Assert.True(Tests.MessageNetworking.LoopbackFixture.WaitUntil(() => GetSaves(email).Contains("\"Id\""), 30));
 				Assert.Empty(player.Errors);
 			}
 

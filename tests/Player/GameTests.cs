@@ -22,6 +22,11 @@ namespace Tests.Player
 				player.Do("click TutorialBlocker");
 				Assert.DoesNotContain("TextContainer", player.Dump("TutorialCanvas(Clone)"));
 
+				player.Do("click SliderBookmark", "click VerticalSwipePanel/SwipePanel/Menu", "click PopUpMenu/Menu/Help", "click HelpButton");
+				Assert.Contains("Global Map", player.Dump("SwipePanel/PopupHelp"));
+				player.Do("click PopupHelp/EnabledContainer/Blocker", "click HelpButton");
+				Assert.Contains("Global Map", player.Dump("SwipePanel/PopupHelp"));
+
 				player.Do("key escape");
 				Assert.Contains("\"Grom\"", player.WaitFor("LoadOrcGame", "Grom"));
 				Assert.DoesNotContain("[disabled]", player.Dump("ContinueButton"));

@@ -11,7 +11,8 @@ namespace Tests.Player
 {
 	/// <summary>
 	/// The game as a player runs it: `dotnet Player.dll` with its own data folder, driven by typed
-	/// commands. Script errors the engine logs are collected in Errors.
+	/// commands. Script errors the engine logs, and texts shown without a translation, are
+	/// collected in Errors.
 	/// </summary>
 	public class PlayerProcess : IDisposable
 	{
@@ -67,6 +68,10 @@ namespace Tests.Player
 			while(_output.TryTake(out line, TimeSpan.FromSeconds(60)) && line != end)
 			{
 				lines.Add(line);
+				if(line.Contains("Translation missing"))
+				{
+					Errors.Enqueue(line);
+				}
 			}
 			Assert.True(line == end, "The Player did not answer: " + string.Join("\n", commands));
 			return lines;

@@ -179,3 +179,11 @@ INSERT INTO UserOperationsLang VALUES
 (6, 1, 'Got back the card {0}.'),
 (7, 1, 'Got {0} coins.'),
 (8, 1, 'Spent {0} coins.');
+INSERT INTO GuiTextsLang VALUES
+('GlobalMap.MainQuest1', 1, 'The Border Watch'),
+('GlobalMap.MainQuest2', 1, 'The Burning Mill'),
+('GlobalMap.MainQuest3', 1, 'The Old Fortress'),
+('GlobalMap.MainQuest4', 1, 'The Last Gate'),
+('GlobalMap.SideQuest1', 1, 'Orc Raiders'),
+('GlobalMap.SideQuest2', 1, 'Elven Scouts'),
+('GlobalMap.SideQuest3', 1, 'Ogre Camp');

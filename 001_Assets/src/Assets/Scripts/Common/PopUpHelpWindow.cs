@@ -60,6 +60,9 @@ public class PopUpHelpWindow : MonoBehaviour {
     public void Show()
     {
         _container.SetActive(true);
+        // Rows an earlier Show hid are shown again, as GameObject.Find below only sees active ones.
+        foreach (var row in _container.GetComponentsInChildren<Transform>(true).Where(t => t.name.EndsWith("IconContainer")))
+            row.gameObject.SetActive(true);
 
         var scene = SceneManager.GetActiveScene();
         // Scenes not listed just show the container with whatever text and icons were set last.

@@ -26,14 +26,14 @@ namespace Assets.Scripts.Common
         }
 
         /// <summary>
-        /// Builds the key "objectId.token". Without objectId the active scene decides the prefix:
-        /// scene "Menu" and token "Title" give "KGuiTextSceneMenu.Title".
+        /// Looks up the text of the key "objectId.token". Without objectId the active scene decides
+        /// the prefix: scene "Menu" and token "Title" give the text of "KGuiTextSceneMenu.Title".
         /// </summary>
         public static string GetTranslation(string objectId, string token)
         {
             if (string.IsNullOrEmpty(objectId))
                 objectId = "KGuiTextScene" + SceneManager.GetActiveScene().name;
-            return objectId + "." + token;
+            return TranslationHelper.GetText(objectId + "." + token);
         }
     }
 }
