@@ -6,7 +6,16 @@ namespace UnityEngine.UI
 	public abstract class Graphic : UIBehaviour
 	{
 		public Color color { get; set; } = Color.white;
-		public virtual Material material { get; set; }
+		Material _material;
+
+		/// <summary>
+		/// Without its own material a graphic gives the default UI material, as in Unity.
+		/// </summary>
+		public virtual Material material
+		{
+			get { return _material ?? (Material)Resources.Load("Default-UI-Material", typeof(Material)); }
+			set { _material = value; }
+		}
 		public bool raycastTarget { get; set; } = true;
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 	}

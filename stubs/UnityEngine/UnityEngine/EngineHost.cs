@@ -124,6 +124,15 @@ namespace UnityEngine
 			return animator._bools.Where(b => b.Value).Select(b => b.Key).ToArray();
 		}
 
+		/// <summary>
+		/// Marks an object whose children the scripts make (a list of clones): Find of a missing
+		/// child there gives null, as in Unity, instead of making it.
+		/// </summary>
+		public static void Seal(GameObject go)
+		{
+			go.sealedChildren = true;
+		}
+
 		public static void SetScreenSize(int width, int height)
 		{
 			screenWidth = width;

@@ -158,7 +158,7 @@ namespace Assets.Scripts.Scenes.Inventory
 			// The ability description is used as a format string with Damage as argument {0}.
 			_perkDescription.SetChildText("<color=#8585FFFF><b>" + name + "</b></color>\n" + string.Format(ability.Description, ability.Damage));
 			_perkIcon.SetActive(false);
-			_mergedCardEC.GetComponentInChildren<UICardController>().Sync(userCard);
+			_mergedCardEC.GetComponentInChildren<UICardController>(true).Sync(userCard);
 			_mergedCardEC.SetActive(true);
 		}
 

@@ -402,9 +402,7 @@ namespace Assets.Scripts.Scenes.Inventory
 			_strength.SetChildText( userCard.GetAttributeValue(CardAttributes.Strength).ToString( CultureInfo.InvariantCulture ) );
 			_intellect.SetChildText( userCard.GetAttributeValue(CardAttributes.Intellect).ToString( CultureInfo.InvariantCulture ) );
 			_agility.SetChildText( userCard.GetAttributeValue(CardAttributes.Agility).ToString( CultureInfo.InvariantCulture ) );
-			// Writes the hero Defence value into the normal panel's Defence field, which the
-			// refresh below hides.
-			_defence.SetChildText( userCard.GetAttributeValue(CardAttributes.Defence).ToString( CultureInfo.InvariantCulture ) );
+			_stamina.SetChildText( userCard.GetAttributeValue(CardAttributes.Stamina).ToString( CultureInfo.InvariantCulture ) );
 			_luck.SetChildText( userCard.GetAttributeValue(CardAttributes.Luck).ToString( CultureInfo.InvariantCulture ) );
 
 		    // Must run after the base values: it overwrites the attribute texts with base value
