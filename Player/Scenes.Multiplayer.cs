@@ -1,3 +1,5 @@
+using Assets.Scripts.Common;
+using Assets.Scripts.Scenes.Multiplayer;
 using UnityEngine;
 
 namespace Player
@@ -7,6 +9,12 @@ namespace Player
 		private static void Multiplayer()
 		{
 			Drawer();
+			At("RegisterCanvas").AddComponent<RegisterController>();
+			At("PopupInfoCanvas/EnabledController").SetActive(false);
+			At("PopupInfoCanvas").AddComponent<PopupInfoController>();
+			At("Canvas/Background/PersonalStatistics/Invite").AddComponent<PopupInviteFirendIconController>();
+			At("InviteCanvas").AddComponent<PopupInviteFirendController>();
+			At("Multiplayer").AddComponent<MultuplayerContoller>();
 		}
 	}
 }

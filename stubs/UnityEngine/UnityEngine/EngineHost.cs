@@ -124,6 +124,14 @@ namespace UnityEngine
 			return animator._bools.Where(b => b.Value).Select(b => b.Key).ToArray();
 		}
 
+		/// <summary>
+		/// The scene holds only the object's present children: Transform.Find of another gives null.
+		/// </summary>
+		public static void SetComplete(GameObject go)
+		{
+			go.complete = true;
+		}
+
 		public static void SetScreenSize(int width, int height)
 		{
 			screenWidth = width;

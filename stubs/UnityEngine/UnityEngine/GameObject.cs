@@ -19,6 +19,7 @@ namespace UnityEngine
 		internal bool active = true;
 		internal bool asset;
 		internal bool keep;
+		internal bool complete;
 		readonly Transform _transform;
 
 		public GameObject()

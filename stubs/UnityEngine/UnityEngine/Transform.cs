@@ -154,7 +154,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Finds a child by path; the parts of the path the scene would hold and that are missing
-		/// are created.
+		/// are created, except under an object whose children are complete (null, as in Unity).
 		/// </summary>
 		public Transform Find(string n)
 		{
@@ -166,6 +166,8 @@ namespace UnityEngine
 				var next = t.Child(part);
 				if (next == null)
 				{
+					if (t.gameObject.complete)
+						return null;
 					next = new GameObject(part).transform;
 					next.SetParent(t, false);
 				}

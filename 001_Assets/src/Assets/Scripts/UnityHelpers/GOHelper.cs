@@ -77,7 +77,7 @@ namespace Assets.Scripts.UnityHelpers
 
         public static void SetChildText(this GameObject go, string text)
         {
-            go.GetComponentInChildren<Text>().text = text;
+            go.GetComponentInChildren<Text>(true).text = text;
         }
 
         public static Rect GetScreenRect(this GameObject go)

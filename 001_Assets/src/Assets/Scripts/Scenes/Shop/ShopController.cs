@@ -134,7 +134,8 @@ namespace Assets.Scripts.Scenes.Shop
 						SPProductsController.RefreshCoins();
 						MPProductsController.RefreshCoins();
 
-						MessageBox.Show("Purchase succeeded!");
+						if (e == null)
+							MessageBox.Show("Purchase succeeded!");
 					}, false);
 				}, MessageBoxButtons.YesNo);
 			}

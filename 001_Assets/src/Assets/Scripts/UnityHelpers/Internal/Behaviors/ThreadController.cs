@@ -35,7 +35,7 @@ namespace Assets.Scripts.UnityHelpers.Internal.Behaviors
         }
 
         /// <summary>
-        /// On the main thread the action runs at once; from another thread it waits for the next Update.
+        /// On the main thread the action runs at once; another thread waits until the next Update has run it.
         /// </summary>
         public void Invoke(Action action)
         {
@@ -45,8 +45,10 @@ namespace Assets.Scripts.UnityHelpers.Internal.Behaviors
                 return;
             }
 
+            var done = new ManualResetEvent(false);
             lock (_actions)
-                _actions.Enqueue(action);
+                _actions.Enqueue(() => { try { action(); } finally { done.Set(); } });
+            done.WaitOne();
         }
 
         private void Update()

@@ -1,0 +1,150 @@
+using System;
+using System.Text.RegularExpressions;
+using Tests.ClientServices;
+using Xunit;
+
+namespace Tests.Player
+{
+	[Collection("Player")]
+	public class MultiplayerTests : IClassFixture<ServerFixture>
+	{
+		private readonly ServerFixture _server;
+
+		public MultiplayerTests(ServerFixture server)
+		{
+			_server = server;
+		}
+
+		/// <summary>
+		/// From the start to the login popup of multiplayer.
+		/// </summary>
+		private static void OpenLogin(PlayerProcess player)
+		{
+			player.WaitFor("Canvas/Version", "1.0.0");
+			player.Do("click btnOk", "click MultiplayerButton");
+			player.WaitFor("ClientTGLoginCanvas(Clone)", "OkButton");
+		}
+
+		/// <summary>
+		/// Registers a new account and enters multiplayer with its hero; returns the account's e-mail.
+		/// </summary>
+		private static string Register(PlayerProcess player, string name, string race, string heroClass)
+		{
+			var email = name + Guid.NewGuid().ToString("N") + "@mail.example";
+			OpenLogin(player);
+			player.Do("type InsertName/Text " + name, "type InsertEmail/Text " + email, "type InsertPassword/Text secret", "click OkButton");
+			player.WaitFor("RegisterCanvas", "NewGameRaceContainer");
+			player.Do("click " + race, "click " + heroClass);
+			player.WaitFor("HeroNameContainer", name);
+			return email;
+		}
+
+		private static void LogIn(PlayerProcess player, string email, string name)
+		{
+			player.Do("click LoginDisabled", "type InsertEmail/Text " + email, "type InsertPassword/Text secret", "click OkButton");
+			player.WaitFor("HeroNameContainer", name);
+		}
+
+		[Fact]
+		public void TwoPlayersEnterTheLobbyChatAndInvite()
+		{
+			using(var alice = new PlayerProcess(servicesUrl: _server.Url))
+			using(var bob = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				OpenLogin(alice);
+				alice.Do("type InsertName/Text Alice", "type InsertEmail/Text alice" + Guid.NewGuid().ToString("N") + "@mail.example",
+					"type InsertPassword/Text secret", "click OkButton");
+				alice.WaitFor("RegisterCanvas", "HumanRaceContainer");
+				alice.Do("click HumanRaceContainer/1");
+				Assert.Contains("WarriorClassButton", alice.Dump("RegisterCanvas"));
+				alice.Do("click HeroSelection/Back", "click OrcRaceContainer/2Image", "click WarriorClassButton");
+				var lobby = alice.WaitFor("PersonalStatistics", "Alice");
+				Assert.Matches("BattleStatsTextContainer\\s+Text \"0/0/0\"", lobby);
+				Assert.Matches("CurrencyTextContainer\\s+Text \"500\"", lobby);
+				Assert.Matches("RestBonusTextContainer\\s+Text \"5\"", lobby);
+				Assert.Matches("TimerTextContainer\\s+Text \"\\d+h \\d+m \\d+s\"", lobby);
+				Assert.Contains("Text \"Find a battle\"", lobby);
+				Assert.Contains("Fight other players here.", alice.Dump("TutorialCanvas(Clone)"));
+				Register(bob, "Bob", "ElfRaceContainer/3", "MageClassButton");
+
+				alice.Do("type ChatContainer/InputContainer/Text Hello Bob", "click SendButton");
+				Assert.Contains("Alice</color></b>\\nHello Bob", bob.WaitFor("ChatCanvas", "Hello Bob"));
+				bob.Do("type ChatContainer/InputContainer/Text Hi Alice", "click SendButton");
+				Assert.Contains("<color=#FFA500>Bob</color></b>\\nHi Alice", alice.WaitFor("ChatCanvas", "Hi Alice"));
+
+				var board = alice.WaitFor("LeaderBoardScrollView", ">Bob<", 30);
+				Assert.Contains("<color=#9ACD32>Alice</color> 1000", board);
+				Assert.Matches("RatingStatsTextContainer\\s+Text \"1000/\\d+\"", alice.Dump("PersonalStatistics"));
+
+				alice.Do("click PersonalStatistics/Invite");
+				var code = Regex.Match(alice.WaitFor("InviteCanvas", "InvitationCode \""), "INV\\d+").Value;
+				bob.Do("click PersonalStatistics/Invite", "wait 1", "type FriendInvitationCode " + code, "click RedeemCodeButton");
+				Assert.Contains("You received 100 coins", bob.WaitFor("PopupOkCancel", "You received"));
+				bob.Do("click Ok", "click Panel/Close");
+				bob.WaitFor("CurrencyTextContainer", "600");
+				Assert.Empty(alice.Errors);
+				Assert.Empty(bob.Errors);
+			}
+		}
+
+		[Fact]
+		public void ShopOperationsLogBattleSearchAndSignOut()
+		{
+			using(var carol = new PlayerProcess(servicesUrl: _server.Url))
+			using(var other = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				var email = Register(carol, "Carol", "HumanRaceContainer/1Image", "HealerClassButton");
+				OpenLogin(other);
+				LogIn(other, email, "Carol");
+
+				carol.Do("click SliderBookmark", "wait 0.5", "click Shop");
+				carol.WaitFor("MPProducts", "mp_card_human");
+				carol.Do("click mp_card_orc");
+				Assert.DoesNotContain("EnabledContainer", carol.Dump("PopupOkCancel"));
+				carol.Do("click mp_reset_hero", "click Ok");
+				Assert.Contains("Purchase succeeded!", carol.WaitFor("PopupOkCancel", "Purchase"));
+				Assert.Contains("MoneyText \"200\"", carol.Dump("UI_Hud"));
+				carol.Do("click Ok", "click NonSelected/Real", "click mp_coins_1000");
+				Assert.Contains("Purchase mp_coins_1000 failed. PaymentDeclined", carol.WaitFor("PopupOkCancel", "failed"));
+
+				other.Do("click SliderBookmark", "wait 0.5", "click Shop");
+				other.WaitFor("MPProducts", "mp_reset_hero");
+				Assert.Contains("MoneyText \"500\"", other.Dump("UI_Hud"));
+				other.Do("click mp_reset_hero", "click Ok");
+				Assert.Contains("Operation failed with message: Not enough coins.", other.WaitFor("PopupOkCancel", "Operation failed"));
+				other.Do("click Ok", "wait 0.5");
+				Assert.DoesNotContain("EnabledContainer", other.Dump("PopupOkCancel"));
+
+				carol.Do("click Ok", "key escape");
+				carol.WaitFor("PersonalStatistics", "Carol");
+				carol.Do("click GoldTransactionInfo");
+				Assert.Contains("Spent 300 coins.", carol.WaitFor("PopupInfoCanvas", "coins"));
+				carol.Do("click EnabledController/Blocker", "click NextBattleButton");
+				Assert.Contains("Searching for an opponent", carol.Dump("NextBattleButton"));
+				carol.Do("click NextBattleButton");
+				Assert.Contains("Find a battle", carol.Dump("NextBattleButton"));
+
+				carol.Do("click SliderBookmark", "wait 0.5", "click SwipePanel/Menu", "click ToMainMenu");
+				Assert.Contains("Sign out of your account?", carol.Dump("PopupOkCancel"));
+				carol.Do("click Ok", "wait 2");
+				Assert.Contains("MainMenu", carol.Do("scene"));
+				carol.Do("click MultiplayerButton");
+				Assert.Contains("RegisterEnabled", carol.WaitFor("ClientTGLoginCanvas(Clone)", "OkButton"));
+				carol.Do("click CancelButton", "wait 2");
+				Assert.Contains("MainMenu", carol.Do("scene"));
+
+				carol.Do("click MultiplayerButton");
+				carol.WaitFor("ClientTGLoginCanvas(Clone)", "OkButton");
+				LogIn(carol, email, "Carol");
+				carol.Do("click NextBattleButton");
+				for(int i = 0; i < 60 && !carol.Do("scene").Contains("Battle"); i++)
+				{
+					carol.Do("wait 0.5");
+				}
+				Assert.Contains("Battle", carol.Do("scene"));
+				Assert.Empty(carol.Errors);
+				Assert.Empty(other.Errors);
+			}
+		}
+	}
+}
