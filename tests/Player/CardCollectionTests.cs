@@ -29,7 +29,7 @@ namespace Tests.Player
 				player.Do("click CardSpellList/146", "click CardInfo/EnabledContainer/Image");
 				Assert.Contains("DamageImageText\n        Text \"250%\"", player.Dump("CardInfo"));
 				Assert.Contains("Spell: burns an enemy.", player.Dump("PopupCardDetailsCanvas"));
-				Assert.True(player.Quit());
+				Assert.True(player.Ends());
 				Assert.Empty(player.Errors);
 			}
 		}

@@ -50,7 +50,7 @@ namespace Tests.Player
 				list = player.Dump("InventoryContainer/UserCardsListCotroller");
 				Assert.DoesNotContain("\n    2\n", list);
 				Assert.Contains("\n    3\n", list);
-				Assert.True(player.Quit());
+				Assert.True(player.Ends());
 				Assert.Empty(player.Errors);
 			}
 		}
@@ -83,7 +83,7 @@ namespace Tests.Player
 				Assert.DoesNotContain("PointsImage", hero);
 				player.Do("click StaminaImage", "wait 0.2");
 				Assert.Contains("Health +10 per point", player.Dump("PopupOkCancel"));
-				Assert.True(player.Quit());
+				Assert.True(player.Ends());
 				Assert.Empty(player.Errors);
 			}
 		}
@@ -118,7 +118,7 @@ namespace Tests.Player
 				Assert.Contains("CountText \"1\"", player.WaitFor("Spells", "CountText \"1\""));
 				player.Do("click SpellInfo/EnabledContainer/SellCard", "click ButtonContainer/Ok", "wait 0.5");
 				Assert.DoesNotContain("CountText", player.Dump("SpellCanvas"));
-				Assert.True(player.Quit());
+				Assert.True(player.Ends());
 				Assert.Empty(player.Errors);
 			}
 		}
