@@ -1,4 +1,3 @@
-using System;
 using Xunit;
 
 namespace Tests.Player
@@ -6,29 +5,6 @@ namespace Tests.Player
 	[Collection("Player")]
 	public class BattleTests
 	{
-		/// <summary>
-		/// Plays the player's units with their first ability on the first enemy card until the
-		/// reward popup shows, and returns it.
-		/// </summary>
-		private static string PlayToTheEnd(PlayerProcess player)
-		{
-			var deadline = DateTime.UtcNow.AddSeconds(120);
-			while(DateTime.UtcNow < deadline)
-			{
-				var winLose = player.Dump("Canvas/WinLose");
-				if(winLose.Contains("WinLoseText"))
-				{
-					return winLose;
-				}
-				if(player.Dump("World/CardAbilities").Contains("Ability_1"))
-				{
-					player.Do("click Ability_1", "click Card_1");
-				}
-				player.Do("wait 0.3");
-			}
-			throw new TimeoutException("The battle did not end.\n" + player.Dump());
-		}
-
 		[Fact]
 		public void QuestBattleIsPlayedToItsRewardAndBack()
 		{
@@ -47,7 +23,7 @@ namespace Tests.Player
 				player.Do("click World/BackGround");
 				Assert.DoesNotContain("EnabledContainer", player.Dump("Canvas/AbilityTooltip"));
 
-				var reward = PlayToTheEnd(player);
+				var reward = player.PlayBattle();
 				Assert.Contains("Victory", reward);
 				player.Do("click btnContinue");
 				var map = player.WaitFor("Canvas/Map", "MainQuest2");

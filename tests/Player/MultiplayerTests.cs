@@ -146,5 +146,41 @@ namespace Tests.Player
 				Assert.Empty(other.Errors);
 			}
 		}
+
+		[Fact]
+		public void BattlesAgainstTheBotAndAnotherPlayerAndTheServersInventory()
+		{
+			using(var dave = new PlayerProcess(servicesUrl: _server.Url))
+			using(var erin = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				Register(dave, "Dave", "HumanRaceContainer/1", "WarriorClassButton");
+				dave.Do("click NextBattleButton");
+				Assert.Contains("WinLoseText", dave.PlayBattle());
+				dave.Do("click btnContinue");
+				Assert.Matches("BattleStatsTextContainer\\s+Text \"(1/0/0|0/0/1|0/1/0)\"", dave.WaitFor("PersonalStatistics", "Dave"));
+
+				Register(erin, "Erin", "ElfRaceContainer/3", "MageClassButton");
+				dave.Do("click NextBattleButton");
+				erin.Do("click NextBattleButton");
+				Assert.Contains("Erin", dave.WaitFor("BattleName", "Erin"));
+				string daveReward = null, erinReward = null;
+				for(var deadline = DateTime.UtcNow.AddSeconds(300); (daveReward == null || erinReward == null) && DateTime.UtcNow < deadline;)
+				{
+					daveReward = daveReward ?? dave.BattleStep();
+					erinReward = erinReward ?? erin.BattleStep();
+				}
+				Assert.True(daveReward != null && erinReward != null);
+				Assert.NotEqual(daveReward.Contains("Victory"), erinReward.Contains("Victory"));
+
+				erin.Do("click btnContinue");
+				erin.WaitFor("PersonalStatistics", "Erin");
+				erin.Do("click SliderBookmark", "wait 0.5", "click Inventory");
+				erin.WaitFor("BattleFormation", "BattleFormationCard_9");
+				erin.Do("click BattleFormationCard_8", "click CardInfo/EnabledContainer/Image", "click ButtonContainer/Ok");
+				Assert.Contains("\"2\"", erin.WaitFor("CardInfo/EnabledContainer/LevelImage", "2"));
+				Assert.Empty(dave.Errors);
+				Assert.Empty(erin.Errors);
+			}
+		}
 	}
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -105,6 +106,41 @@ namespace Tests.Player
 			WaitFor("Canvas/Version", ".");
 			Do("click btnOk", "click NewGameButton", "click " + race + "RaceButton", "click " + cardClass + "ClassButton", "type HeroNameInputField " + name, "click StartGameButton");
 			WaitFor("Canvas/Hud", "MoneyText");
+		}
+
+		/// <summary>
+		/// One step of a battle: acts with the acting unit's first ability on the first card it may
+		/// target (or ends the turn), and returns the reward popup once it shows, else null.
+		/// </summary>
+		public string BattleStep()
+		{
+			var winLose = Dump("Canvas/WinLose");
+			if(winLose.Contains("WinLoseText"))
+			{
+				return winLose;
+			}
+			if(Dump("World/CardAbilities").Contains("Ability_1"))
+			{
+				Do("click Ability_1");
+				// A card that may not be targeted shows the CardEnabled overlay.
+				var target = Regex.Matches(Dump("World/CardContainer"), @"^  (Card_\d+)((\n    .*)*)", RegexOptions.Multiline)
+					.FirstOrDefault(card => !card.Groups[2].Value.Contains("CardEnabled") && !card.Groups[2].Value.Contains("CardDeadText"));
+				Do(target != null ? "click " + target.Groups[1].Value : "click World/CardContainer/EndTurn");
+			}
+			Do("wait 0.3");
+			return null;
+		}
+
+		public string PlayBattle()
+		{
+			var deadline = DateTime.UtcNow.AddSeconds(300);
+			string reward = null;
+			while(reward == null && DateTime.UtcNow < deadline)
+			{
+				reward = BattleStep();
+			}
+			Assert.True(reward != null, "The battle did not end.\n" + Dump());
+			return reward;
 		}
 
 		/// <summary>
