@@ -1,53 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Text;
+using Assets.Scripts.UnityHelpers;
 using CardGame.BattleEngine;
 using CardGame.ClientBll.Common;
 using CardGame.SharedClientServer;
-using DalsaNia.CommonTypes.SQLite;
 using Xunit;
 
 namespace Tests.CardGame
 {
 	[Collection("GlobalState")]
-	public class ContentTests : IDisposable
+	public class ContentTests
 	{
-		private readonly string _folder = Directory.CreateTempSubdirectory("content").FullName;
-
-		public void Dispose()
-		{
-			Directory.Delete(_folder, true);
-		}
-
-		internal static SQLiteDB LoadContentDB(string folder)
-		{
-			var db = SQLiteDB.Create(Path.Combine(folder, "content.sqlite3"));
-			using(var connection = db.Open())
-			{
-				var statement = new StringBuilder();
-				foreach(var line in File.ReadLines(Path.Combine(AppContext.BaseDirectory, "ContentDB.sql")))
-				{
-					statement.AppendLine(line);
-					if(line.TrimEnd().EndsWith(";"))
-					{
-						using(var command = connection.CreateCommand(statement.ToString()))
-						{
-							command.ExecuteNonQuery();
-						}
-						statement.Clear();
-					}
-				}
-			}
-			return db;
-		}
-
 		[Fact]
 		public void EveryCatalogueIdHasEnglishTextsAndTooltipsTakeTheirArguments()
 		{
-			var db = LoadContentDB(_folder);
+			var db = DBHelper.ContentDB;
 			var abilities = new AbilityCollection(db);
 			var templates = new CardTemplateClientCollection(db);
 			var attributes = new CardAttributeCollection(db);

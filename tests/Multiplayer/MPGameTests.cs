@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Assets.Scripts.UnityHelpers;
 using CardGame.BattleEngine;
 using CardGame.BattleEngine.BattleAbilities.Features;
 using CardGame.BattleEngine.Changes;
@@ -40,7 +41,7 @@ namespace Tests.Multiplayer
 		public MPGameTests(MultiplayerServerFixture server)
 		{
 			_server = server;
-			_contentDB = ContentTests.LoadContentDB(_folder);
+			_contentDB = DBHelper.ContentDB;
 		}
 
 		public void Dispose()

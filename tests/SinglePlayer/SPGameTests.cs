@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Assets.Scripts.UnityHelpers;
 using CardGame.BattleEngine;
 using CardGame.BattleEngine.BattleAbilities.Features;
 using CardGame.ClientBll.Common;
@@ -24,7 +25,7 @@ namespace Tests.SinglePlayer
 
 		public SPGameTests()
 		{
-			_contentDB = ContentTests.LoadContentDB(_folder);
+			_contentDB = DBHelper.ContentDB;
 			_changeableDB = SQLiteDB.Create(Path.Combine(_folder, "changeable.sqlite3"));
 		}
 
