@@ -23,6 +23,9 @@ namespace Tests.Player
 				player.Do("click World/BackGround");
 				Assert.DoesNotContain("EnabledContainer", player.Dump("Canvas/AbilityTooltip"));
 
+				player.Do("click World/CardContainer/EndTurn");
+				player.WaitFor("World/CardContainer/Card_9", "CardSelection");
+
 				var reward = player.PlayBattle();
 				Assert.Contains("Victory", reward);
 				player.Do("click btnContinue");
