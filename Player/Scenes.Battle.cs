@@ -9,7 +9,7 @@ namespace Player
 	{
 		private static void Battle()
 		{
-			Drawer();
+			Drawer(7);
 			const string world = "World/";
 			At(world + "BackGround");
 			At(world + "CardContainer/BattlePanel/Top/BattleName");

@@ -13,7 +13,7 @@ namespace Player
 		/// </summary>
 		private static void CardCollection()
 		{
-			Drawer();
+			Drawer(8);
 			foreach(var template in CardTemplate.GetAll())
 			{
 				At("CardListCanvas/CardUnitListScrollContainer/CardUnitList/" + template.CardClass + "/" + template.Id);

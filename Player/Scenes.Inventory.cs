@@ -8,7 +8,7 @@ namespace Player
 	{
 		private static void Inventory()
 		{
-			Drawer();
+			Drawer(12);
 			At("Inventory").AddComponent<InventoryController>();
 			At("Canvas/Tabs").AddComponent<TabController>();
 

@@ -9,7 +9,7 @@ namespace Player
 	{
 		private static void Shop()
 		{
-			Drawer();
+			Drawer(7);
 			At("Canvas/Tabs").AddComponent<TabController>();
 			Products("Canvas/SPProducts", false).AddComponent<SPProductsController>();
 			Products("Canvas/MPProducts", true).AddComponent<MPProductsController>();

@@ -80,6 +80,7 @@ namespace Player
 			Button(panel + "SettingsContainer/FacebookButton", go => menu.FacebookButton_Click());
 			Button(panel + "SettingsContainer/VKButton", go => menu.VKButton_Click());
 			Button(panel + "SettingsContainer/MailButton", go => menu.MailButton_Click());
+			At(panel + "SettingsContainer/OtherGamesButton").AddComponent<OtherGamesButton>();
 			Button(panel + "SettingsContainer/Back", menu.MenuButton_Click);
 			foreach(var name in new[] { "OrcRaceButton", "ElfRaceButton", "OgreRaceButton", "HumanRaceButton", "BackToMainButton" })
 			{
@@ -109,7 +110,7 @@ namespace Player
 
 		private static void GlobalMap()
 		{
-			Drawer();
+			Drawer(7);
 			At("Canvas/Map/MainQuests/Quest/Name");
 			At("Canvas/Map/SideQuests/Quest/Name");
 			At("Canvas/Map").AddComponent<GlobalMapController>();
@@ -121,19 +122,18 @@ namespace Player
 
 		/// <summary>
 		/// The navigation drawer of the game scenes, with the help panel its menu opens: the panel's
-		/// button shows the scene's help.
+		/// button shows the scene's help, in as many icon rows as the scene's help fills or hides.
 		/// </summary>
-		private static void Drawer()
+		private static void Drawer(int rows)
 		{
-			const string help = "SwipePanel/PopupHelp/EnabledContainer/";
-			foreach(var name in new[] { "SceneDescription", "BookMarkText", "CustomIcon", "CustomIconText", "Custom2Icon", "Custom2IconText" })
+			const string help = "SwipePanel/PopupHelp/EnabledContainer/HelpPanelContainer/";
+			At(help + "SceneDescription");
+			At(help + "BookMarkContainer/BookMarkText");
+			for(int i = 1; i <= rows; i++)
 			{
-				At(help + name);
-			}
-			for(int i = 3; i <= 12; i++)
-			{
-				At(help + "Custom" + i + "IconContainer/Custom" + i + "Icon");
-				At(help + "Custom" + i + "IconContainer/Custom" + i + "IconText");
+				var row = "Custom" + (i == 1 ? "" : i.ToString());
+				At(help + row + "IconContainer/" + row + "Icon");
+				At(help + row + "IconContainer/" + row + "IconText");
 			}
 			var window = At("SwipePanel/PopupHelp").AddComponent<PopUpHelpWindow>();
 			Button("SwipePanel/PopupHelp/HelpButton", go => window.Show());

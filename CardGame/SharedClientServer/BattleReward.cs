@@ -31,18 +31,18 @@ namespace CardGame.SharedClientServer
 		/// <summary>
 		/// The reward of a battle at the given level: a loss gives a little and no bonus; a win may add a bonus:
 		/// extra experience or coins, a spell of the hero's class (silver) or a base card of the hero's race (gold).
-		/// A rested battle (multiplayer) doubles the base experience.
+		/// A rested battle (multiplayer) adds the base experience again, and takes the Experience bonus, which shows it.
 		/// </summary>
 		public static BattleReward Create(bool isWinner, int level, Races race, CardClasses heroClass, bool rested = false)
 		{
 			if(!isWinner)
 			{
-				return new BattleReward(5 + level, 5 * level, BattleRewardBonusType.None, 0, 0, null, null, rested ? 5 + level : 0);
+				return new BattleReward(5 + level, 5 * level, rested ? BattleRewardBonusType.Experience : BattleRewardBonusType.None, 0, 0, null, null, rested ? 5 + level : 0);
 			}
 
 			int experience = 20 + 5 * level;
 			int coins = 20 + 10 * level;
-			var bonusType = ProbabilityHelper.Pick(new[]
+			var bonusType = rested ? BattleRewardBonusType.Experience : ProbabilityHelper.Pick(new[]
 			{
 				new ProbabilityHelperItem<BattleRewardBonusType>(BattleRewardBonusType.None, 40),
 				new ProbabilityHelperItem<BattleRewardBonusType>(BattleRewardBonusType.Experience, 20),

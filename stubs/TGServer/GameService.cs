@@ -27,7 +27,7 @@ namespace TGServer
 			{ GameRequests.Merge, (g, r) => g.UserCards.Merge(GetCard(g, r.CardId), GetCard(g, r.OtherCardId)) },
 			{ GameRequests.SetHand, SetHand },
 			{ GameRequests.SellSpell, (g, r) => g.SellConsumableAbility(r.AbilityId, r.Count) },
-			{ GameRequests.Purchase, (g, r) => g.Purchase(GetProduct(g, r.Text, false)) }
+			{ GameRequests.Purchase, (g, r) => g.Purchase(GetProduct(r.Text, false)) }
 		};
 
 		private readonly object _lock = new object();
@@ -76,6 +76,23 @@ namespace TGServer
 					Thread.Sleep(10);
 				}
 			}) { IsBackground = true }.Start();
+		}
+
+		/// <summary>
+		/// A finished rewarded view: the multiplayer user that gamerSid names gets the ad reward; other views are not
+		/// this server's.
+		/// </summary>
+		public void RewardAdView(string gamerSid)
+		{
+			lock(_lock)
+			{
+				long userId;
+				GamePlayer player;
+				if(long.TryParse(gamerSid, out userId) && _players.TryGetValue(userId, out player))
+				{
+					player.Change(player.Game.RewardAdView);
+				}
+			}
 		}
 
 		private void Answer(MQChannel channel, IMQMessage message)
@@ -143,7 +160,7 @@ namespace TGServer
 				case GameRequests.GetProfile:
 					return GetProfile(player);
 				case GameRequests.PurchaseChest:
-					var product = GetProduct(game, request.Text, true);
+					var product = GetProduct(request.Text, true);
 					if(request.Count < 0 || request.Count > 4)
 					{
 						throw new InvalidOperationException("A chest has five items.");
@@ -167,8 +184,10 @@ namespace TGServer
 					return reply;
 				case GameRequests.GetLeaderBoard:
 					var ranked = _players.Values.OrderByDescending(p => p.Rating).ThenBy(p => p.UserId).ToList();
-					return new GameReply { LeaderBoard = new LeaderBoard(player.Rating, ranked.IndexOf(player),
-						ranked.Take(50).Select(p => new LeaderBoardEntry(new LeaderBoardUser(p.UserId, p.Game.Name), p.Rating))) };
+					reply = GetProfile(player);
+					reply.LeaderBoard = new LeaderBoard(player.Rating, ranked.IndexOf(player),
+						ranked.Take(50).Select(p => new LeaderBoardEntry(new LeaderBoardUser(p.UserId, p.Game.Name), p.Rating)));
+					return reply;
 				case GameRequests.GetLastOperations:
 					return new GameReply { Operations = Enumerable.Reverse(player.Operations).ToList() };
 				case GameRequests.SearchBattle:
@@ -292,12 +311,12 @@ namespace TGServer
 		}
 
 		/// <summary>
-		/// A multiplayer coin product (a chest when chest is true) the hero's level allows; real money is paid in the store.
+		/// A multiplayer coin product (a chest when chest is true); real money is paid in the store.
 		/// </summary>
-		private static PurchaseType GetProduct(SPGame game, string id, bool chest)
+		private static PurchaseType GetProduct(string id, bool chest)
 		{
 			var product = PurchaseType.GetById(id);
-			if(product == null || !product.IsMultiplayer || product.IsRealMoney || (product.ChestType != null) != chest || product.MinHeroLevel > game.UserCards.Hero.LocalLevel)
+			if(product == null || !product.IsMultiplayer || product.IsRealMoney || (product.ChestType != null) != chest)
 			{
 				throw new InvalidOperationException("The product is not sold here.");
 			}

@@ -1,5 +1,6 @@
 // Plain stand-in of the account server's HTTP JSON services and of its service resolver, on
-// 127.0.0.1 only. Purchases.Register always refuses: nothing is paid here.
+// 127.0.0.1 only. Purchases.Register always refuses: nothing is paid here. Ads.RewardView is the ad network's
+// callback for a finished rewarded view.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,7 +23,7 @@ namespace TGServer
 		private readonly Dictionary<string, string> _socketServices;
 		private readonly string _url;
 
-		public HttpServices(Accounts accounts, int port, Dictionary<string, string> socketServices)
+		public HttpServices(Accounts accounts, GameService game, int port, Dictionary<string, string> socketServices)
 		{
 			_accounts = accounts;
 			_socketServices = socketServices;
@@ -32,6 +33,7 @@ namespace TGServer
 			_openServices["Users.Register"] = r => Fields(("UserId", _accounts.Register(r["Email"].Value, r["NickName"].Value, r["Password"].Value).Id));
 			_openServices["Users.RemindPassword"] = RemindPassword;
 			_openServices["Users.GetCurrentByFacebook"] = GetCurrentByFacebook;
+			_openServices["Ads.RewardView"] = r => { game.RewardAdView(r["GamerSid"].Value); return new JsonClass(); };
 
 			_services["Users.GetCurrent"] = (r, u) => Fields(("UserId", u.Id), ("NickName", u.NickName));
 			_services["Users.GetByIds"] = GetByIds;

@@ -22,15 +22,15 @@ namespace TGServer
 			var socketEndpoint = "127.0.0.1:" + socketPort;
 
 			var accounts = new Accounts();
+			var game = new GameService(accounts, TimeSpan.FromSeconds(int.Parse(Environment.GetEnvironmentVariable("TGSERVER_TURN_SECONDS") ?? "27")));
 			var socketServices = new Dictionary<string, string> { { "Chat", socketEndpoint }, { MPGame.ServiceName, "127.0.0.1:" + gamePort } };
-			new HttpServices(accounts, httpPort, socketServices).Start();
+			new HttpServices(accounts, game, httpPort, socketServices).Start();
 
 			Cpdr.Add<IThreading>(new ServerThreading());
 			MQChannelFactory.Initialize(2, 10);
 			var chat = new ChatService();
 			MQChannelFactory.StartListening(socketPort, accounts.GetTokenBytes, chat.Accept);
 			chat.Start();
-			var game = new GameService(accounts, TimeSpan.FromSeconds(int.Parse(Environment.GetEnvironmentVariable("TGSERVER_TURN_SECONDS") ?? "27")));
 			MQChannelFactory.StartListening(gamePort, accounts.GetTokenBytes, game.Accept);
 			game.Start();
 

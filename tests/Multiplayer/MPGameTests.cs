@@ -178,6 +178,7 @@ namespace Tests.Multiplayer
 
 				var reward = WaitFor(ann.GetReward);
 				Assert.Equal(reward.Experience, reward.RestedExperianceBonus);
+				Assert.Equal(BattleRewardBonusType.Experience, reward.BonusType);
 				Assert.Equal(4, ann.RemainingRestedBattles);
 				var won = battle.IsWinner(ann);
 				Assert.Equal(won ? 1 : 0, ann.BattlesWon);

@@ -18,14 +18,14 @@ namespace Tests.Player
 		}
 
 		/// <summary>
-		/// The account's cloud saves as the server lists them (asked without the client's Cpdr
+		/// Asks the server as the account with the password "secret" (without the client's Cpdr
 		/// registrations, which tests running beside this one clear).
 		/// </summary>
-		private string GetSaves(string email)
+		private string Post(string service, string email, string body = "{}")
 		{
 			using(var http = new HttpClient())
 			{
-				var request = new HttpRequestMessage(HttpMethod.Post, _server.Url + "SinglePlayerSaves.GetSaves") { Content = new StringContent("{}") };
+				var request = new HttpRequestMessage(HttpMethod.Post, _server.Url + service) { Content = new StringContent(body) };
 				request.Headers.Add("Email", email);
 				request.Headers.Add("Password", PasswordHelper.SaltAndCompute(email, "secret"));
 				return http.Send(request).Content.ReadAsStringAsync().Result;
@@ -92,7 +92,7 @@ namespace Tests.Player
 				player.Do("click CloudSavesLabel", "type InsertName/Text Sam", "type InsertEmail/Text " + email, "type InsertPassword/Text secret", "click OkButton");
 				player.WaitFor("CloudSavesLabel", "synced");
 				player.NewGame("Elf", "Healer", "Lira");
-				Assert.True(Tests.MessageNetworking.LoopbackFixture.WaitUntil(() => GetSaves(email).Contains("\"Id\""), 30));
+				Assert.True(Tests.MessageNetworking.LoopbackFixture.WaitUntil(() => Post("SinglePlayerSaves.GetSaves", email).Contains("\"Id\""), 30));
 				Assert.Empty(player.Errors);
 			}
 
@@ -104,6 +104,33 @@ namespace Tests.Player
 				player.WaitFor("PoupOkCancelCanvas(Clone)", "Yes");
 				player.Do("click ButtonContainer/Ok");
 				player.WaitFor("LoadElfGame", "Lira");
+				Assert.Empty(player.Errors);
+			}
+		}
+
+		[Fact]
+		public void RestoringFromTheCloudAfterALogInSkipsThisDevicesOwnSaves()
+		{
+			var email = Guid.NewGuid().ToString("N") + "@mail.example";
+			Post("Users.Register", email, "{\"Email\": \"" + email + "\", \"NickName\": \"Kim\", \"Password\": \"" + PasswordHelper.SaltAndCompute(email, "secret") + "\"}");
+			string dataPath;
+			using(var player = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				dataPath = player.DataPath;
+				player.WaitFor("CloudSavesLabel", "not authorized");
+				player.Do("click CloudSavesLabel");
+				LogIn(player, email, "secret");
+				player.WaitFor("CloudSavesLabel", "synced");
+				player.NewGame("Elf", "Healer", "Lira");
+				Assert.True(Tests.MessageNetworking.LoopbackFixture.WaitUntil(() => Post("SinglePlayerSaves.GetSaves", email).Contains("\"Id\""), 30));
+				Assert.Empty(player.Errors);
+			}
+
+			using(var player = new PlayerProcess(dataPath, _server.Url))
+			{
+				player.WaitFor("CloudSavesLabel", "synced");
+				player.Do("click btnOk", "click NewGameButton", "click LoadFromCloud");
+				Assert.Contains("No cloud save was found.", player.WaitFor("PoupOkCancelCanvas(Clone)", "cloud"));
 				Assert.Empty(player.Errors);
 			}
 		}

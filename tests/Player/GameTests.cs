@@ -22,11 +22,6 @@ namespace Tests.Player
 				player.Do("click TutorialBlocker");
 				Assert.DoesNotContain("TextContainer", player.Dump("TutorialCanvas(Clone)"));
 
-				player.Do("click SliderBookmark", "click VerticalSwipePanel/SwipePanel/Menu", "click PopUpMenu/Menu/Help", "click HelpButton");
-				Assert.Contains("Global Map", player.Dump("SwipePanel/PopupHelp"));
-				player.Do("click PopupHelp/EnabledContainer/Blocker", "click HelpButton");
-				Assert.Contains("Global Map", player.Dump("SwipePanel/PopupHelp"));
-
 				player.Do("key escape");
 				Assert.Contains("\"Grom\"", player.WaitFor("LoadOrcGame", "Grom"));
 				Assert.DoesNotContain("[disabled]", player.Dump("ContinueButton"));
@@ -47,6 +42,33 @@ namespace Tests.Player
 				player.Do("key escape");
 				player.WaitFor("LoadOrcGame", "Grom");
 				Assert.True(player.Ends("key escape"));
+				Assert.Empty(player.Errors);
+			}
+		}
+
+		[Fact]
+		public void HelpShowsTheRowsItsSceneFillsAgainOnASecondShow()
+		{
+			using(var player = new PlayerProcess())
+			{
+				player.NewGame();
+				player.Do("click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker");
+				player.Do("click SliderBookmark", "click VerticalSwipePanel/SwipePanel/Menu", "click PopUpMenu/Menu/Help", "click HelpButton");
+				var help = player.Dump("SwipePanel/PopupHelp");
+				Assert.Contains("Global Map", help);
+				Assert.Contains("CustomIconText \"Main quest marker on map.\"", help);
+				Assert.Contains("Custom2IconText \"Side quest marker on map.\"", help);
+				Assert.DoesNotMatch("IconText\n", help);
+				player.Do("click PopupHelp/EnabledContainer/Blocker", "click HelpButton");
+				Assert.Equal(help, player.Dump("SwipePanel/PopupHelp"));
+
+				player.Do("click PopupHelp/EnabledContainer/Blocker", "click SliderBookmark", "wait 0.5", "click Shop");
+				player.WaitFor("SPProducts", "sp_reset_hero");
+				player.Do("click SliderBookmark", "click VerticalSwipePanel/SwipePanel/Menu", "click PopUpMenu/Menu/Help", "click HelpButton");
+				help = player.Dump("SwipePanel/PopupHelp");
+				Assert.Contains("This is Shop.", help);
+				Assert.DoesNotContain("IconContainer", help);
+				Assert.DoesNotContain("IconContainer", player.Dump());
 				Assert.Empty(player.Errors);
 			}
 		}

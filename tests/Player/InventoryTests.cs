@@ -103,6 +103,8 @@ namespace Tests.Player
 				Assert.Contains("AttackText \"24\"", merged);
 				player.Do("click PopupNewCard/EnabledContainer/Back/ButtonContainer/Ok", "click InventoryTabs/NonSelected");
 				Assert.Contains("BattleFormationCard_10\n  BattleFormationCard_11", player.Dump("BattleFormation"));
+				Assert.Contains("AttackText \"24\"", player.Dump("BattleFormationCard_8"));
+				Assert.Contains("AttackImageText \"24\"", player.Dump("CardInfo"));
 
 				player.Do("click BattleFormationCard_8", "click CardInfo/EnabledContainer/SellCard", "wait 0.2");
 				Assert.Contains("Sell it?", player.Dump("PopupOkCancel"));

@@ -148,6 +148,38 @@ namespace Tests.Player
 		}
 
 		[Fact]
+		public void TheLobbysAdCreditsTheMultiplayerCoins()
+		{
+			using(var player = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				Register(player, "Gus", "HumanRaceContainer/1", "WarriorClassButton");
+				player.Do("click AdReward/Button");
+				Assert.Contains("Watch a short video to get 60 coins?", player.Dump("PopupOkCancel"));
+				player.Do("click Ok");
+				player.WaitFor("CurrencyTextContainer", "560");
+				Assert.DoesNotContain("Button", player.Dump("AdReward"));
+				Assert.Empty(player.Errors);
+			}
+		}
+
+		[Fact]
+		public void LeavingABattleRightAfterAMoveCountsTheLossInTheLobby()
+		{
+			using(var player = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				Register(player, "Hal", "HumanRaceContainer/1", "WarriorClassButton");
+				player.Do("click NextBattleButton");
+				player.WaitFor("World/CardAbilities", "Ability_1", 30);
+				player.Do("click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker");
+				player.Do("click Ability_1", "click Card_1", "click SliderBookmark", "click VerticalSwipePanel/SwipePanel/Multiplayer", "click ButtonContainer/Ok");
+				player.WaitFor("BattleStatsTextContainer", "0/0/1", 30);
+				Assert.Contains("505", player.Dump("CurrencyTextContainer"));
+				Assert.Contains("4", player.Dump("RestBonusTextContainer"));
+				Assert.Empty(player.Errors);
+			}
+		}
+
+		[Fact]
 		public void BattlesAgainstTheBotAndAnotherPlayerAndTheServersInventory()
 		{
 			using(var dave = new PlayerProcess(servicesUrl: _server.Url))
@@ -155,7 +187,8 @@ namespace Tests.Player
 			{
 				Register(dave, "Dave", "HumanRaceContainer/1", "WarriorClassButton");
 				dave.Do("click NextBattleButton");
-				Assert.Contains("WinLoseText", dave.PlayBattle());
+				// A rested battle: the bonus shows the rested experience (a loss 6 and 6, a win 25 and 12 + 25).
+				Assert.Matches("ExpText \"(6|25)\"\\n.*\\n\\s+Bonus\\n\\s+ExperienceOrGold\\n\\s+ExpText \"(6|37)\"", dave.PlayBattle());
 				dave.Do("click btnContinue");
 				Assert.Matches("BattleStatsTextContainer\\s+Text \"(1/0/0|0/0/1|0/1/0)\"", dave.WaitFor("PersonalStatistics", "Dave"));
 

@@ -30,6 +30,9 @@ namespace Tests.Player
 				NewGame(player);
 				player.Do("click SliderBookmark", "wait 0.5", "click Shop");
 				Assert.Contains("Disabled \"Hero level 2\"", player.WaitFor("sp_card_orc", "Hero level"));
+				player.Do("click sp_card_ogre", "click Ok");
+				Assert.Contains("Hero level 4 is needed.", player.WaitFor("PopupOkCancel", "Operation failed"));
+				player.Do("click Ok");
 				Assert.Contains("MoneyText \"500\"", player.Dump("UI_Hud"));
 
 				player.Do("click sp_reset_hero");

@@ -143,6 +143,7 @@ namespace Tests.SinglePlayer
 			var game = Create();
 			var hero = game.UserCards.Hero;
 			hero.SpendPoints(Points(CardAttributes.Stamina, 3));
+			Assert.Throws<InvalidOperationException>(() => game.Purchase(PurchaseType.GetById("sp_card_ogre")));
 			game.Purchase(PurchaseType.GetById("sp_reset_hero"));
 			Assert.Equal((200, 3, 0), (game.Coins, hero.PointsToSpend, hero.GetSpentPoints(CardAttributes.Stamina)));
 			game.Purchase(PurchaseType.GetById("sp_card_human"));

@@ -167,9 +167,12 @@ namespace CardGame.ClientBll.Multiplayer
 			return a.IsDeleted ? b : a;
 		}
 
+		/// <summary>
+		/// Takes the player's own profile with it.
+		/// </summary>
 		public LeaderBoard GetLeaderBoard()
 		{
-			return Request(GameRequests.GetLeaderBoard, null).LeaderBoard;
+			return Change(GameRequests.GetLeaderBoard, null).LeaderBoard;
 		}
 
 		/// <summary>

@@ -173,7 +173,7 @@ namespace CardGame.ClientBll.SinglePlayer
 		/// </summary>
 		public void Purchase(PurchaseType purchaseType)
 		{
-			AddCoins(-purchaseType.GetCoinPrice(Hero.LocalLevel));
+			Pay(purchaseType);
 			AddCoins(purchaseType.Coins);
 			if(purchaseType.CardTemlate != null)
 			{
@@ -192,7 +192,7 @@ namespace CardGame.ClientBll.SinglePlayer
 
 		public Chest PurchaseChest(PurchaseType purchaseType, int choice)
 		{
-			AddCoins(-purchaseType.GetCoinPrice(Hero.LocalLevel));
+			Pay(purchaseType);
 			var chest = Chest.Create(Race, Hero.Template.CardClass);
 			var item = chest.GetItem(choice);
 			if(item is CoinsChestItem coins)
@@ -284,6 +284,18 @@ namespace CardGame.ClientBll.SinglePlayer
 		{
 			_completed.Add((questId, difficulty));
 			Save();
+		}
+
+		/// <summary>
+		/// Throws, changing nothing, when the hero's level is below the product's or the coins would go below 0.
+		/// </summary>
+		private void Pay(PurchaseType purchaseType)
+		{
+			if(purchaseType.MinHeroLevel > Hero.LocalLevel)
+			{
+				throw new InvalidOperationException(string.Format("Hero level {0} is needed.", purchaseType.MinHeroLevel));
+			}
+			AddCoins(-purchaseType.GetCoinPrice(Hero.LocalLevel));
 		}
 
 		/// <summary>

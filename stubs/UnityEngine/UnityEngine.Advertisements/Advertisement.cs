@@ -1,5 +1,10 @@
-// Plain stand-in of the Unity Ads SDK (UnityEngine.Advertisements) for the Player: an ad is always ready and reports Finished.
+// Plain stand-in of the Unity Ads SDK (UnityEngine.Advertisements) for the Player: an ad is always ready and reports
+// Finished. As the ad network's server callback does, a finished view with a gamerSid is reported to the game's
+// server at CARDGAME_SERVICES_URL (service Ads.RewardView), which credits the user it names.
 using System;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
 
 namespace UnityEngine.Advertisements
 {
@@ -18,39 +23,26 @@ namespace UnityEngine.Advertisements
 
 	public static class Advertisement
 	{
-		public static bool isSupported { get { return true; } }
-		public static bool isInitialized { get { return true; } }
-
-		public static void Initialize(string gameId, bool testMode)
-		{
-		}
-
 		public static bool IsReady()
 		{
 			return true;
 		}
 
-		public static bool IsReady(string placementId)
-		{
-			return true;
-		}
-
-		public static void Show()
-		{
-			Show(null, null);
-		}
-
-		public static void Show(string placementId)
-		{
-			Show(placementId, null);
-		}
-
 		/// <summary>
-		/// Reports Finished on the next frame.
+		/// Reports the view to the server, then Finished on the next frame.
 		/// </summary>
 		public static void Show(string placementId, ShowOptions showOptions)
 		{
-			if (showOptions != null && showOptions.resultCallback != null)
+			var url = Environment.GetEnvironmentVariable("CARDGAME_SERVICES_URL");
+			if (url != null && showOptions.gamerSid != null)
+			{
+				using (var client = new HttpClient())
+				{
+					var body = JsonSerializer.Serialize(new { GamerSid = showOptions.gamerSid });
+					client.Send(new HttpRequestMessage(HttpMethod.Post, url + "Ads.RewardView") { Content = new StringContent(body, Encoding.UTF8) });
+				}
+			}
+			if (showOptions.resultCallback != null)
 				EngineHost.NextFrame(() => showOptions.resultCallback(ShowResult.Finished));
 		}
 	}

@@ -42,7 +42,7 @@ namespace UnityEngine
 
 		public static event LogCallback logMessageReceived;
 
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 		public static bool isMobilePlatform { get { return false; } }
 		public static bool isEditor { get { return false; } }

@@ -104,6 +104,7 @@ namespace Assets.Scripts.UnityHelpers
         {
             // A failed login throws before anything is stored.
             _currentClient = ClientTG.LogIn(ServiceResolver, email, password);
+            int installationId = _currentClient.InstallationId;
             var store = Cpdr.Get<CpdrDependencies.IPlatformStorage>();
             store.SetValue(GetClientStoreKey(), _currentClient.Serialize());
         }
@@ -124,6 +125,7 @@ namespace Assets.Scripts.UnityHelpers
             if(result.ClientTG != null)
             {
                 _currentClient = result.ClientTG;
+                int installationId = _currentClient.InstallationId;
                 _pendingInvitationRewards = null;
 
                 GetClientStoreKey();

@@ -291,6 +291,8 @@ namespace Assets.Scripts.Scenes.Battle
             {
                 try
                 {
+                    if (_destroyed)
+                        return;
                     result = handler(change);
                 }
                 catch (Exception ex)

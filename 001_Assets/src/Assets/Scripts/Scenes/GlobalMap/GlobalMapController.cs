@@ -39,6 +39,7 @@ namespace Assets.Scripts.Scenes.GlobalMap
                 AddItem(sideSample, quest.NameKey).OnClick(args => SceneHelper.LoadBattleSP(quest));
 
             TutorialManager.Start("GlobalMapNewUser");
+            PopUpReviewConntroller.ShowIfNeded();
         }
 
         private static GameObject AddItem(GameObject sample, string nameKey)

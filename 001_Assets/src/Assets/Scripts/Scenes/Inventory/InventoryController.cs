@@ -191,6 +191,9 @@ namespace Assets.Scripts.Scenes.Inventory
 				CardInfoController.Instance.Visible = false;
 			}
 			UserCardsListCotroller.InventoryInstance.RefreshCard(merged);
+			BattleFormationController.Instance.RefreshCard(merged);
+			if (CardInfoController.Instance.DisplayedCard == merged)
+				CardInfoController.Instance.DisplayCard(merged);
 		}
 
 		/// <summary>
