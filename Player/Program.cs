@@ -6,7 +6,8 @@ namespace Player
 {
 	/// <summary>
 	/// The start of the game: `dotnet run --project Player`, then one command a line on standard input
-	/// (see Session). It ends on `quit`, when the game quits, or when the input ends.
+	/// (see Session). It ends on `quit`, when the game quits, or when the input ends: then the process
+	/// ends, as the engine's does, whatever threads the game still runs.
 	/// </summary>
 	public static class Program
 	{
@@ -26,6 +27,7 @@ namespace Player
 			var session = new Session(Console.Out);
 			session.Start();
 			session.Run(lines);
+			Environment.Exit(0);
 		}
 	}
 }

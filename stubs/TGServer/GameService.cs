@@ -171,13 +171,15 @@ namespace TGServer
 					reply.Chest = Enumerable.Range(0, 5).Select(i => ChestItemDto.From(chest.GetItem(i))).ToList();
 					return reply;
 				case GameRequests.RedeemInvitationCode:
-					_accounts.RedeemCode(GetUser(userId), request.Text);
-					player.Change(() => coins = game.RewardUserInvitation());
-					reply = GetProfile(player);
-					reply.Coins = coins;
-					return reply;
 				case GameRequests.ConsumeInvitationReward:
-					_accounts.ConsumeReward(GetUser(userId));
+					if(type == GameRequests.RedeemInvitationCode)
+					{
+						_accounts.RedeemCode(GetUser(userId), request.Text);
+					}
+					else
+					{
+						_accounts.ConsumeReward(GetUser(userId));
+					}
 					player.Change(() => coins = game.RewardUserInvitation());
 					reply = GetProfile(player);
 					reply.Coins = coins;

@@ -35,7 +35,6 @@ namespace Tests.CardGame
 		[Fact]
 		public void EveryRaceAndClassHasOneHeroAndEveryBaseCardTwoEvolutions()
 		{
-			Assert.Equal("Mage", CardClasses.Magic.ToString());
 			foreach(Races race in Enum.GetValues(typeof(Races)))
 			{
 				foreach(var cardClass in new[] { CardClasses.Warrior, CardClasses.Mage, CardClasses.Healer })

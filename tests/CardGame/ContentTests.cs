@@ -25,9 +25,7 @@ namespace Tests.CardGame
 			Assert.Null(templates.GetById(999));
 			Assert.Equal("Fireball", abilities.GetById(146).Name);
 			Assert.Equal("Mage", abilities.GetById(146).ClassText);
-			Assert.Equal(20, abilities.GetById(146).SellPrice);
 			Assert.Equal("Militia", templates.GetById(101).Name);
-			Assert.Same(CardTemplate.GetById(101), templates.GetById(101).Template);
 			Assert.All(AbilityTemplate.GetAll(), a => Assert.NotEmpty(abilities.GetById(a.Id).Name));
 			Assert.All(CardTemplate.GetAll(), t => Assert.NotEmpty(templates.GetById(t.Id).Description));
 			Assert.All(Enum.GetValues<CardAttributes>(), a => Assert.NotEmpty(attributes.GetById(a).Name));

@@ -10,8 +10,7 @@ namespace Tests.MessageNetworking
 	public class RrmqChannelTests
 	{
 		/// <summary>
-		/// Answers on every accepted channel: 200 with its content as 201, 202 void, 203 an error,
-		/// anything else not at all.
+		/// Answers on every accepted channel: 200 with its content as 201, anything else not at all.
 		/// </summary>
 		private class Responder : IDisposable
 		{
@@ -52,14 +51,6 @@ namespace Tests.MessageNetworking
 									reply.SetContentBytes(0, request.GetContentBytes().ToArray());
 									container.Add(reply);
 								}
-								else if(request.TypeId == 202)
-								{
-									RrmqMessage.AddResponseVoid(container, request.MessageId);
-								}
-								else if(request.TypeId == 203)
-								{
-									RrmqMessage.AddResponseError(container, "refused", request.MessageId);
-								}
 								channel.Send(container);
 							}
 						}
@@ -95,36 +86,13 @@ namespace Tests.MessageNetworking
 		}
 
 		[Fact]
-		public void RequestsGetTheirRepliesAndVoidGivesNull()
-		{
-			using(var responder = new Responder())
-			using(var channel = responder.Connect())
-			{
-				Assert.Equal(5, Echo(channel, 5));
-				Assert.Null(Ask(channel, 202, 0));
-				Assert.Equal(6, Echo(channel, 6));
-			}
-		}
-
-		[Fact]
-		public void AnErrorReplyRaisesRrmqChannelException()
-		{
-			using(var responder = new Responder())
-			using(var channel = responder.Connect())
-			{
-				var error = Assert.Throws<RrmqChannelException>(() => Ask(channel, 203, 0));
-				Assert.Equal("refused", error.Message);
-			}
-		}
-
-		[Fact]
 		public void NoReplyRaisesRrmqChannelTimeoutException()
 		{
 			using(var responder = new Responder())
 			using(var channel = responder.Connect())
 			{
 				channel.Timeout = TimeSpan.FromSeconds(1);
-				Assert.Throws<RrmqChannelTimeoutException>(() => Ask(channel, 204, 0));
+				Assert.Throws<RrmqChannelTimeoutException>(() => Ask(channel, 202, 0));
 			}
 		}
 

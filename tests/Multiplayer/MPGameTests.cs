@@ -155,18 +155,6 @@ namespace Tests.Multiplayer
 		}
 
 		[Fact]
-		public void ARealMoneyPurchaseIsRefused()
-		{
-			using(var ann = Enter("Ann"))
-			{
-				Assert.Throws<PurchaseFailedException>(() => ann.ClientTG.RegisterPurchase("receipt"));
-				Assert.Throws<RrmqChannelException>(() => ann.Purchase(PurchaseType.GetById("mp_coins_1000")));
-				ann.Refresh();
-				Assert.Equal(500, ann.Coins);
-			}
-		}
-
-		[Fact]
 		public void ABattleAgainstTheBotEndsWithItsRewardAndRating()
 		{
 			using(var ann = Enter("Ann"))

@@ -32,39 +32,87 @@ namespace Tests.Player
 			}
 		}
 
-		private static void LogIn(PlayerProcess player, string email, string password)
+		/// <summary>
+		/// A new account with the password "secret"; returns its e-mail.
+		/// </summary>
+		private string Register()
 		{
-			player.Do("click LoginDisabled", "type InsertEmail/Text " + email, "type InsertPassword/Text " + password, "click OkButton");
+			var email = Guid.NewGuid().ToString("N") + "@mail.example";
+			Post("Users.Register", email, "{\"Email\": \"" + email + "\", \"NickName\": \"Kim\", \"Password\": \"" + PasswordHelper.SaltAndCompute(email, "secret") + "\"}");
+			return email;
 		}
 
 		[Fact]
-		public void AccountPopupRegistersLogsInRemindsAndSignsInWithFacebook()
+		public void TheAccountPopupRegisters()
 		{
-			var email = Guid.NewGuid().ToString("N") + "@mail.example";
 			using(var player = new PlayerProcess(servicesUrl: _server.Url))
 			{
 				player.WaitFor("CloudSavesLabel", "not authorized");
-				player.Do("click CloudSavesLabel", "type InsertName/Text Ann", "type InsertEmail/Text " + email, "type InsertPassword/Text secret", "click OkButton");
+				player.Do("click CloudSavesLabel", "type InsertName/Text Ann", "type InsertEmail/Text " + Guid.NewGuid().ToString("N") + "@mail.example",
+					"type InsertPassword/Text secret", "click OkButton");
 				player.WaitFor("CloudSavesLabel", "synced");
 				Assert.Empty(player.Errors);
 			}
+		}
 
+		[Fact]
+		public void TheTestServerSwitchShowsItsStateAndKeepsTheAccountOfEachServer()
+		{
+			var email = Register();
 			using(var player = new PlayerProcess(servicesUrl: _server.Url))
 			{
 				player.WaitFor("CloudSavesLabel", "not authorized");
 				player.Do("click CloudSavesLabel");
-				LogIn(player, email, "wrong");
+				player.LogIn(email);
+				player.WaitFor("CloudSavesLabel", "synced");
+				player.Do("click btnOk", "click SettingsButton", "click TestServerButton");
+				Assert.Contains("Test server on", player.Dump("TestServerButton"));
+				player.WaitFor("CloudSavesLabel", "not authorized");
+				player.Do("click TestServerButton");
+				Assert.Contains("Test server off", player.Dump("TestServerButton"));
+				player.WaitFor("CloudSavesLabel", "synced");
+				Assert.Empty(player.Errors);
+			}
+		}
+
+		[Fact]
+		public void AWrongPasswordIsRefusedAndTheRightOneLogsIn()
+		{
+			var email = Register();
+			using(var player = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				player.WaitFor("CloudSavesLabel", "not authorized");
+				player.Do("click CloudSavesLabel");
+				player.LogIn(email, "wrong");
 				player.WaitFor("PoupOkCancelCanvas(Clone)", "Wrong email or password");
-				player.Do("click ButtonContainer/Ok", "click ForgetPasswordDisabled", "type InsertEmail/Text " + email, "click OkButton");
+				player.Do("click ButtonContainer/Ok");
+				player.LogIn(email);
+				player.WaitFor("CloudSavesLabel", "synced");
+				Assert.Empty(player.Errors);
+			}
+		}
+
+		[Fact]
+		public void ARemindedPasswordIsMailedAndLogsIn()
+		{
+			var email = Register();
+			using(var player = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				player.WaitFor("CloudSavesLabel", "not authorized");
+				player.Do("click CloudSavesLabel", "click ForgetPasswordDisabled", "type InsertEmail/Text " + email, "click OkButton");
 				player.WaitFor("PoupOkCancelCanvas(Clone)", "New password was sent to your email.");
 				string mail = null;
 				Assert.True(Tests.MessageNetworking.LoopbackFixture.WaitUntil(() => (mail = _server.Output.LastOrDefault(l => l != null && l.StartsWith("Mail to " + email))) != null));
 				player.Do("click ButtonContainer/Ok");
-				LogIn(player, email, mail.Split(' ').Last());
+				player.LogIn(email, mail.Split(' ').Last());
 				player.WaitFor("CloudSavesLabel", "synced");
 				Assert.Empty(player.Errors);
 			}
+		}
 
+		[Fact]
+		public void AFacebookSignInAsksForANameOnlyTheFirstTime()
+		{
 			for(int run = 0; run < 2; run++)
 			{
 				using(var player = new PlayerProcess(servicesUrl: _server.Url))
@@ -100,7 +148,7 @@ namespace Tests.Player
 			{
 				player.WaitFor("CloudSavesLabel", "not authorized");
 				player.Do("click btnOk", "click NewGameButton", "click LoadFromCloud");
-				LogIn(player, email, "secret");
+				player.LogIn(email);
 				player.WaitFor("PoupOkCancelCanvas(Clone)", "Yes");
 				player.Do("click ButtonContainer/Ok");
 				player.WaitFor("LoadElfGame", "Lira");
@@ -111,15 +159,14 @@ namespace Tests.Player
 		[Fact]
 		public void RestoringFromTheCloudAfterALogInSkipsThisDevicesOwnSaves()
 		{
-			var email = Guid.NewGuid().ToString("N") + "@mail.example";
-			Post("Users.Register", email, "{\"Email\": \"" + email + "\", \"NickName\": \"Kim\", \"Password\": \"" + PasswordHelper.SaltAndCompute(email, "secret") + "\"}");
+			var email = Register();
 			string dataPath;
 			using(var player = new PlayerProcess(servicesUrl: _server.Url))
 			{
 				dataPath = player.DataPath;
 				player.WaitFor("CloudSavesLabel", "not authorized");
 				player.Do("click CloudSavesLabel");
-				LogIn(player, email, "secret");
+				player.LogIn(email);
 				player.WaitFor("CloudSavesLabel", "synced");
 				player.NewGame("Elf", "Healer", "Lira");
 				Assert.True(Tests.MessageNetworking.LoopbackFixture.WaitUntil(() => Post("SinglePlayerSaves.GetSaves", email).Contains("\"Id\""), 30));

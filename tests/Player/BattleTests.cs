@@ -11,13 +11,13 @@ namespace Tests.Player
 			using(var player = new PlayerProcess())
 			{
 				player.NewGame();
-				player.Do("click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker");
+				player.PassTutorial();
 				Assert.Contains("Easy", player.Dump("GlobalMap.MainQuest1"));
 				Assert.DoesNotContain("MainQuest2", player.Dump("Canvas/Map"));
 
 				player.Do("click GlobalMap.MainQuest1/Easy");
 				player.WaitFor("World/CardAbilities", "Ability_1");
-				player.Do("click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker");
+				player.PassTutorial();
 				player.Do("longpress Ability_1");
 				Assert.Contains("EnabledContainer", player.Dump("Canvas/AbilityTooltip"));
 				player.Do("click World/BackGround");
@@ -37,15 +37,34 @@ namespace Tests.Player
 		}
 
 		[Fact]
+		public void SharingAWinPrintsItsPostAndTweet()
+		{
+			using(var player = new PlayerProcess())
+			{
+				player.NewGame();
+				player.PassTutorial();
+				player.Do("click GlobalMap.MainQuest1/Easy");
+				player.WaitFor("World/CardAbilities", "Ability_1");
+				player.PassTutorial();
+				Assert.Contains("Victory", player.PlayBattle());
+				Assert.Contains("FeedShare https://play.google.com/store/apps/details?id=com.example.app Just beat level in \"Azedeem: End of Era!\" and received",
+					string.Join("\n", player.Do("click WinLose/EnabledContainer/Panel/FBShare")));
+				Assert.Contains("OpenURL http://twitter.com/intent/tweet?text=Just+beat+level+in",
+					string.Join("\n", player.Do("click WinLose/EnabledContainer/Panel/TwitterShare")));
+				Assert.Empty(player.Errors);
+			}
+		}
+
+		[Fact]
 		public void LeavingABattleEarlyAsksFirst()
 		{
 			using(var player = new PlayerProcess())
 			{
 				player.NewGame();
-				player.Do("click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker");
+				player.PassTutorial();
 				player.Do("click GlobalMap.SideQuest1");
 				player.WaitFor("World/CardAbilities", "Ability_1");
-				player.Do("click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker");
+				player.PassTutorial();
 
 				player.Do("click SliderBookmark", "click VerticalSwipePanel/SwipePanel/GlobalMap");
 				player.WaitFor("PoupOkCancelCanvas(Clone)", "Yes");

@@ -6,16 +6,26 @@ namespace Tests.Player
 	public class GameTests
 	{
 		[Fact]
-		public void NewGameTutorialOverwriteAndContinue()
+		public void ANewGameNeedsANameAndStartsOnTheMap()
 		{
-			string dataPath;
 			using(var player = new PlayerProcess())
 			{
-				dataPath = player.DataPath;
+				player.WaitFor("Canvas/Version", "1.0.0");
 				player.Do("click btnOk", "click NewGameButton", "click OrcRaceButton", "click MageClassButton");
 				Assert.Contains("[disabled]", player.Dump("StartGameButton"));
-				player.NewGame("Orc", "Mage", "Grom");
+				player.Do("type HeroNameInputField Grom", "click StartGameButton");
+				Assert.Contains("MoneyText \"500\"", player.WaitFor("Canvas/Hud", "MoneyText"));
+				Assert.Contains("GlobalMap.MainQuest1", player.Dump("Canvas/Map"));
+				Assert.Empty(player.Errors);
+			}
+		}
 
+		[Fact]
+		public void TheTutorialShowsItsStepsOnce()
+		{
+			using(var player = new PlayerProcess())
+			{
+				player.NewGame("Orc", "Mage", "Grom");
 				Assert.Contains("Welcome", player.Dump("TutorialCanvas(Clone)"));
 				player.Do("click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker");
 				Assert.Contains("TextContainer", player.Dump("TutorialCanvas(Clone)"));
@@ -23,22 +33,47 @@ namespace Tests.Player
 				Assert.DoesNotContain("TextContainer", player.Dump("TutorialCanvas(Clone)"));
 
 				player.Do("key escape");
-				Assert.Contains("\"Grom\"", player.WaitFor("LoadOrcGame", "Grom"));
-				Assert.DoesNotContain("[disabled]", player.Dump("ContinueButton"));
-				player.Do("click NewGameButton", "click OrcRaceButton", "click ButtonContainer/Cancel");
-				Assert.DoesNotContain("ClassWindowOpen", player.Dump("Canvas/Panel").Split('\n')[0]);
-				player.Do("click OrcRaceButton", "click ButtonContainer/Ok");
-				Assert.Contains("ClassWindowOpen", player.Dump("Canvas/Panel").Split('\n')[0]);
-				Assert.True(player.Ends());
-				Assert.Empty(player.Errors);
-			}
-
-			using(var player = new PlayerProcess(dataPath))
-			{
 				player.WaitFor("LoadOrcGame", "Grom");
 				player.Do("click ContinueButton", "click LoadOrcGame");
 				player.WaitFor("Canvas/Hud", "MoneyText");
 				Assert.DoesNotContain("TextContainer", player.Dump("TutorialCanvas(Clone)"));
+				Assert.Empty(player.Errors);
+			}
+		}
+
+		[Fact]
+		public void ANewGameOverASavedOneAsksFirst()
+		{
+			using(var player = new PlayerProcess())
+			{
+				player.NewGame("Orc", "Mage", "Grom");
+				player.Do("key escape");
+				player.WaitFor("LoadOrcGame", "Grom");
+				player.Do("click NewGameButton", "click OrcRaceButton", "click ButtonContainer/Cancel");
+				Assert.DoesNotContain("ClassWindowOpen", player.Dump("Canvas/Panel").Split('\n')[0]);
+				player.Do("click OrcRaceButton", "click ButtonContainer/Ok");
+				Assert.Contains("ClassWindowOpen", player.Dump("Canvas/Panel").Split('\n')[0]);
+				Assert.Empty(player.Errors);
+			}
+		}
+
+		[Fact]
+		public void ContinueLoadsTheSavedGameAndEscapeGoesBackUntilTheGameEnds()
+		{
+			string dataPath;
+			using(var player = new PlayerProcess())
+			{
+				dataPath = player.DataPath;
+				player.NewGame("Orc", "Mage", "Grom");
+				Assert.True(player.Ends());
+			}
+
+			using(var player = new PlayerProcess(dataPath))
+			{
+				Assert.Contains("\"Grom\"", player.WaitFor("LoadOrcGame", "Grom"));
+				Assert.DoesNotContain("[disabled]", player.Dump("ContinueButton"));
+				player.Do("click ContinueButton", "click LoadOrcGame");
+				player.WaitFor("Canvas/Hud", "MoneyText");
 				player.Do("key escape");
 				player.WaitFor("LoadOrcGame", "Grom");
 				Assert.True(player.Ends("key escape"));
@@ -52,7 +87,7 @@ namespace Tests.Player
 			using(var player = new PlayerProcess())
 			{
 				player.NewGame();
-				player.Do("click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker");
+				player.PassTutorial();
 				player.Do("click SliderBookmark", "click VerticalSwipePanel/SwipePanel/Menu", "click PopUpMenu/Menu/Help", "click HelpButton");
 				var help = player.Dump("SwipePanel/PopupHelp");
 				Assert.Contains("Global Map", help);

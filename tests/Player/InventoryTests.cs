@@ -11,10 +11,7 @@ namespace Tests.Player
 		internal static PlayerProcess StartIn(string scene, string path, string text)
 		{
 			var player = new PlayerProcess();
-			player.WaitFor("Canvas/Version", "1.0.0");
-			player.Do("click btnOk", "click NewGameButton", "click HumanRaceButton", "click WarriorClassButton",
-				"type HeroNameInputField Arthur", "click StartGameButton");
-			player.WaitFor("SliderBookmark", "SliderBookmark");
+			player.NewGame();
 			player.Do("click SliderBookmark", "wait 0.5", "click " + scene);
 			player.WaitFor(path, text);
 			return player;

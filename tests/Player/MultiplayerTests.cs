@@ -15,43 +15,12 @@ namespace Tests.Player
 			_server = server;
 		}
 
-		/// <summary>
-		/// From the start to the login popup of multiplayer.
-		/// </summary>
-		private static void OpenLogin(PlayerProcess player)
-		{
-			player.WaitFor("Canvas/Version", "1.0.0");
-			player.Do("click btnOk", "click MultiplayerButton");
-			player.WaitFor("ClientTGLoginCanvas(Clone)", "OkButton");
-		}
-
-		/// <summary>
-		/// Registers a new account and enters multiplayer with its hero; returns the account's e-mail.
-		/// </summary>
-		private static string Register(PlayerProcess player, string name, string race, string heroClass)
-		{
-			var email = name + Guid.NewGuid().ToString("N") + "@mail.example";
-			OpenLogin(player);
-			player.Do("type InsertName/Text " + name, "type InsertEmail/Text " + email, "type InsertPassword/Text secret", "click OkButton");
-			player.WaitFor("RegisterCanvas", "NewGameRaceContainer");
-			player.Do("click " + race, "click " + heroClass);
-			player.WaitFor("HeroNameContainer", name);
-			return email;
-		}
-
-		private static void LogIn(PlayerProcess player, string email, string name)
-		{
-			player.Do("click LoginDisabled", "type InsertEmail/Text " + email, "type InsertPassword/Text secret", "click OkButton");
-			player.WaitFor("HeroNameContainer", name);
-		}
-
 		[Fact]
-		public void TwoPlayersEnterTheLobbyChatAndInvite()
+		public void RegisteringChoosesAHeroAndEntersTheLobby()
 		{
 			using(var alice = new PlayerProcess(servicesUrl: _server.Url))
-			using(var bob = new PlayerProcess(servicesUrl: _server.Url))
 			{
-				OpenLogin(alice);
+				alice.OpenMultiplayerLogin();
 				alice.Do("type InsertName/Text Alice", "type InsertEmail/Text alice" + Guid.NewGuid().ToString("N") + "@mail.example",
 					"type InsertPassword/Text secret", "click OkButton");
 				alice.WaitFor("RegisterCanvas", "HumanRaceContainer");
@@ -65,17 +34,37 @@ namespace Tests.Player
 				Assert.Matches("TimerTextContainer\\s+Text \"\\d+h \\d+m \\d+s\"", lobby);
 				Assert.Contains("Text \"Find a battle\"", lobby);
 				Assert.Contains("Fight other players here.", alice.Dump("TutorialCanvas(Clone)"));
-				Register(bob, "Bob", "ElfRaceContainer/3", "MageClassButton");
+				Assert.Contains("<color=#9ACD32>Alice</color> 1000", alice.WaitFor("LeaderBoardScrollView", ">Alice<", 30));
+				Assert.Matches("RatingStatsTextContainer\\s+Text \"1000/\\d+\"", alice.Dump("PersonalStatistics"));
+				Assert.Empty(alice.Errors);
+			}
+		}
 
+		[Fact]
+		public void TwoPlayersChat()
+		{
+			using(var alice = new PlayerProcess(servicesUrl: _server.Url))
+			using(var bob = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				alice.Register("Alice");
+				bob.Register("Bob", "ElfRaceContainer/3", "MageClassButton");
 				alice.Do("type ChatContainer/InputContainer/Text Hello Bob", "click SendButton");
 				Assert.Contains("Alice</color></b>\\nHello Bob", bob.WaitFor("ChatCanvas", "Hello Bob"));
 				bob.Do("type ChatContainer/InputContainer/Text Hi Alice", "click SendButton");
 				Assert.Contains("<color=#FFA500>Bob</color></b>\\nHi Alice", alice.WaitFor("ChatCanvas", "Hi Alice"));
+				Assert.Empty(alice.Errors);
+				Assert.Empty(bob.Errors);
+			}
+		}
 
-				var board = alice.WaitFor("LeaderBoardScrollView", ">Bob<", 30);
-				Assert.Contains("<color=#9ACD32>Alice</color> 1000", board);
-				Assert.Matches("RatingStatsTextContainer\\s+Text \"1000/\\d+\"", alice.Dump("PersonalStatistics"));
-
+		[Fact]
+		public void AFriendsInvitationCodeGivesCoins()
+		{
+			using(var alice = new PlayerProcess(servicesUrl: _server.Url))
+			using(var bob = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				alice.Register("Alice");
+				bob.Register("Bob");
 				alice.Do("click PersonalStatistics/Invite");
 				var code = Regex.Match(alice.WaitFor("InviteCanvas", "InvitationCode \""), "INV\\d+").Value;
 				bob.Do("click PersonalStatistics/Invite", "wait 1", "type FriendInvitationCode " + code, "click RedeemCodeButton");
@@ -88,14 +77,31 @@ namespace Tests.Player
 		}
 
 		[Fact]
-		public void ShopOperationsLogBattleSearchAndSignOut()
+		public void SharingTheInvitationCodePrintsItsPostAndTweet()
+		{
+			using(var player = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				player.Register("Ivy");
+				player.Do("click PersonalStatistics/Invite");
+				var code = Regex.Match(player.WaitFor("InviteCanvas", "InvitationCode \""), "INV\\d+").Value;
+				Assert.Contains("FeedShare https://play.google.com/store/apps/details?id=ru.DalsaNia.Azedeem Join \"Azedeem: End of Era!\", enter invitation code " + code,
+					string.Join("\n", player.Do("click InviteCanvas/EnabledContainer/Panel/FBShare")));
+				Assert.Contains("OpenURL http://twitter.com/intent/tweet?text=Join+%22Azedeem%3A+End+of+Era!%22%2C+enter+invitation+code+" + code,
+					string.Join("\n", player.Do("click InviteCanvas/EnabledContainer/Panel/TwitterShare")));
+				Assert.Empty(player.Errors);
+			}
+		}
+
+		[Fact]
+		public void TheShopSellsForTheServersCoins()
 		{
 			using(var carol = new PlayerProcess(servicesUrl: _server.Url))
 			using(var other = new PlayerProcess(servicesUrl: _server.Url))
 			{
-				var email = Register(carol, "Carol", "HumanRaceContainer/1Image", "HealerClassButton");
-				OpenLogin(other);
-				LogIn(other, email, "Carol");
+				var email = carol.Register("Carol", "HumanRaceContainer/1Image", "HealerClassButton");
+				other.OpenMultiplayerLogin();
+				other.LogIn(email);
+				other.WaitFor("HeroNameContainer", "Carol");
 
 				carol.Do("click SliderBookmark", "wait 0.5", "click Shop");
 				carol.WaitFor("MPProducts", "mp_card_human");
@@ -104,8 +110,6 @@ namespace Tests.Player
 				carol.Do("click mp_reset_hero", "click Ok");
 				Assert.Contains("Purchase succeeded!", carol.WaitFor("PopupOkCancel", "Purchase"));
 				Assert.Contains("MoneyText \"200\"", carol.Dump("UI_Hud"));
-				carol.Do("click Ok", "click NonSelected/Real", "click mp_coins_1000");
-				Assert.Contains("Purchase mp_coins_1000 failed. PaymentDeclined", carol.WaitFor("PopupOkCancel", "failed"));
 
 				other.Do("click SliderBookmark", "wait 0.5", "click Shop");
 				other.WaitFor("MPProducts", "mp_reset_hero");
@@ -114,50 +118,63 @@ namespace Tests.Player
 				Assert.Contains("Operation failed with message: Not enough coins.", other.WaitFor("PopupOkCancel", "Operation failed"));
 				other.Do("click Ok", "wait 0.5");
 				Assert.DoesNotContain("EnabledContainer", other.Dump("PopupOkCancel"));
-
-				carol.Do("click Ok", "key escape");
-				carol.WaitFor("PersonalStatistics", "Carol");
-				carol.Do("click GoldTransactionInfo");
-				Assert.Contains("Spent 300 coins.", carol.WaitFor("PopupInfoCanvas", "coins"));
-				carol.Do("click EnabledController/Blocker", "click NextBattleButton");
-				Assert.Contains("Searching for an opponent", carol.Dump("NextBattleButton"));
-				carol.Do("click NextBattleButton");
-				Assert.Contains("Find a battle", carol.Dump("NextBattleButton"));
-
-				carol.Do("click SliderBookmark", "wait 0.5", "click SwipePanel/Menu", "click ToMainMenu");
-				Assert.Contains("Sign out of your account?", carol.Dump("PopupOkCancel"));
-				carol.Do("click Ok", "wait 2");
-				Assert.Contains("MainMenu", carol.Do("scene"));
-				carol.Do("click MultiplayerButton");
-				Assert.Contains("RegisterEnabled", carol.WaitFor("ClientTGLoginCanvas(Clone)", "OkButton"));
-				carol.Do("click CancelButton", "wait 2");
-				Assert.Contains("MainMenu", carol.Do("scene"));
-
-				carol.Do("click MultiplayerButton");
-				carol.WaitFor("ClientTGLoginCanvas(Clone)", "OkButton");
-				LogIn(carol, email, "Carol");
-				carol.Do("click NextBattleButton");
-				for(int i = 0; i < 60 && !carol.Do("scene").Contains("Battle"); i++)
-				{
-					carol.Do("wait 0.5");
-				}
-				Assert.Contains("Battle", carol.Do("scene"));
 				Assert.Empty(carol.Errors);
 				Assert.Empty(other.Errors);
 			}
 		}
 
 		[Fact]
-		public void TheLobbysAdCreditsTheMultiplayerCoins()
+		public void TheLobbysAdCreditsTheCoinsWithTheirLogEntry()
 		{
 			using(var player = new PlayerProcess(servicesUrl: _server.Url))
 			{
-				Register(player, "Gus", "HumanRaceContainer/1", "WarriorClassButton");
+				player.Register("Gus");
 				player.Do("click AdReward/Button");
 				Assert.Contains("Watch a short video to get 60 coins?", player.Dump("PopupOkCancel"));
 				player.Do("click Ok");
 				player.WaitFor("CurrencyTextContainer", "560");
 				Assert.DoesNotContain("Button", player.Dump("AdReward"));
+				player.Do("click GoldTransactionInfo");
+				Assert.Contains("Got 60 coins.", player.WaitFor("PopupInfoCanvas", "coins"));
+				Assert.Empty(player.Errors);
+			}
+		}
+
+		[Fact]
+		public void ABattleSearchCanBeCancelled()
+		{
+			using(var player = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				player.Register("Kit");
+				player.Do("click NextBattleButton");
+				Assert.Contains("Searching for an opponent", player.Dump("NextBattleButton"));
+				player.Do("click NextBattleButton");
+				Assert.Contains("Find a battle", player.Dump("NextBattleButton"));
+				player.Do("wait 4");
+				Assert.Contains("Multiplayer", player.Do("scene"));
+				Assert.Empty(player.Errors);
+			}
+		}
+
+		[Fact]
+		public void SigningOutAsksFirstAndTheNextVisitAsksForALogIn()
+		{
+			using(var player = new PlayerProcess(servicesUrl: _server.Url))
+			{
+				var email = player.Register("Lou");
+				player.Do("click SliderBookmark", "wait 0.5", "click SwipePanel/Menu", "click ToMainMenu");
+				Assert.Contains("Sign out of your account?", player.Dump("PopupOkCancel"));
+				player.Do("click Ok", "wait 2");
+				Assert.Contains("MainMenu", player.Do("scene"));
+				player.Do("click MultiplayerButton");
+				Assert.Contains("RegisterEnabled", player.WaitFor("ClientTGLoginCanvas(Clone)", "OkButton"));
+				player.Do("click CancelButton", "wait 2");
+				Assert.Contains("MainMenu", player.Do("scene"));
+
+				player.Do("click MultiplayerButton");
+				player.WaitFor("ClientTGLoginCanvas(Clone)", "OkButton");
+				player.LogIn(email);
+				player.WaitFor("HeroNameContainer", "Lou");
 				Assert.Empty(player.Errors);
 			}
 		}
@@ -167,10 +184,10 @@ namespace Tests.Player
 		{
 			using(var player = new PlayerProcess(servicesUrl: _server.Url))
 			{
-				Register(player, "Hal", "HumanRaceContainer/1", "WarriorClassButton");
+				player.Register("Hal");
 				player.Do("click NextBattleButton");
 				player.WaitFor("World/CardAbilities", "Ability_1", 30);
-				player.Do("click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker");
+				player.PassTutorial();
 				player.Do("click Ability_1", "click Card_1", "click SliderBookmark", "click VerticalSwipePanel/SwipePanel/Multiplayer", "click ButtonContainer/Ok");
 				player.WaitFor("BattleStatsTextContainer", "0/0/1", 30);
 				Assert.Contains("505", player.Dump("CurrencyTextContainer"));
@@ -185,14 +202,14 @@ namespace Tests.Player
 			using(var dave = new PlayerProcess(servicesUrl: _server.Url))
 			using(var erin = new PlayerProcess(servicesUrl: _server.Url))
 			{
-				Register(dave, "Dave", "HumanRaceContainer/1", "WarriorClassButton");
+				dave.Register("Dave");
 				dave.Do("click NextBattleButton");
 				// A rested battle: the bonus shows the rested experience (a loss 6 and 6, a win 25 and 12 + 25).
 				Assert.Matches("ExpText \"(6|25)\"\\n.*\\n\\s+Bonus\\n\\s+ExperienceOrGold\\n\\s+ExpText \"(6|37)\"", dave.PlayBattle());
 				dave.Do("click btnContinue");
 				Assert.Matches("BattleStatsTextContainer\\s+Text \"(1/0/0|0/0/1|0/1/0)\"", dave.WaitFor("PersonalStatistics", "Dave"));
 
-				Register(erin, "Erin", "ElfRaceContainer/3", "MageClassButton");
+				erin.Register("Erin", "ElfRaceContainer/3", "MageClassButton");
 				dave.Do("click NextBattleButton");
 				erin.Do("click NextBattleButton");
 				Assert.Contains("Erin", dave.WaitFor("BattleName", "Erin"));

@@ -109,6 +109,47 @@ namespace Tests.Player
 		}
 
 		/// <summary>
+		/// Clicks through the four steps of the tutorial on the screen.
+		/// </summary>
+		public void PassTutorial()
+		{
+			Do("click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker", "click TutorialBlocker");
+		}
+
+		/// <summary>
+		/// From the start to the login popup of multiplayer.
+		/// </summary>
+		public void OpenMultiplayerLogin()
+		{
+			WaitFor("Canvas/Version", "1.0.0");
+			Do("click btnOk", "click MultiplayerButton");
+			WaitFor("ClientTGLoginCanvas(Clone)", "OkButton");
+		}
+
+		/// <summary>
+		/// Registers a new account in multiplayer and enters its lobby with the hero of the race and class buttons;
+		/// returns the account's e-mail. The password is "secret".
+		/// </summary>
+		public string Register(string name, string race = "HumanRaceContainer/1", string heroClass = "WarriorClassButton")
+		{
+			var email = name + Guid.NewGuid().ToString("N") + "@mail.example";
+			OpenMultiplayerLogin();
+			Do("type InsertName/Text " + name, "type InsertEmail/Text " + email, "type InsertPassword/Text secret", "click OkButton");
+			WaitFor("RegisterCanvas", "NewGameRaceContainer");
+			Do("click " + race, "click " + heroClass);
+			WaitFor("HeroNameContainer", name);
+			return email;
+		}
+
+		/// <summary>
+		/// Logs in on the login popup that is open.
+		/// </summary>
+		public void LogIn(string email, string password = "secret")
+		{
+			Do("click LoginDisabled", "type InsertEmail/Text " + email, "type InsertPassword/Text " + password, "click OkButton");
+		}
+
+		/// <summary>
 		/// One step of a battle: acts with the acting unit's first ability on the first card it may
 		/// target (or ends the turn), and returns the reward popup once it shows, else null.
 		/// </summary>

@@ -14,20 +14,12 @@ namespace Tests.Player
 			_server = server;
 		}
 
-		private static void NewGame(PlayerProcess player)
-		{
-			player.WaitFor("Canvas/Version", "1.0.0");
-			player.Do("click btnOk", "click NewGameButton", "click HumanRaceButton", "click WarriorClassButton",
-				"type HeroNameInputField Arthur", "click StartGameButton");
-			player.WaitFor("Canvas/Hud", "MoneyText \"500\"");
-		}
-
 		[Fact]
 		public void ShopSellsForCoinsAndChestsAndTheStoreRefusesRealMoney()
 		{
 			using(var player = new PlayerProcess())
 			{
-				NewGame(player);
+				player.NewGame();
 				player.Do("click SliderBookmark", "wait 0.5", "click Shop");
 				Assert.Contains("Disabled \"Hero level 2\"", player.WaitFor("sp_card_orc", "Hero level"));
 				player.Do("click sp_card_ogre", "click Ok");
@@ -65,7 +57,7 @@ namespace Tests.Player
 		{
 			using(var player = new PlayerProcess(servicesUrl: _server.Url))
 			{
-				NewGame(player);
+				player.NewGame();
 				player.WaitFor("AdReward", "Button");
 				player.Do("click AdReward/Button");
 				Assert.Contains("Watch a short video to get 60 coins?", player.Dump("PopupOkCancel"));

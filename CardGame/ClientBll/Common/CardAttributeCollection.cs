@@ -1,22 +1,12 @@
-using System.Collections.Concurrent;
 using CardGame.BattleEngine;
 using DalsaNia.CommonTypes.DB;
 
 namespace CardGame.ClientBll.Common
 {
-	public class CardAttributeCollection
+	public class CardAttributeCollection : LangTextsCollection<CardAttributes, CardAttribute>
 	{
-		private readonly ISqlDB _contentDB;
-		private readonly ConcurrentDictionary<CardAttributes, CardAttribute> _attributes = new ConcurrentDictionary<CardAttributes, CardAttribute>();
-
-		public CardAttributeCollection(ISqlDB contentDB)
+		public CardAttributeCollection(ISqlDB contentDB) : base(id => new CardAttribute(id, contentDB))
 		{
-			_contentDB = contentDB;
-		}
-
-		public CardAttribute GetById(CardAttributes id)
-		{
-			return _attributes.GetOrAdd(id, i => new CardAttribute(i, _contentDB));
 		}
 	}
 }

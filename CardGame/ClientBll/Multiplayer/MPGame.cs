@@ -19,7 +19,7 @@ namespace CardGame.ClientBll.Multiplayer
 	/// that may throw (RrmqChannelException with the server's reason); its reply, the new profile, is applied in place,
 	/// so cards keep their identity. The search state is polled while searching. The same object is the battle user.
 	/// </summary>
-	public class MPGame : IClientGame, IUserCards, IDisposable
+	public class MPGame : ClientGameBase, IClientGame, IUserCards, IDisposable
 	{
 		public const string ServiceName = "Game";
 
@@ -33,13 +33,10 @@ namespace CardGame.ClientBll.Multiplayer
 		private MPBattle _battle;
 		private volatile bool _disposed;
 
-		private MPGame(ClientTG clientTG, RrmqChannel channel, ISqlDB contentDB)
+		private MPGame(ClientTG clientTG, RrmqChannel channel, ISqlDB contentDB) : base(contentDB)
 		{
 			ClientTG = clientTG;
 			_channel = channel;
-			Abilities = new AbilityCollection(contentDB);
-			CardTemplates = new CardTemplateClientCollection(contentDB);
-			CardAttributes = new CardAttributeCollection(contentDB);
 			Operations = new UserOperationTexts(contentDB);
 		}
 
@@ -55,22 +52,16 @@ namespace CardGame.ClientBll.Multiplayer
 		public DateTime NextRewardAt { get; private set; }
 		public BattleSearchState SearchState { get { lock(_lock) { return _searchState; } } }
 		public IUserCards UserCards { get { return this; } }
-		public AbilityCollection Abilities { get; private set; }
-		public CardTemplateClientCollection CardTemplates { get; private set; }
-		public CardAttributeCollection CardAttributes { get; private set; }
 		public UserOperationTexts Operations { get; private set; }
 		public IEnumerable<int> ConsumableAbilityIds { get { lock(_lock) { return _spells.Keys.ToArray(); } } }
 		public bool HasCardsToLevelUp { get { return GetAll().Any(c => c.PointsToSpend > 0 || c.EvolutionPending); } }
 		public IUserCard Hero { get { return GetAll().First(c => c.Template.IsHero); } }
 
-		/// <summary>
-		/// isTest (the test server's account) is not sent: the stand-in server has only test accounts.
-		/// </summary>
 		public static void Register(ClientTG clientTG, CardTemplate hero, bool isTest)
 		{
 			using(var channel = clientTG.OpenRrmqChannel(ServiceName))
 			{
-				Request(channel, GameRequests.Register, new GameRequest { TemplateId = hero.Id });
+				Request(channel, GameRequests.Register, new GameRequest { TemplateId = hero.Id, IsTest = isTest });
 			}
 		}
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CardGame.BattleEngine;
 using CardGame.ClientBll.Common;
-using CardGame.ClientBll.SinglePlayer;
 using CardGame.SharedClientServer;
 using CardGame.SharedClientServer.ServerOperations;
 
@@ -12,11 +11,11 @@ namespace CardGame.ClientBll.Multiplayer
 	/// A card of the multiplayer profile: its values come from the server, and each change is a request that the server
 	/// applies by the card rules.
 	/// </summary>
-	internal class MPUserCard : IUserCard
+	internal class MPUserCard : UserCardBase, IUserCard
 	{
 		private readonly MPGame _game;
 
-		internal MPUserCard(MPGame game, UserCardDto dto)
+		internal MPUserCard(MPGame game, UserCardDto dto) : base(game)
 		{
 			_game = game;
 			Dto = dto;
@@ -27,7 +26,6 @@ namespace CardGame.ClientBll.Multiplayer
 		public long Id { get { return Dto.Id; } }
 		public CardTemplate Template { get { return CardTemplate.GetById(Dto.TemplateId); } }
 		public int TemplateId { get { return Dto.TemplateId; } }
-		public string Name { get { return Template.IsHero ? _game.Name : _game.CardTemplates.GetById(TemplateId).Name; } }
 		public Rarities Rarity { get { return Dto.Rarity; } }
 		public int LocalLevel { get { return Dto.LocalLevel; } }
 		public int Experience { get { return Dto.Experience; } }
@@ -35,15 +33,6 @@ namespace CardGame.ClientBll.Multiplayer
 		public int PerkAbilityId { get { return Dto.PerkAbilityId; } }
 		public int PointsToSpend { get { return Dto.PointsToSpend; } }
 		public bool IsDeleted { get; internal set; }
-		public bool EvolutionPending { get { return UserCard.IsEvolutionPending(Template, LocalLevel); } }
-		public int SellPrice { get { return Template.GetSellPrice(LocalLevel, MergeLevel, Rarity); } }
-		public int UpgradePrice { get { return Template.GetUpgradePrice(LocalLevel, Rarity); } }
-		public IEnumerable<int> AbilityIds { get { return Template.AbilityIds; } }
-
-		public float GetAttributeValue(CardAttributes attribute)
-		{
-			return AttributeValueCalculator.GetAttributeValue(attribute, Template.CardClass, this);
-		}
 
 		public int GetSpentPoints(CardAttributes attribute)
 		{
@@ -69,11 +58,6 @@ namespace CardGame.ClientBll.Multiplayer
 		public void SpendPoints(IEnumerable<KeyValuePair<CardAttributes, int>> points)
 		{
 			_game.Change(GameRequests.SpendPoints, new GameRequest { CardId = Id, Points = points.ToDictionary(p => p.Key, p => p.Value) });
-		}
-
-		public bool CanMerge(IUserCard other)
-		{
-			return UserCard.CanMerge(this, other);
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace CardGame.ClientBll.SinglePlayer
 	/// (the stand-in server's multiplayer profiles). A new game has the hero and two base cards of its race in the hand,
 	/// StartCoins coins and two spells of the hero's class.
 	/// </summary>
-	public class SPGame : IClientGame
+	public class SPGame : ClientGameBase, IClientGame
 	{
 		public const int StartCoins = 500;
 		public const int InvitationReward = 100;
@@ -38,16 +38,13 @@ namespace CardGame.ClientBll.SinglePlayer
 		private IBattle _rewardedBattle;
 		private BattleReward _reward;
 
-		private SPGame(Races race, string name, int coins, ISqlDB changeableDB, ISqlDB contentDB)
+		private SPGame(Races race, string name, int coins, ISqlDB changeableDB, ISqlDB contentDB) : base(contentDB)
 		{
 			Race = race;
 			Name = name;
 			Coins = coins;
 			_changeableDB = changeableDB;
 			UserCards = new UserCardCollection(this);
-			Abilities = new AbilityCollection(contentDB);
-			CardTemplates = new CardTemplateClientCollection(contentDB);
-			CardAttributes = new CardAttributeCollection(contentDB);
 		}
 
 		/// <summary>
@@ -58,9 +55,6 @@ namespace CardGame.ClientBll.SinglePlayer
 		public string Name { get; private set; }
 		public int Coins { get; private set; }
 		public IUserCards UserCards { get; private set; }
-		public AbilityCollection Abilities { get; private set; }
-		public CardTemplateClientCollection CardTemplates { get; private set; }
-		public CardAttributeCollection CardAttributes { get; private set; }
 		public IEnumerable<int> ConsumableAbilityIds { get { return _spells.Keys.ToArray(); } }
 		public bool HasCardsToLevelUp { get { return Cards.Any(c => c.PointsToSpend > 0 || c.EvolutionPending); } }
 

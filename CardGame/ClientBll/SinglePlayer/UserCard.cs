@@ -12,16 +12,15 @@ namespace CardGame.ClientBll.SinglePlayer
 	/// its template's MaxLocalLevel, then may evolve, keeping its level and experience. A hero levels up from experience
 	/// only and gets PointsPerLevel points for each level.
 	/// </summary>
-	public class UserCard : IUserCard
+	public class UserCard : UserCardBase, IUserCard
 	{
 		internal const int PointsPerLevel = 3;
-		internal const int MaxMergeLevel = 4;
 		internal static readonly CardAttributes[] HeroAttributes = { CardAttributes.Strength, CardAttributes.Intellect, CardAttributes.Agility, CardAttributes.Stamina, CardAttributes.Luck };
 
 		private readonly SPGame _game;
 		private readonly Dictionary<CardAttributes, int> _spentPoints = new Dictionary<CardAttributes, int>();
 
-		internal UserCard(SPGame game, long id, CardTemplate template, Rarities rarity)
+		internal UserCard(SPGame game, long id, CardTemplate template, Rarities rarity) : base(game)
 		{
 			_game = game;
 			Id = id;
@@ -34,7 +33,6 @@ namespace CardGame.ClientBll.SinglePlayer
 		public long Id { get; private set; }
 		public CardTemplate Template { get; private set; }
 		public int TemplateId { get { return Template.Id; } }
-		public string Name { get { return Template.IsHero ? _game.Name : _game.CardTemplates.GetById(TemplateId).Name; } }
 		public Rarities Rarity { get; private set; }
 		public int LocalLevel { get; internal set; }
 		public int Experience { get; internal set; }
@@ -43,15 +41,6 @@ namespace CardGame.ClientBll.SinglePlayer
 		public int PointsToSpend { get; internal set; }
 		public bool IsDeleted { get; internal set; }
 		internal int? HandPosition { get; set; }
-		public bool EvolutionPending { get { return IsEvolutionPending(Template, LocalLevel); } }
-		public int SellPrice { get { return Template.GetSellPrice(LocalLevel, MergeLevel, Rarity); } }
-		public int UpgradePrice { get { return Template.GetUpgradePrice(LocalLevel, Rarity); } }
-		public IEnumerable<int> AbilityIds { get { return Template.AbilityIds; } }
-
-		public float GetAttributeValue(CardAttributes attribute)
-		{
-			return AttributeValueCalculator.GetAttributeValue(attribute, Template.CardClass, this);
-		}
 
 		public int GetSpentPoints(CardAttributes attribute)
 		{
@@ -112,25 +101,6 @@ namespace CardGame.ClientBll.SinglePlayer
 				PointsToSpend -= pair.Value;
 			}
 			_game.Save();
-		}
-
-		public bool CanMerge(IUserCard other)
-		{
-			return CanMerge(this, other);
-		}
-
-		/// <summary>
-		/// Two different cards of one template that is not a hero's, both below MaxMergeLevel (the rule of both games).
-		/// </summary>
-		internal static bool CanMerge(IUserCard card, IUserCard other)
-		{
-			return other != null && other != card && other.TemplateId == card.TemplateId && !card.Template.IsHero
-				&& card.MergeLevel < MaxMergeLevel && other.MergeLevel < MaxMergeLevel && !card.IsDeleted && !other.IsDeleted;
-		}
-
-		internal static bool IsEvolutionPending(CardTemplate template, int localLevel)
-		{
-			return !template.IsHero && localLevel >= template.MaxLocalLevel && template.EvolvesTo1 != null;
 		}
 
 		internal void AddExperience(int experience)

@@ -5,7 +5,8 @@ namespace CardGame.SharedClientServer.ServerOperations
 {
 	/// <summary>
 	/// A request's body; each request fills the members it needs. Text is a purchase type id or an invitation code,
-	/// Count a spell count or a chest's choice, From the number of battle changes the client has.
+	/// Count a spell count or a chest's choice, From the number of battle changes the client has, IsTest a test account's
+	/// registration.
 	/// </summary>
 	public class GameRequest
 	{
@@ -20,5 +21,6 @@ namespace CardGame.SharedClientServer.ServerOperations
 		public long BattleId { get; set; }
 		public int From { get; set; }
 		public int? Position { get; set; }
+		public bool IsTest { get; set; }
 	}
 }

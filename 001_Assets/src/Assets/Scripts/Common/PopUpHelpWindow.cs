@@ -65,7 +65,7 @@ public class PopUpHelpWindow : MonoBehaviour {
             row.gameObject.SetActive(true);
 
         var scene = SceneManager.GetActiveScene();
-        // Scenes not listed just show the container with whatever text and icons were set last.
+        // Scenes not listed just show the container with every row, and the text and icons set last.
         switch (scene.name)
         {
             case "Battle":
@@ -115,8 +115,8 @@ public class PopUpHelpWindow : MonoBehaviour {
         custom2IconText.GetComponent<Text>().text = "Current buffs and debuffs of a unit." +
                                                     "<color=#ffff00ff> Long press to get detailed" +
                                                     " information about it.</color>";
-        // Unused rows are hidden so they take no space; GameObject.Find would throw a null
-        // reference here if a container was already inactive.
+        // Unused rows are hidden so they take no space; Show has made them active again, so
+        // GameObject.Find finds them.
         GameObject.Find("Custom3IconContainer").SetActive(false);
         GameObject.Find("Custom4IconContainer").SetActive(false);
         GameObject.Find("Custom5IconContainer").SetActive(false);

@@ -8,9 +8,9 @@ namespace Assets.Scripts.UnityHelpers.UnityCpdrDependencies
     {
         public void CreateThread(Action action)
         {
-            // Uses a new dedicated thread for each call. It is a background thread, so it does not
-            // keep the process alive once the game quits.
-            var thread = new Thread((s) => action()) { IsBackground = true };
+            // Uses a new dedicated thread for each call. IsBackground is left false, so the thread
+            // keeps the process alive until the action returns.
+            var thread = new Thread((s) => action());
             thread.Start();
         }
 
