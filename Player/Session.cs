@@ -75,17 +75,6 @@ namespace Player
 			}
 		}
 
-		/// <summary>
-		/// Carries out one command to its end.
-		/// </summary>
-		public void Do(string line)
-		{
-			foreach(var frame in Execute(line))
-			{
-				RunFrame();
-			}
-		}
-
 		public void RunFrame()
 		{
 			var wait = _nextFrameAt - _clock.Elapsed.TotalSeconds;

@@ -6,14 +6,5 @@ namespace DalsaNia.CommonTypes.Geometry
 		public float Y { get; private set; }
 		public float Z { get; private set; }
 		public float W { get; private set; }
-
-		public QuaternionTG(float x, float y, float z, float w)
-			: this()
-		{
-			X = x;
-			Y = y;
-			Z = z;
-			W = w;
-		}
 	}
 }

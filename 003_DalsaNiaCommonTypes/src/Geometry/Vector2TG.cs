@@ -4,12 +4,5 @@ namespace DalsaNia.CommonTypes.Geometry
 	{
 		public float X { get; private set; }
 		public float Y { get; private set; }
-
-		public Vector2TG(float x, float y)
-			: this()
-		{
-			X = x;
-			Y = y;
-		}
 	}
 }

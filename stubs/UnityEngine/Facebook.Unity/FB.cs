@@ -23,8 +23,6 @@ namespace Facebook.Unity
 
 	public interface IShareResult
 	{
-		string Error { get; }
-		bool Cancelled { get; }
 	}
 
 	public static class FB

@@ -10,9 +10,7 @@ namespace UnityEngine.Advertisements
 {
 	public enum ShowResult
 	{
-		Failed,
-		Skipped,
-		Finished
+		Finished = 2
 	}
 
 	public class ShowOptions

@@ -5,18 +5,11 @@ namespace UnityEngine.Analytics
 {
 	public enum AnalyticsResult
 	{
-		Ok,
-		NotInitialized,
-		AnalyticsDisabled
+		Ok
 	}
 
 	public static class Analytics
 	{
-		public static AnalyticsResult CustomEvent(string customEventName)
-		{
-			return AnalyticsResult.Ok;
-		}
-
 		public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
 		{
 			return AnalyticsResult.Ok;

@@ -6,8 +6,7 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode
 	{
-		Single,
-		Additive
+		Single
 	}
 
 	public struct Scene
@@ -18,12 +17,6 @@ namespace UnityEngine.SceneManagement
 		}
 
 		public string name { get; private set; }
-		public bool isLoaded { get { return name == EngineHost.activeScene; } }
-
-		public bool IsValid()
-		{
-			return !string.IsNullOrEmpty(name);
-		}
 
 		public GameObject[] GetRootGameObjects()
 		{

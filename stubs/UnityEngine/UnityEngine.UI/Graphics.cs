@@ -16,7 +16,6 @@ namespace UnityEngine.UI
 			get { return _material ?? (Material)Resources.Load("Default-UI-Material", typeof(Material)); }
 			set { _material = value; }
 		}
-		public bool raycastTarget { get; set; } = true;
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 	}
 
@@ -24,22 +23,18 @@ namespace UnityEngine.UI
 	{
 		public virtual string text { get; set; } = "";
 		public TextAnchor alignment { get; set; }
-		public int fontSize { get; set; } = 14;
 	}
 
 	public class Image : Graphic
 	{
 		public Sprite sprite { get; set; }
-		public float fillAmount { get; set; } = 1;
 	}
 
 	public class CanvasScaler : UIBehaviour
 	{
 		public enum ScaleMode
 		{
-			ConstantPixelSize,
-			ScaleWithScreenSize,
-			ConstantPhysicalSize
+			ScaleWithScreenSize = 1
 		}
 
 		public ScaleMode uiScaleMode { get; set; }
@@ -54,12 +49,10 @@ namespace UnityEngine.UI
 	public abstract class LayoutGroup : UIBehaviour
 	{
 		public RectOffset padding { get; set; } = new RectOffset();
-		public TextAnchor childAlignment { get; set; }
 	}
 
 	public class GridLayoutGroup : LayoutGroup
 	{
 		public Vector2 cellSize { get; set; } = new Vector2(100, 100);
-		public Vector2 spacing { get; set; }
 	}
 }

@@ -58,7 +58,6 @@ namespace UnityEngine.UI
 
 		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-		public int characterLimit { get; set; }
 
 		public string text
 		{

@@ -6,15 +6,8 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0,
-		OSXPlayer = 1,
-		WindowsPlayer = 2,
-		WindowsEditor = 7,
 		IPhonePlayer = 8,
 		Android = 11,
-		LinuxPlayer = 13,
-		LinuxEditor = 16,
-		WebGLPlayer = 17,
 		WSAPlayerX86 = 18,
 		WSAPlayerX64 = 19,
 		WSAPlayerARM = 20
@@ -23,17 +16,13 @@ namespace UnityEngine
 	public enum SystemLanguage
 	{
 		English = 10,
-		Russian = 30,
-		Unknown = 42
+		Russian = 30
 	}
 
 	public enum LogType
 	{
 		Error,
-		Assert,
-		Warning,
-		Log,
-		Exception
+		Exception = 4
 	}
 
 	public static class Application
@@ -44,11 +33,7 @@ namespace UnityEngine
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-		public static bool isMobilePlatform { get { return false; } }
-		public static bool isEditor { get { return false; } }
-		public static bool isPlaying { get { return true; } }
 		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
-		public static string dataPath { get { return AppContext.BaseDirectory; } }
 
 		/// <summary>
 		/// The folder named by CARDGAME_DATA_PATH, else PlayerData under the current directory.
@@ -87,16 +72,6 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static void Log(object message)
-		{
-			Application.Log(message + "", "", LogType.Log);
-		}
-
-		public static void LogWarning(object message)
-		{
-			Application.Log(message + "", "", LogType.Warning);
-		}
-
 		public static void LogError(object message)
 		{
 			Application.Log(message + "", "", LogType.Error);

@@ -10,12 +10,6 @@ namespace UnityEngine
 		public GameObject gameObject { get; internal set; }
 		public Transform transform { get { return gameObject.transform; } }
 
-		public string tag
-		{
-			get { return gameObject.tag; }
-			set { gameObject.tag = value; }
-		}
-
 		internal override string GetName()
 		{
 			return gameObject == null ? base.GetName() : gameObject.name;
@@ -39,44 +33,14 @@ namespace UnityEngine
 			return gameObject.GetComponent<T>();
 		}
 
-		public Component GetComponent(Type type)
-		{
-			return gameObject.GetComponent(type);
-		}
-
 		public T[] GetComponents<T>()
 		{
 			return gameObject.GetComponents<T>();
 		}
 
-		public T GetComponentInChildren<T>()
-		{
-			return gameObject.GetComponentInChildren<T>();
-		}
-
-		public T GetComponentInChildren<T>(bool includeInactive)
-		{
-			return gameObject.GetComponentInChildren<T>(includeInactive);
-		}
-
 		public T[] GetComponentsInChildren<T>()
 		{
 			return gameObject.GetComponentsInChildren<T>();
-		}
-
-		public T[] GetComponentsInChildren<T>(bool includeInactive)
-		{
-			return gameObject.GetComponentsInChildren<T>(includeInactive);
-		}
-
-		public T GetComponentInParent<T>()
-		{
-			return gameObject.GetComponentInParent<T>();
-		}
-
-		public T[] GetComponentsInParent<T>()
-		{
-			return gameObject.GetComponentsInParent<T>();
 		}
 	}
 
@@ -140,30 +104,6 @@ namespace UnityEngine
 			return coroutine;
 		}
 
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null)
-				routine.Stop();
-		}
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (var c in EngineHost.coroutines.ToArray())
-			{
-				if (ReferenceEquals(c.owner, this) && c.routine == routine)
-					c.Stop();
-			}
-		}
-
-		public void StopCoroutine(string methodName)
-		{
-			foreach (var c in EngineHost.coroutines.ToArray())
-			{
-				if (ReferenceEquals(c.owner, this) && c.methodName == methodName)
-					c.Stop();
-			}
-		}
-
 		public void StopAllCoroutines()
 		{
 			foreach (var c in EngineHost.coroutines.ToArray())
@@ -171,11 +111,6 @@ namespace UnityEngine
 				if (ReferenceEquals(c.owner, this))
 					c.Stop();
 			}
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 	}
 }

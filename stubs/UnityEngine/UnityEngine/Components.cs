@@ -7,18 +7,11 @@ namespace UnityEngine
 	{
 		Material _material;
 
-		public bool enabled { get; set; } = true;
 		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
 
 		public Material material
 		{
 			get { return _material ?? (_material = new Material((Material)Resources.Load("Default-Material", typeof(Material)))); }
-			set { _material = value; }
-		}
-
-		public Material sharedMaterial
-		{
-			get { return material; }
 			set { _material = value; }
 		}
 	}
@@ -35,32 +28,15 @@ namespace UnityEngine
 	{
 		public float startSize { get; set; } = 1;
 		public Vector3 startRotation3D { get; set; }
-		public bool isPlaying { get; private set; }
-
-		public void Play()
-		{
-			isPlaying = true;
-		}
-
-		public void Stop()
-		{
-			isPlaying = false;
-		}
 	}
 
 	public class Collider : Component
 	{
-		public bool enabled { get; set; } = true;
 	}
 
 	public class BoxCollider : Collider
 	{
 		public Vector3 size { get; set; } = Vector3.one;
-		public Vector3 center { get; set; }
-	}
-
-	public class Collider2D : Behaviour
-	{
 	}
 
 	public sealed class TextMesh : Component
@@ -72,7 +48,6 @@ namespace UnityEngine
 	public sealed class Light : Behaviour
 	{
 		public float intensity { get; set; } = 1;
-		public Color color { get; set; } = Color.white;
 	}
 
 	public sealed class Terrain : Behaviour
@@ -93,12 +68,6 @@ namespace UnityEngine
 		{
 			_bools[name] = value;
 		}
-
-		public bool GetBool(string name)
-		{
-			bool value;
-			return _bools.TryGetValue(name, out value) && value;
-		}
 	}
 
 	public sealed class AudioSource : Behaviour
@@ -106,23 +75,11 @@ namespace UnityEngine
 		public AudioClip clip { get; set; }
 		public bool mute { get; set; }
 		public bool loop { get; set; }
-		public bool playOnAwake { get; set; } = true;
-		public float volume { get; set; } = 1;
 		public bool isPlaying { get; private set; }
 
 		public void Play()
 		{
 			isPlaying = clip != null;
-		}
-
-		public void Stop()
-		{
-			isPlaying = false;
-		}
-
-		public void Pause()
-		{
-			isPlaying = false;
 		}
 
 		public void PlayOneShot(AudioClip clip)
@@ -134,7 +91,6 @@ namespace UnityEngine
 	{
 		public int sortingOrder { get; set; }
 		public RenderMode renderMode { get; set; }
-		public float scaleFactor { get; set; } = 1;
 
 		public static void ForceUpdateCanvases()
 		{

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -131,47 +130,6 @@ namespace UnityEngine
 		public static void Seal(GameObject go)
 		{
 			go.sealedChildren = true;
-		}
-
-		public static void SetScreenSize(int width, int height)
-		{
-			screenWidth = width;
-			screenHeight = height;
-		}
-
-		/// <summary>
-		/// Destroys every object and clears time, input, the scene, caches and the store stand-in,
-		/// as a fresh start of the Player would. The builders stay set.
-		/// </summary>
-		public static void Reset()
-		{
-			foreach (var root in roots.ToArray())
-				DestroyNow(root);
-			roots.Clear();
-			behaviours.Clear();
-			coroutines.Clear();
-			pendingDestroy.Clear();
-			_awakeQueue.Clear();
-			_deferDepth = 0;
-			lock (_nextFrame)
-				_nextFrame.Clear();
-			_loadingOperation = _activatingOperation = null;
-			pendingScene = _loadingScene = null;
-			activeScene = "";
-			time = deltaTime = unscaledTime = unscaledDeltaTime = 0;
-			timeScale = 1;
-			frameCount = 0;
-			pointer = Vector3.zero;
-			pressed = false;
-			downFrame = upFrame = -1;
-			pointerTarget = null;
-			keyFrames.Clear();
-			screenWidth = 1280;
-			screenHeight = 720;
-			QuitRequested = false;
-			Resources.cache.Clear();
-			PlayerPrefs.Unload();
-			StandInStore.Reset();
 		}
 
 		internal static void NextFrame(Action action)

@@ -149,25 +149,6 @@ namespace UnityEngine
 			return EngineHost.Tree(this, includeInactive).SelectMany(go => go.GetComponents<T>()).ToArray();
 		}
 
-		public T GetComponentInParent<T>()
-		{
-			for (var t = _transform; t != null; t = t.parent)
-			{
-				var c = t.gameObject.GetComponents<T>().FirstOrDefault();
-				if (c != null)
-					return c;
-			}
-			return default(T);
-		}
-
-		public T[] GetComponentsInParent<T>()
-		{
-			var found = new List<T>();
-			for (var t = _transform; t != null; t = t.parent)
-				found.AddRange(t.gameObject.GetComponents<T>());
-			return found.ToArray();
-		}
-
 		#endregion
 
 		#region Find

@@ -31,11 +31,6 @@ namespace UnityEngine
 			_name = value ?? "";
 		}
 
-		public int GetInstanceID()
-		{
-			return _id;
-		}
-
 		static bool IsNull(Object o)
 		{
 			return ReferenceEquals(o, null) || o.destroyed;
@@ -51,11 +46,6 @@ namespace UnityEngine
 		public static bool operator !=(Object x, Object y)
 		{
 			return !(x == y);
-		}
-
-		public static implicit operator bool(Object o)
-		{
-			return !IsNull(o);
 		}
 
 		public override bool Equals(object other)
@@ -83,19 +73,9 @@ namespace UnityEngine
 
 		#region Instantiate
 
-		public static Object Instantiate(Object original)
-		{
-			return Clone(original, null, null);
-		}
-
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			return (T)Clone(original, null, null);
-		}
-
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Clone(original, parent, null);
 		}
 
 		public static T Instantiate<T>(T original, Transform parent) where T : Object
@@ -103,19 +83,9 @@ namespace UnityEngine
 			return (T)Clone(original, parent, null);
 		}
 
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Clone(original, null, (position, rotation));
-		}
-
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			return (T)Clone(original, null, (position, rotation));
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Clone(original, parent, (position, rotation));
 		}
 
 		static Object Clone(Object original, Transform parent, (Vector3, Quaternion)? place)
@@ -244,16 +214,6 @@ namespace UnityEngine
 		{
 			if (!ReferenceEquals(obj, null) && !EngineHost.pendingDestroy.Contains(obj))
 				EngineHost.pendingDestroy.Add(obj);
-		}
-
-		public static void Destroy(Object obj, float t)
-		{
-			Destroy(obj);
-		}
-
-		public static void DestroyImmediate(Object obj)
-		{
-			EngineHost.DestroyNow(obj);
 		}
 
 		public static void DontDestroyOnLoad(Object target)

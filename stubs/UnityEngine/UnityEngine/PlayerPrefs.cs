@@ -40,12 +40,6 @@ namespace UnityEngine
 			return _values;
 		}
 
-		internal static void Unload()
-		{
-			lock (_lock)
-				_values = null;
-		}
-
 		static T Get<T>(string key, T defaultValue)
 		{
 			lock (_lock)
@@ -81,29 +75,14 @@ namespace UnityEngine
 			return Get(key, "");
 		}
 
-		public static string GetString(string key, string defaultValue)
-		{
-			return Get(key, defaultValue);
-		}
-
 		public static int GetInt(string key)
 		{
 			return Get(key, 0);
 		}
 
-		public static int GetInt(string key, int defaultValue)
-		{
-			return Get(key, defaultValue);
-		}
-
 		public static float GetFloat(string key)
 		{
 			return Get(key, 0f);
-		}
-
-		public static float GetFloat(string key, float defaultValue)
-		{
-			return Get(key, defaultValue);
 		}
 
 		public static void SetString(string key, string value)
@@ -130,15 +109,6 @@ namespace UnityEngine
 		{
 			lock (_lock)
 				return Values().ContainsKey(key);
-		}
-
-		public static void DeleteAll()
-		{
-			lock (_lock)
-			{
-				Values().Clear();
-				Write();
-			}
 		}
 
 		public static void Save()

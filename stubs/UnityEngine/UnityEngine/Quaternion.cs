@@ -121,12 +121,6 @@ namespace UnityEngine
 			return AngleAxis((float)Math.Acos(dot) / Rad, axis);
 		}
 
-		public static float Angle(Quaternion a, Quaternion b)
-		{
-			var d = Math.Min(Math.Abs(a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w), 1f);
-			return (float)(Math.Acos(d) * 2) / Rad;
-		}
-
 		public static Quaternion operator *(Quaternion a, Quaternion b)
 		{
 			return new Quaternion(
@@ -141,16 +135,6 @@ namespace UnityEngine
 			var u = new Vector3(q.x, q.y, q.z);
 			var t = Vector3.Cross(u, v) * 2;
 			return v + t * q.w + Vector3.Cross(u, t);
-		}
-
-		public static bool operator ==(Quaternion a, Quaternion b)
-		{
-			return Angle(a, b) < 1e-3f;
-		}
-
-		public static bool operator !=(Quaternion a, Quaternion b)
-		{
-			return !(a == b);
 		}
 
 		public override bool Equals(object other)

@@ -69,20 +69,11 @@ namespace UnityEngine
 			return Directory.GetFiles(folder).Where(f => _textExtensions.Contains(Path.GetExtension(f))).OrderBy(f => f)
 				.Select(f => Load(Path.Combine(path, Path.GetFileNameWithoutExtension(f)).Replace('\\', '/'), typeof(TextAsset))).ToArray();
 		}
-
-		public static void UnloadUnusedAssets()
-		{
-		}
 	}
 
 	public class TextAsset : Object
 	{
 		readonly byte[] _bytes;
-
-		public TextAsset(string text)
-		{
-			_bytes = Encoding.UTF8.GetBytes(text);
-		}
 
 		internal TextAsset(byte[] bytes)
 		{
@@ -90,7 +81,6 @@ namespace UnityEngine
 		}
 
 		public string text { get { return Encoding.UTF8.GetString(_bytes); } }
-		public byte[] bytes { get { return _bytes; } }
 	}
 
 	public class Texture : Object
@@ -103,12 +93,6 @@ namespace UnityEngine
 	{
 		Texture2D()
 		{
-		}
-
-		public Texture2D(int width, int height)
-		{
-			this.width = width;
-			this.height = height;
 		}
 	}
 
@@ -145,17 +129,10 @@ namespace UnityEngine
 		}
 
 		public Color color { get; set; } = Color.white;
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
 		public void SetTexture(string name, Texture value)
 		{
 			_textures[name] = value;
-		}
-
-		public Texture GetTexture(string name)
-		{
-			Texture value;
-			return _textures.TryGetValue(name, out value) ? value : null;
 		}
 
 		internal override Object CloneAsset()
@@ -169,8 +146,6 @@ namespace UnityEngine
 		AudioClip()
 		{
 		}
-
-		public float length { get { return 0; } }
 	}
 
 	public sealed class TerrainData : Object

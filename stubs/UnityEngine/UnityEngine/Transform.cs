@@ -45,12 +45,6 @@ namespace UnityEngine
 			set { rotation = Quaternion.Euler(value); }
 		}
 
-		public Vector3 localEulerAngles
-		{
-			get { return localRotation.eulerAngles; }
-			set { localRotation = Quaternion.Euler(value); }
-		}
-
 		public Vector3 TransformPoint(Vector3 point)
 		{
 			return position + rotation * Vector3.Scale(lossyScale, point);
@@ -66,16 +60,6 @@ namespace UnityEngine
 		public void Rotate(Vector3 eulers)
 		{
 			localRotation = localRotation * Quaternion.Euler(eulers);
-		}
-
-		public void Rotate(float xAngle, float yAngle, float zAngle)
-		{
-			Rotate(new Vector3(xAngle, yAngle, zAngle));
-		}
-
-		public void SetParent(Transform parent)
-		{
-			SetParent(parent, true);
 		}
 
 		public void SetParent(Transform parent, bool worldPositionStays)
@@ -122,29 +106,6 @@ namespace UnityEngine
 		public Transform GetChild(int index)
 		{
 			return children[index];
-		}
-
-		public int GetSiblingIndex()
-		{
-			return _parent == null ? EngineHost.roots.IndexOf(gameObject) : _parent.children.IndexOf(this);
-		}
-
-		public void SetSiblingIndex(int index)
-		{
-			if (_parent == null)
-				return;
-			_parent.children.Remove(this);
-			_parent.children.Insert(System.Math.Max(0, System.Math.Min(index, _parent.children.Count)), this);
-		}
-
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
-		}
-
-		public void SetAsLastSibling()
-		{
-			SetSiblingIndex(int.MaxValue);
 		}
 
 		public IEnumerator GetEnumerator()
@@ -207,7 +168,6 @@ namespace UnityEngine
 		}
 
 		public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
-		public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
@@ -215,15 +175,6 @@ namespace UnityEngine
 		public Rect rect
 		{
 			get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); }
-		}
-
-		public void GetWorldCorners(Vector3[] fourCornersArray)
-		{
-			var r = rect;
-			fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
-			fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
-			fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
-			fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
 		}
 
 		internal override void CopyLocal(Transform source)

@@ -16,44 +16,12 @@ namespace UnityEngine
 		}
 
 		public static Vector2 zero { get { return new Vector2(0, 0); } }
-		public static Vector2 one { get { return new Vector2(1, 1); } }
 		public float sqrMagnitude { get { return x * x + y * y; } }
 		public float magnitude { get { return (float)Math.Sqrt(sqrMagnitude); } }
-		public Vector2 normalized { get { var m = magnitude; return m > 1e-5f ? this / m : zero; } }
-
-		public static float Distance(Vector2 a, Vector2 b)
-		{
-			return (a - b).magnitude;
-		}
-
-		public static Vector2 operator +(Vector2 a, Vector2 b)
-		{
-			return new Vector2(a.x + b.x, a.y + b.y);
-		}
 
 		public static Vector2 operator -(Vector2 a, Vector2 b)
 		{
 			return new Vector2(a.x - b.x, a.y - b.y);
-		}
-
-		public static Vector2 operator -(Vector2 a)
-		{
-			return new Vector2(-a.x, -a.y);
-		}
-
-		public static Vector2 operator *(Vector2 a, float d)
-		{
-			return new Vector2(a.x * d, a.y * d);
-		}
-
-		public static Vector2 operator *(float d, Vector2 a)
-		{
-			return a * d;
-		}
-
-		public static Vector2 operator /(Vector2 a, float d)
-		{
-			return new Vector2(a.x / d, a.y / d);
 		}
 
 		public static bool operator ==(Vector2 a, Vector2 b)
@@ -144,12 +112,6 @@ namespace UnityEngine
 			return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 		}
 
-		public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			return a + (b - a) * t;
-		}
-
 		public static Vector3 operator +(Vector3 a, Vector3 b)
 		{
 			return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -160,19 +122,9 @@ namespace UnityEngine
 			return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
 		}
 
-		public static Vector3 operator -(Vector3 a)
-		{
-			return new Vector3(-a.x, -a.y, -a.z);
-		}
-
 		public static Vector3 operator *(Vector3 a, float d)
 		{
 			return new Vector3(a.x * d, a.y * d, a.z * d);
-		}
-
-		public static Vector3 operator *(float d, Vector3 a)
-		{
-			return a * d;
 		}
 
 		public static Vector3 operator /(Vector3 a, float d)

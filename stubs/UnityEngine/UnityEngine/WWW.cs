@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -14,16 +13,6 @@ namespace UnityEngine
 		volatile bool _done;
 		byte[] _bytes;
 		string _error;
-
-		public WWW(string url)
-			: this(url, null, null)
-		{
-		}
-
-		public WWW(string url, byte[] postData)
-			: this(url, postData, null)
-		{
-		}
 
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
@@ -70,9 +59,7 @@ namespace UnityEngine
 
 		public string url { get; private set; }
 		public bool isDone { get { return _done; } }
-		public float progress { get { return _done ? 1 : 0; } }
 		public byte[] bytes { get { return _done ? _bytes : null; } }
-		public string text { get { return _done ? Encoding.UTF8.GetString(_bytes) : ""; } }
 		public string error { get { return _done ? _error : null; } }
 		public override bool keepWaiting { get { return !_done; } }
 
