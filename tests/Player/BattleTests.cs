@@ -41,11 +41,7 @@ namespace Tests.Player
 		{
 			using(var player = new PlayerProcess())
 			{
-				player.NewGame();
-				player.PassTutorial();
-				player.Do("click GlobalMap.MainQuest1/Easy");
-				player.WaitFor("World/CardAbilities", "Ability_1");
-				player.PassTutorial();
+				player.StartQuestBattle("GlobalMap.MainQuest1/Easy");
 				Assert.Contains("Victory", player.PlayBattle());
 				Assert.Contains("FeedShare https://play.google.com/store/apps/details?id=com.example.app Just beat level in \"Azedeem: End of Era!\" and received",
 					string.Join("\n", player.Do("click WinLose/EnabledContainer/Panel/FBShare")));
@@ -60,11 +56,7 @@ namespace Tests.Player
 		{
 			using(var player = new PlayerProcess())
 			{
-				player.NewGame();
-				player.PassTutorial();
-				player.Do("click GlobalMap.SideQuest1");
-				player.WaitFor("World/CardAbilities", "Ability_1");
-				player.PassTutorial();
+				player.StartQuestBattle("GlobalMap.SideQuest1");
 
 				player.Do("click SliderBookmark", "click VerticalSwipePanel/SwipePanel/GlobalMap");
 				player.WaitFor("PoupOkCancelCanvas(Clone)", "Yes");

@@ -117,6 +117,18 @@ namespace Tests.Player
 		}
 
 		/// <summary>
+		/// Starts a new game and its battle of the quest on the map, past the tutorials.
+		/// </summary>
+		public void StartQuestBattle(string quest)
+		{
+			NewGame();
+			PassTutorial();
+			Do("click " + quest);
+			WaitFor("World/CardAbilities", "Ability_1");
+			PassTutorial();
+		}
+
+		/// <summary>
 		/// From the start to the login popup of multiplayer.
 		/// </summary>
 		public void OpenMultiplayerLogin()
