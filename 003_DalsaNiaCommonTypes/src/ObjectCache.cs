@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using DalsaNia.CommonTypes.CpdrDependencies;
 
@@ -43,6 +44,10 @@ namespace DalsaNia.CommonTypes
 			private Dictionary<Type, Dictionary<TKey, CacheItem>> _cache = new Dictionary<Type, Dictionary<TKey, CacheItem>>();
 
 			public Queue<CleanupItem<TKey>> _toCleanup = new Queue<CleanupItem<TKey>>();
+			/// <summary>
+			/// Keeps each weak item's wrapper alive for as long as its cached object lives.
+			/// </summary>
+			private ConditionalWeakTable<object, WeakReferenceWrapper<TKey>> _wrappers = new ConditionalWeakTable<object, WeakReferenceWrapper<TKey>>();
 
 			public TValue Get<TValue>(TKey key)
 			{
@@ -142,7 +147,7 @@ namespace DalsaNia.CommonTypes
 				
 					if(cacheItemCreated || cacheItem.Dropped || shouldAddItem || isWeak != cacheItem.IsWeak)
 					{
-						FillCacheItem(cacheItem, key, isWeak, cachedObject);
+						FillCacheItem<TValue>(cacheItem, key, isWeak, cachedObject);
 					}
 				}
 				catch(Exception)
@@ -202,9 +207,12 @@ namespace DalsaNia.CommonTypes
 							}
 						}
 
-						if(cleanupItem.CacheItem != null && (object)cleanupItem.Key != null)
+						// An item whose monitor is taken is in use, maybe being filled again, so it stays;
+						// waiting for it here, under _lock, would deadlock with an add method that
+						// calls GetOrAdd.
+						if(cleanupItem.CacheItem != null && (object)cleanupItem.Key != null && Monitor.TryEnter(cleanupItem.CacheItem))
 						{
-							lock(cleanupItem.CacheItem)
+							try
 							{
 								Dictionary<TKey, CacheItem> dictionary;
 								if(!_cache.TryGetValue(cleanupItem.CachedObjectType, out dictionary))
@@ -220,12 +228,16 @@ namespace DalsaNia.CommonTypes
 
 								dictionary.Remove(cleanupItem.Key);
 							}
+							finally
+							{
+								Monitor.Exit(cleanupItem.CacheItem);
+							}
 						}
 					}
 				}
 			}
 
-			private CacheItem FillCacheItem(CacheItem cacheItem, TKey key, bool isWeak, object toReturn)
+			private CacheItem FillCacheItem<TValue>(CacheItem cacheItem, TKey key, bool isWeak, object toReturn)
 			{
 				cacheItem.Dropped = false;
 				cacheItem.ThreadId = -1;
@@ -239,10 +251,11 @@ namespace DalsaNia.CommonTypes
 					weakReferenceWrapper.Cache = this;
 					weakReferenceWrapper.CachedObject = toReturn;
 					weakReferenceWrapper.CleanupItem.CacheItem = cacheItem;
-					weakReferenceWrapper.CleanupItem.CachedObjectType = toReturn.GetType();
+					weakReferenceWrapper.CleanupItem.CachedObjectType = typeof(TValue);
 					weakReferenceWrapper.CleanupItem.Key = key;
 
 					cacheItem.WeakItem = new WeakReference(weakReferenceWrapper);
+					_wrappers.AddOrUpdate(toReturn, weakReferenceWrapper);
 				}
 				else
 				{

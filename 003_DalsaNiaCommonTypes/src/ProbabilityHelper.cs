@@ -15,7 +15,7 @@ namespace DalsaNia.CommonTypes
 				commonWeight = array.Select(i => i.Probability).Sum();
 			}
 			
-			var random = RandomHelper.Next(1, 100 + 1); // [min..max)
+			var random = RandomHelper.Next(1, commonWeight + 1); // [min..max)
 
 			foreach (var pair in array)
 			{
@@ -24,12 +24,12 @@ namespace DalsaNia.CommonTypes
 					continue;
 				}
 
-				if (pair.Probability * 100 / commonWeight >= random)
+				if (pair.Probability >= random)
 				{
 					return pair.Id;
 				}
 
-				random -= pair.Probability * 100/ commonWeight;
+				random -= pair.Probability;
 			}
 
 			return defValue;

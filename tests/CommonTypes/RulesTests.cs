@@ -71,6 +71,20 @@ namespace Tests.CommonTypes
 		}
 
 		[Fact]
+		public void ObjectCacheKeepsAWeakEntryWhileItsObjectIsUsed()
+		{
+			Cpdr.Clear();
+			Cpdr.Add<IThreading>(new CurrentThreading());
+			var cache = new ObjectCache();
+			var used = cache.GetOrAdd(1L, key => new object());
+
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			GC.Collect();
+			Assert.Same(used, cache.GetOrAdd(1L, key => new object()));
+		}
+
+		[Fact]
 		public void PasswordHashIgnoresEmailCaseAndSpaces()
 		{
 			Assert.Equal(PasswordHelper.SaltAndCompute(" User@Mail.com ", "secret"), PasswordHelper.SaltAndCompute("user@mail.com", "secret"));

@@ -81,6 +81,13 @@ namespace Tests.CommonTypes
 				}
 				Assert.Throws<SQLiteException>(() => Insert(connection, 1, "duplicate"));
 				Assert.Throws<ArgumentException>(() => connection.CreateCommand("SELEC nothing"));
+				// The second row fails as json() takes no plain text: the reader throws rather than end early.
+				using(var command = connection.CreateCommand("SELECT CASE WHEN Id = 1 THEN Name ELSE json(Name) END FROM Items ORDER BY Id"))
+				using(var reader = command.ExecuteReader())
+				{
+					Assert.True(reader.Read());
+					Assert.Throws<SQLiteException>(() => reader.Read());
+				}
 			}
 		}
 

@@ -215,6 +215,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 								var hmac = CreateHMAC(signingSecret);
 								if (NetworkPackage.IsSignatureValid(args, hmac))
 								{
+									hmac.Dispose();
 									channel = new MQChannel();
 									channel.TotalBytesReceived = args.BytesTransferred;
 									channel.Id = id;
@@ -351,7 +352,11 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 									// HMAC is rebuilt. Only the completed key can verify the ack's
 									// signature.
 									MQChannelHelper.SetServerCounterReplayValue(_signingSecret, message.CounterReplayValue);
+									var previousHmac = _hmac;
 									_hmac = CreateHMAC(_signingSecret);
+									// Taken as ComputeSignature takes it, so a signing still under way ends first.
+									lock (previousHmac)
+										previousHmac.Dispose();
 									if (!np.IsSignatureValid(this))
 									{
 										continue;
@@ -373,7 +378,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 						if (!np.IsSignatureValid(this))
 						{
 							NetworkPackage.DisposeMessages(np);
-							return;
+							continue;
 						}
 						if (np.IsControl)
 						{

@@ -266,9 +266,8 @@ namespace DalsaNia.CommonTypes.MessageNetworking
                 }
 
                 var buffer = _npList[listIndex].Saea.Buffer;
-                // The loop bound uses headerSize relative to the buffer index, while contentIndex
-                // includes Saea.Offset.
-                for (int i = contentIndex; i < lengthInInternal + headerSize; i++)
+                // The loop bound, like contentIndex, includes Saea.Offset.
+                for (int i = contentIndex; i < _npList[listIndex].Saea.Offset + lengthInInternal + headerSize; i++)
                 {
                     yield return buffer[i];
                     count--;
@@ -303,11 +302,11 @@ namespace DalsaNia.CommonTypes.MessageNetworking
             if (packageIndex == 0)
             {
                 contentPointer += MQMessage.NormalMessageHeaderSize;
-                dataLeft = MQMessage.MaxMultiPartAggregatedMessagePerPackageContentSize + OffsetToMessage + MQMessage.NormalMessageHeaderSize - contentPointer;
+                dataLeft = MQMessage.MaxMultiPartAggregatedMessagePerPackageContentSize + _npList[packageIndex].Saea.Offset + OffsetToMessage + MQMessage.NormalMessageHeaderSize - contentPointer;
             }
             else
             {
-                dataLeft = MQMessage.MaxMultiPartAggregatedMessagePerPackageContentSize + OffsetToMessage - contentPointer;
+                dataLeft = MQMessage.MaxMultiPartAggregatedMessagePerPackageContentSize + _npList[packageIndex].Saea.Offset + OffsetToMessage - contentPointer;
             }
 
             int setCount = 0;

@@ -150,7 +150,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 				_buffer[i++] = b;
 			}
 
-			return i - _contenOffset + offset;
+			return i - _contenOffset - offset;
 		}
 
 		public int Age
@@ -195,7 +195,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 				}
 
 				_contentLengthCache = value;
-				_buffer[_offset + 1] = (byte)value;
+				SetMessageLength(_isNormalSize, _buffer, _offset, TotalBytes);
 				RecalcMaxOffset();
 			}
 		}

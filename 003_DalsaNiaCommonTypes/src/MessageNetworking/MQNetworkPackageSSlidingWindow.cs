@@ -54,9 +54,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking {
         private long _lastPingSentAt;
 
         public int SendQueueSize {
-            // Counts send-time groups, not packages, so several packages sharing a timestamp count
-            // once.
-            get { return _onWireDate2NP.Count + _pendingToSendPackages.Count; }
+            get { return _onWirePackageId2Data.Count + _pendingToSendPackages.Count; }
         }
 
         public TimeSpan Latency { get; private set; }
@@ -126,7 +124,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking {
             NetworkPackage np;
             // A package is recorded on the wire before it is yielded, so an ack cannot arrive for
             // an id that is not yet tracked.
-            while (_onWireDate2NP.Count < _windowSize && _pendingToSendPackages.TryDequeue(out np)) {
+            while (_onWirePackageId2Data.Count < _windowSize && _pendingToSendPackages.TryDequeue(out np)) {
                 var now = DateTime.UtcNow;
                 AddOnWire(np, now, true);
                 yield return np;
@@ -158,6 +156,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking {
                             _onWireDate2NP.Remove(npData.SentAt);
                         }
                         _onWirePackageId2Data.Remove(package);
+                        _onWireSending.Remove(npData.NP);
 
                         // don't dispose np when it is still sending ...
                         if (!npData.IsSending) {
@@ -259,6 +258,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking {
                 // The date index is cleared in full while entries still being sent stay in the id
                 // map.
                 _onWireDate2NP.Clear();
+                _onWireSending.Clear();
             }
         }
 
@@ -312,15 +312,18 @@ namespace DalsaNia.CommonTypes.MessageNetworking {
             }
             _nextAckCheckAt = DateTime.UtcNow.AddMilliseconds(1000);
 
-            foreach (var onWireList in _onWireDate2NP) {
-                // Keys are in ascending order, so once one group is younger than 300 ms all later
-                // groups are too.
-                if (onWireList.Key.Add(_ackRequestFrom) >= DateTime.UtcNow) {
-                    break;
-                }
+            // Under the lock, as the receive thread changes the map when acks arrive.
+            lock (_onWireLock) {
+                foreach (var onWireList in _onWireDate2NP) {
+                    // Keys are in ascending order, so once one group is younger than 300 ms all later
+                    // groups are too.
+                    if (onWireList.Key.Add(_ackRequestFrom) >= DateTime.UtcNow) {
+                        break;
+                    }
 
-                foreach (var networkPackage in onWireList.Value) {
-                    _tempAckList.Add(networkPackage.PackageId);
+                    foreach (var networkPackage in onWireList.Value) {
+                        _tempAckList.Add(networkPackage.PackageId);
+                    }
                 }
             }
 

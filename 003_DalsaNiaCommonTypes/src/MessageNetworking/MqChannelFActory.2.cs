@@ -311,9 +311,9 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 
         private static void Worker_PendingConnectionRequests()
         {
-            try
+            while (true)
             {
-                while (true)
+                try
                 {
                     if (!_pendingConnectionRequests.TryDequeue(out var connectionRequest))
                     {
@@ -326,17 +326,17 @@ namespace DalsaNia.CommonTypes.MessageNetworking
                         Worker_PendingConnectionRequestsCore(connectionRequest);
                     }
                 }
-            }
-            catch (System.Threading.ThreadAbortException)
-            {
-                throw;
-            }
-            catch (Exception ex)
-            {
-                Cpdr.Get<Logger>().LogError(ex);
-                // After any exception other than an abort, the loop exits and this thread stops
-                // processing connection requests.
-                Cpdr.Get<IThreading>().Sleep(1000);
+                catch (System.Threading.ThreadAbortException)
+                {
+                    throw;
+                }
+                catch (Exception ex)
+                {
+                    Cpdr.Get<Logger>().LogError(ex);
+                    // After any exception other than an abort, the loop goes on with the next
+                    // request a second later.
+                    Cpdr.Get<IThreading>().Sleep(1000);
+                }
             }
         }
 

@@ -366,10 +366,11 @@ namespace DalsaNia.CommonTypes.MessageNetworking
                 {
                     if (networkPackage._messages.Count > 0)
                     {
-                        foreach (var msg in networkPackage._messages.Keys)
+                        foreach (var msg in networkPackage._messages.Keys.ToArray())
                         {
                             // Each message is expected to detach itself, and the last detach
-                            // disposes the package through DetachMessage.
+                            // disposes the package through DetachMessage, which clears _messages;
+                            // hence the copy.
                             msg.Dispose();
                         }
                     }

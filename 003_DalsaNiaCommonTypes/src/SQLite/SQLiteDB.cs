@@ -74,7 +74,7 @@ namespace DalsaNia.CommonTypes.SQLite
     {
       // The counter gives each instance its own name. With a shared cache, every Open() on the
       // same URI sees the same in-memory database.
-      SQLiteDB inMemoryDB = new SQLiteDB { _path = string.Format( "file:sqlitedbinmem{0}?mode=memory&cache=shared", ++_counter ) };
+      SQLiteDB inMemoryDB = new SQLiteDB { _path = string.Format( "file:sqlitedbinmem{0}?mode=memory&cache=shared", System.Threading.Interlocked.Increment( ref _counter ) ) };
       // This connection stays open until Dispose. A shared-cache memory database is deleted once
       // its last connection closes.
       inMemoryDB._inMemory = SQLiteConnection.CreateAndOpen( inMemoryDB._path );

@@ -116,8 +116,7 @@ namespace DalsaNia.CommonTypes.SQLite
       if ( !_readingPerformed )
       {
         _readingPerformed = true;
-        // Only this first step throws on failure. Later steps end the enumeration on any result
-        // other than Row.
+        // A failed step throws, here and on the later steps below.
         Results result = SQLiteImports.Step( _statementHandle );
         switch ( result )
         {
@@ -150,9 +149,12 @@ namespace DalsaNia.CommonTypes.SQLite
         return false;
       }
 
-      if ( SQLiteImports.Step( _statementHandle ) != Results.Row )
+      Results nextResult = SQLiteImports.Step( _statementHandle );
+      if ( nextResult != Results.Row )
       {
         _allRead = true;
+        if ( nextResult != Results.Done )
+          throw SQLiteException.New( nextResult, DataTypeConverter.GetString( SQLiteImports.Errmsg( _connectionHandle ) ) );
         return false;
       }
       return true;
