@@ -114,10 +114,12 @@ namespace DalsaNia.BasicClientServices
 
         private MQChannel GetChannel()
         {
-            // Opens a new channel the first time, and again once the old one is closed.
+            // Opens a new channel the first time, and again once the old one is closed; a new channel
+            // joins every channel again.
             if (_channel == null || _channel.State == MQChannelState.Closed)
             {
                 _channel = _clientTG.OpenChannel("Chat");
+                _isNewChannel = true;
             }
 
             return _channel;
@@ -350,8 +352,8 @@ namespace DalsaNia.BasicClientServices
 
         }
         /// <summary>
-        /// Runs on the first Ready channel. It merges queued joins and leaves into _channels, then
-        /// re-joins every channel in one container.
+        /// Runs on each new channel once it is Ready. It merges queued joins and leaves into
+        /// _channels, then re-joins every channel in one container.
         /// </summary>
         private void ProcessNewChannel(MQChannel channel)
         {

@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Threading;
 using DalsaNia.BasicClientServices;
+using DalsaNia.CommonTypes.MessageNetworking;
 using Tests.MessageNetworking;
 using Xunit;
 
@@ -56,6 +59,35 @@ namespace Tests.ClientServices
 				lateChat.NewMessagesArrived += arrivedAtLateComer.Enqueue;
 				lateChat.JoinChannel(ChatChannels.Test, true);
 				Assert.True(LoopbackFixture.WaitUntil(() => arrivedAtLateComer.Any(m => m.Text == "Привет, Bob")));
+			}
+		}
+
+		[Fact]
+		public void AChatWhoseChannelClosedJoinsAgainOnTheNewOne()
+		{
+			var arrived = new ConcurrentQueue<ChatMessage>();
+			var posted = new ConcurrentQueue<ChatMessagePosted>();
+			using(var annChat = Chat.Create(_server.Register("Ann")))
+			using(var bobChat = Chat.Create(_server.Register("Bob")))
+			{
+				annChat.MessagePosted += posted.Enqueue;
+				annChat.NewMessagesArrived += arrived.Enqueue;
+				annChat.JoinChannel(ChatChannels.Test, false);
+				annChat.Send(ChatChannels.Test, "joined", null);
+				Assert.True(LoopbackFixture.WaitUntil(() => posted.Count == 1));
+
+				// Nothing counts as received for a while, so this process's channels close.
+				var receiveTimeout = MQGlobalSettings.ReceiveTimeout;
+				MQGlobalSettings.ReceiveTimeout = TimeSpan.Zero;
+				Thread.Sleep(1000);
+				MQGlobalSettings.ReceiveTimeout = receiveTimeout;
+
+				Assert.True(LoopbackFixture.WaitUntil(() =>
+				{
+					bobChat.Send(ChatChannels.Test, "again", null);
+					Thread.Sleep(500);
+					return arrived.Any(m => m.Text == "again");
+				}, 15));
 			}
 		}
 	}
