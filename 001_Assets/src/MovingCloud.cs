@@ -22,9 +22,9 @@ public class MovingCloud : MonoBehaviour
 		if (this.EndPosition != 0f)
 		{
 			Transform transform = base.gameObject.transform;
-			// Moves 0.15 units per frame in the direction of EndPosition's sign, so the speed
-			// depends on frame rate.
-			transform.position += new Vector3(this.EndPosition, 0f, 0f).normalized * speed;
+			// Moves 0.15 units per frame from the start toward EndPosition, so the speed depends on
+			// frame rate.
+			transform.position += new Vector3(this.EndPosition - this._startPosition.x, 0f, 0f).normalized * speed;
 			// Once the cloud has passed EndPosition, it jumps back to its start.
 			if ((this._isGrowing && base.gameObject.transform.position.x > this.EndPosition) || (!this._isGrowing && base.gameObject.transform.position.x < this.EndPosition))
 			{

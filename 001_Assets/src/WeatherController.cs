@@ -42,7 +42,7 @@ public class WeatherController : MonoBehaviour
 		while (index < cloudCount)
 		{
 			// With a terrain at z = -500 and depth 1000, this gives a z between -500 and 500.
-			float zRange = UnityEngine.Random.Range(Mathf.Abs(this._terrainPosition.z) - this._terrainSize.z, Mathf.Abs(this._terrainPosition.z));
+			float zRange = UnityEngine.Random.Range(this._terrainPosition.z, this._terrainPosition.z + this._terrainSize.z);
 			float cloudStartPositionX = this._randomX[UnityEngine.Random.Range(0, 2)];
 			GameObject cloud = UnityEngine.Object.Instantiate<GameObject>((0 == UnityEngine.Random.Range(0, 2)) ? this._rainyCloud : this._clearCloud, this._cloudsContainer);
 			Transform cloudTransform = cloud.transform;

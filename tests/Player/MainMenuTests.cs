@@ -57,6 +57,9 @@ namespace Tests.Player
 				Assert.Contains("RateNow", player.Dump("PoupReviewCanvas(Clone)"));
 				Assert.Contains("OpenURL market://details?id=ANDROID_PACKAGE_ID", player.Do("click RateNow"));
 				Assert.DoesNotContain("EnabledContainer", player.Dump("PoupReviewCanvas(Clone)"));
+				// A swipe with the popup hidden is no "Later".
+				player.Do("click SliderBookmark");
+				Assert.Contains("Review.DoNotAskBefore\t2020.01.01", File.ReadAllText(Path.Combine(dataPath, "PlayerPrefs.txt")));
 				Assert.Empty(player.Errors);
 			}
 		}

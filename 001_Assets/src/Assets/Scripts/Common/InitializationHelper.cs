@@ -82,7 +82,7 @@ namespace Assets.Scripts.Common
                 try
                 {
                    
-                    if (GameHelper.IsMultiplayer)
+                    if (paymentType.IsMultiplayer)
                     {
                         var success = ClientTGHelper.Current.RegisterPurchase(args.Receipt);
                         if(!success)

@@ -262,7 +262,7 @@ public class PopUpHelpWindow : MonoBehaviour {
         AdjustSizeSet(Resources.Load<Sprite>("Other/AbilityDuration"), custom2Icon.GetComponent<Image>());
         custom2IconText.GetComponent<Text>().text = "Selected magec card duration. Shows number of battle turns.";
         AdjustSizeSet(Resources.Load<Sprite>("Other/Gold"), custom3Icon.GetComponent<Image>());
-        custom3IconText.GetComponent<Text>().text = "Selected magic card sell price. </color>";
+        custom3IconText.GetComponent<Text>().text = "Selected magic card sell price.";
         GameObject.Find("Custom4IconContainer").SetActive(false);
         GameObject.Find("Custom5IconContainer").SetActive(false);
         GameObject.Find("Custom6IconContainer").SetActive(false);

@@ -61,10 +61,11 @@ namespace Assets.Scripts.Common
 
             _container = gameObject.transform.Find("PoupReview/EnabledContainer").gameObject;
 
-            // A swipe is treated as "Later", which pushes the next prompt back by the full delay.
+            // A swipe while the prompt shows is treated as "Later", which pushes the next prompt
+            // back by the full delay.
             if (VericalSwipePanel.Instance != null)
                 VericalSwipePanel.Instance.Toggle +=
-                    (s, e) => RateLater_Click(null);
+                    (s, e) => { if (_container.activeSelf) RateLater_Click(null); };
 
             _container.FindChild("Blocker").OnClick(RateLater_Click);
             _container.FindChild("Back/ButtonContainer/RatedAlready").OnClick(RatedAlready_Click);

@@ -20,7 +20,10 @@ namespace Assets.Scripts.Common
             _hasRewardGO.SetActive(false);
         }
 
-        private void Start()
+        /// <summary>
+        /// Deactivation stops the coroutine, so it starts again each time the object is activated.
+        /// </summary>
+        private void OnEnable()
         {
             StartCoroutine(UpdateHasReward());
         }

@@ -375,7 +375,7 @@ namespace Assets.Scripts.Common
         private void Sound_Click(ControllerScreenEventArgs args)
         {
             SoundHelper.IsSoundOn = !SoundHelper.IsSoundOn;
-            SoundHelper.IsMusicOn = SoundHelper.IsMusicOn;
+            SoundHelper.IsMusicOn = SoundHelper.IsSoundOn;
             UpdateMusicAndSound();
         }
 

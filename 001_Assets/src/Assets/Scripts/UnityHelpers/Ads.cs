@@ -105,8 +105,9 @@ namespace Assets.Scripts.UnityHelpers
                 // loaded for next time.
                 var ad = _interstitialAd;
                 _interstitialAd = null;
+                // Destroyed once the player closes it, not while it shows.
+                ad.OnAdClosed += (sender, e) => ad.Destroy();
                 ad.Show();
-                ad.Destroy();
                 PrepareInterstitial();
                 // The period restarts only when an ad was actually shown.
                 MarkInterstitialShown();

@@ -93,8 +93,8 @@ namespace Assets.Scripts.UnityHelpers
                     realY = minHeight;
 
                 // Scales the step so it ends exactly on the limit, e.g. y 10, max 12, step +4
-                // gives 0.5 and ends at 12. A zero delta gives 0/0.
-                float shrink = (position.y - realY) / (position.y - newPosition.y);
+                // gives 0.5 and ends at 12. A step that does not move the camera stays zero.
+                float shrink = newPosition.y == position.y ? 0f : (position.y - realY) / (position.y - newPosition.y);
                 positionChange *= shrink;
 
                 Camera.main.transform.position = position + positionChange;

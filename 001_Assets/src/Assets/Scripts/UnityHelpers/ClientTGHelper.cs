@@ -105,6 +105,7 @@ namespace Assets.Scripts.UnityHelpers
             // A failed login throws before anything is stored.
             _currentClient = ClientTG.LogIn(ServiceResolver, email, password);
             int installationId = _currentClient.InstallationId;
+            _pendingInvitationRewards = null;
             var store = Cpdr.Get<CpdrDependencies.IPlatformStorage>();
             store.SetValue(GetClientStoreKey(), _currentClient.Serialize());
         }
@@ -167,8 +168,14 @@ namespace Assets.Scripts.UnityHelpers
 
                 try
                 {
-                    if (!_pendingInvitationRewards.HasValue && Current != null)
-                        _pendingInvitationRewards = Current.GetPendingRewardForInvitedUsersCount();
+                    var client = Current;
+                    if (!_pendingInvitationRewards.HasValue && client != null)
+                    {
+                        var count = client.GetPendingRewardForInvitedUsersCount();
+                        // A count fetched for an account signed out meanwhile is dropped.
+                        if (client == _currentClient)
+                            _pendingInvitationRewards = count;
+                    }
                 }
                 catch (System.Exception e)
                 {

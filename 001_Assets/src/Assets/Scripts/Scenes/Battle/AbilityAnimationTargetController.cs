@@ -97,7 +97,8 @@ namespace Assets.Scripts.Scenes.Battle
             var component = this.gameObject.GetComponent<ParticleSystem>();
             float alpha;
             // Slope in the XY plane only; equal x values divide by zero, giving infinity, which
-            // Atan maps to plus or minus half pi.
+            // Atan maps to plus or minus half pi: the limits seen from the right, so equal x takes
+            // the right-side branches.
             alpha = (obejctPosition.y - this.transform.position.y) / (obejctPosition.x - this.transform.position.x);
             alpha = Mathf.Atan(alpha);
 
@@ -105,7 +106,7 @@ namespace Assets.Scripts.Scenes.Battle
             // fixes the offset added to the angle, in radians.
             if (obejctPosition.y > this.transform.position.y)
             {
-                if (obejctPosition.x > this.transform.position.x)
+                if (obejctPosition.x >= this.transform.position.x)
                 {
                     alpha = alpha + (270f / (180f / Mathf.PI));
                 }
@@ -116,7 +117,7 @@ namespace Assets.Scripts.Scenes.Battle
             }
             else
             {
-                if (obejctPosition.x > this.transform.position.x)
+                if (obejctPosition.x >= this.transform.position.x)
                 {
                     alpha = alpha - ((90f) / (180f / Mathf.PI));
                 }

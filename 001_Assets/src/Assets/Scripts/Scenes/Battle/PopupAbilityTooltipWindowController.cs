@@ -75,7 +75,8 @@ namespace Assets.Scripts.Scenes.Battle
                         var impact = new BattleAbilityImpact(unitAbility);
                         activeAbility.CollectImpact(unitAbility.BattleUnit, target, impact);
 
-                        var diffUnit = impact.Units.Where(ui => ui == target).ToArray();
+                        // With no target, the units the ability hits count.
+                        var diffUnit = impact.Units.Where(ui => target == null || ui == target).ToArray();
                         if (diffUnit.Length == 0)
                         {
                             continue;

@@ -26,10 +26,6 @@ namespace Assets.Scripts.Scenes.Battle
 		{
 			_container = gameObject.transform.Find("EnabledContainer").gameObject;
 			_text = _container.transform.Find("Text").gameObject.GetComponent<Text>();
-		}
-
-		private void Start()
-		{
 			_container.SetActive(false);
 		}
 

@@ -53,9 +53,11 @@ namespace Assets.Scripts.Scenes.Battle
 			}
 		}
 
+		/// <summary>
+		/// Awake has hidden the display already, so a Show made before Start stays.
+		/// </summary>
 		private void Start()
 		{
-			_container.SetActive(false);
 			StartCoroutine(CountSeconds());
 		}
 

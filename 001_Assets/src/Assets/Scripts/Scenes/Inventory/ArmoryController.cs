@@ -146,17 +146,25 @@ namespace Assets.Scripts.Scenes.Inventory
 			// to the new list.
 			ClearSlots();
 
-			var ability = GameHelper.Current.Abilities.GetById((int)userCard.PerkAbilityId);
-			_perkIconResult.GetComponent<Image>().sprite = ResourceHelper.GetAbilitySprite((int)userCard.PerkAbilityId);
+			// A PerkAbilityId of -1 means the result has no perk, so none is described.
+			if (userCard.PerkAbilityId == -1)
+			{
+				_perkDescription.SetChildText(string.Empty);
+			}
+			else
+			{
+				var ability = GameHelper.Current.Abilities.GetById((int)userCard.PerkAbilityId);
+				_perkIconResult.GetComponent<Image>().sprite = ResourceHelper.GetAbilitySprite((int)userCard.PerkAbilityId);
 
-			var name = ability.Name;
-			// Backslashes are stripped from the ability name before it goes into the rich-text
-			// label.
-			if (name.Contains("\\"))
-				name = name.Replace("\\", string.Empty);
+				var name = ability.Name;
+				// Backslashes are stripped from the ability name before it goes into the rich-text
+				// label.
+				if (name.Contains("\\"))
+					name = name.Replace("\\", string.Empty);
 
-			// The ability description is used as a format string with Damage as argument {0}.
-			_perkDescription.SetChildText("<color=#8585FFFF><b>" + name + "</b></color>\n" + string.Format(ability.Description, ability.Damage));
+				// The ability description is used as a format string with Damage as argument {0}.
+				_perkDescription.SetChildText("<color=#8585FFFF><b>" + name + "</b></color>\n" + string.Format(ability.Description, ability.Damage));
+			}
 			_perkIcon.SetActive(false);
 			_mergedCardEC.GetComponentInChildren<UICardController>(true).Sync(userCard);
 			_mergedCardEC.SetActive(true);

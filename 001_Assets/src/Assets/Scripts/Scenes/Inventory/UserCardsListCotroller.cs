@@ -73,9 +73,15 @@ namespace Assets.Scripts.Scenes.Inventory
 		}
 		public void SetUserCards(IEnumerable<IUserCard> userCards, bool isShortForm)
 		{
-			// Only the card list is reset; card objects from an earlier call stay in the container
-			// and hidden state is kept.
+			// The card list and the card objects of an earlier call are reset, the objects taken out
+			// first so that lookups by name find only the new ones; hidden state is kept.
 			_allCards = new List<IUserCard>();
+			if (_cardContainer != null)
+				foreach (var oldCard in _cardContainer.transform.Cast<Transform>().Where(t => t.gameObject != _sampleCard).ToArray())
+				{
+					oldCard.SetParent(null, false);
+					Destroy(oldCard.gameObject);
+				}
 			// Heroes first: OrderBy puts false before true, and Reverse flips that order.
 			foreach (var userCard in userCards.OrderBy(uc => uc.Template.IsHero).Reverse())
 			{

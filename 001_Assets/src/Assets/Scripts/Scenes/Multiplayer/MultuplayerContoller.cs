@@ -123,8 +123,9 @@ namespace Assets.Scripts.Scenes.Multiplayer
 
             // The instance id is captured at creation. The thread runs until this instance is
             // destroyed or a newer one wakes.
+            var instanceId = InstanceId;
             Cpdr.Get<DalsaNia.CommonTypes.CpdrDependencies.IThreading>().CreateThread(() =>
-                LeaderBoardRefresh(InstanceId));
+                LeaderBoardRefresh(instanceId));
         }
 
         /// <summary>
@@ -143,7 +144,8 @@ namespace Assets.Scripts.Scenes.Multiplayer
                 text = _chatMessageText.GetComponent<Text>().text;
             }
 
-            if (String.IsNullOrEmpty(text))
+            // Nothing is sent before the login has made the player and the chat.
+            if (String.IsNullOrEmpty(text) || _chat == null || GameHelper.CurrentMP == null)
                 return;
 
             // The message is shown at once with no id or time. Chat_MessagePosted later fills both
@@ -215,6 +217,8 @@ namespace Assets.Scripts.Scenes.Multiplayer
 
         private void NextBattle_Click(ControllerScreenEventArgs args)
         {
+            if (GameHelper.CurrentMP == null)
+                return;
             // With no cards in hand, searching is blocked. The dialog offers to open the inventory
             // instead.
             if (GameHelper.CurrentMP.GetInHandCards().Count() == 0)

@@ -200,12 +200,12 @@ namespace Assets.Scripts.Scenes.Multiplayer
 
         /// <summary>
         /// Every panel's visibility is derived from the single state value, so the screen always
-        /// matches it. The container shows only during selection, while the blocker stays up in
-        /// every state but None, including Connecting.
+        /// matches it. The container, and the blocker in it, stay up in every state but None,
+        /// including Connecting, while the hero selection shows only during selection.
         /// </summary>
         private void ChangeState(RegisterControllerState state)
         {
-            _registerEnabledContainer.SetActive(state != RegisterControllerState.Connecting && state != RegisterControllerState.None);
+            _registerEnabledContainer.SetActive(state != RegisterControllerState.None);
             _blocker.SetActive(state != RegisterControllerState.None);
             _heroSelection.SetActive(state == RegisterControllerState.RegisterChooseHeroClass || state == RegisterControllerState.RegisterChooseHeroRace);
             _heroSelectionClass.SetActive(state == RegisterControllerState.RegisterChooseHeroClass);

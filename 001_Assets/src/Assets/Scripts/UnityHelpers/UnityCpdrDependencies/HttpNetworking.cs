@@ -30,9 +30,8 @@ namespace Assets.Scripts.UnityHelpers.UnityCpdrDependencies
                     toSend[header.Key] = header.Value;
             }
 
-            // This is added after the caller's headers, so a caller-supplied Content-Type makes
-            // Dictionary.Add throw ArgumentException.
-            toSend.Add("Content-Type", "application/json");
+            // Set after the caller's headers, so the body is always sent as JSON.
+            toSend["Content-Type"] = "application/json";
             if (string.IsNullOrEmpty(data))
                 data = "{ }"; // unity WWW object errors out on empty data
             
