@@ -1,266 +1,430 @@
 using System;
-using System.Collections.Generic;
-using System.Net;
+using DalsaNia.CommonTypes.CpdrDependencies;
+using DalsaNia.CommonTypes.ConcurrentCollections;
+using DalsaNia.CommonTypes.MessageNetworking.ControlMessages;
 using System.Net.Sockets;
+using System.Net;
 
 namespace DalsaNia.CommonTypes.MessageNetworking
 {
-    internal class DisposableHelper
+    public class MQChannelFactory
     {
         /// <summary>
-        /// Returns true for null or for a successful Dispose, and false if Dispose threw. The
-        /// exception is swallowed.
+        /// Filled by the listener receive callbacks and drained by the single pending-request
+        /// worker thread, so connection requests are handled one at a time.
         /// </summary>
-        public static bool SafeDispose(IDisposable disposable)
+        private static readonly QueueSwsr<PendingConnectionRequest> _pendingConnectionRequests =
+            new QueueSwsr<PendingConnectionRequest>(256);
+
+        private static readonly object _channelIdLock = new object();
+
+        private static int _channelId;
+        /// <summary>
+        /// Indexed directly by port number, so every valid UDP port from 0 to 65535 has a slot.
+        /// </summary>
+        private static ListenerInfo[] _listeners = new ListenerInfo[65536];
+
+        private static ChannelWorkerData[] _workerDatas;
+
+        public static bool Initialized { get; private set; }
+
+        /// <summary>
+        /// Must run once before listening; a second call throws, and the count must be at least 1
+        /// so that channel ids can be spread over workers by modulo.
+        /// </summary>
+        public static void Initialize(int workerThreadCount, int saeaStartPool)
         {
-            if (disposable == null) return true;
+            if (Initialized)
+            {
+                throw new InvalidOperationException("Workers already started");
+            }
+
+            if (workerThreadCount <= 0)
+            {
+                throw new ArgumentOutOfRangeException();
+            }
+
+            _workerDatas = new ChannelWorkerData[workerThreadCount];
+            for (var count = 0; count < workerThreadCount; ++count)
+            {
+                _workerDatas[count] = new ChannelWorkerData();
+                // Each worker gets its own thread; a channel is always routed to worker Id %
+                // count, e.g. id 7 with 4 workers goes to worker 3.
+                Cpdr.Get<IThreading>().CreateThread(_workerDatas[count].WorkerMethod);
+            }
+
+            Cpdr.Get<IThreading>().CreateThread(Worker_PendingConnectionRequests);
+
+            MQSocketAsyncEventArgsPool.Initialize(saeaStartPool);
+
+            Initialized = true;
+        }
+
+        public static void StartListening(int port, MQChannelFactoryAcceptChannel acceptCallback, MQChannelFactoryConnected connectedCallback)
+        {
+            CheckInitialized();
+            if (port > 65535 || port < 0)
+            {
+                throw new ArgumentException("Incorrect port.");
+            }
+
+            if (acceptCallback == null)
+            {
+                throw new ArgumentNullException(nameof(acceptCallback));
+            }
+
+            if (connectedCallback == null)
+            {
+                throw new ArgumentNullException(nameof(connectedCallback));
+            }
+
+            var listener = _listeners[port];
+            // A closed listener's slot can be reused, so a port can be listened on again after
+            // StopListener.
+            if (_listeners[port] != null && !listener.Closed)
+            {
+                throw new InvalidOperationException("Already listening port.");
+            }
+
+            // A dual-mode socket: with IPv6Only set to 0 below, one IPv6 socket also receives IPv4
+            // traffic as IPv4-mapped addresses.
+            var socket = new Socket(AddressFamily.InterNetworkV6, SocketType.Dgram, ProtocolType.Udp);
             try
             {
-                disposable.Dispose();
-                return true;
+                socket.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.IPv6Only, 0);
+                socket.Bind(new IPEndPoint(IPAddress.IPv6Any, port));
             }
-            catch (System.Exception)
+            catch (Exception ex)
             {
-                return false;
+                Cpdr.Logger.LogError(ex);
+                // The socket is disposed before rethrowing so that a failed bind does not leave it
+                // open.
+                socket.Dispose();
+                throw;
             }
 
-        }
-    }
-
-    /// <summary>
-    /// One listening socket together with its callbacks and the channels it accepted, keyed by
-    /// remote endpoint.
-    /// </summary>
-    class ListenerInfo
-    {
-        object _lock = new object();
-
-        public MQChannelFactoryAcceptChannel AcceptCallback
-        {
-            get;
-            private set;
-        }
-        public MQChannelFactoryConnected ConnectedCallback
-        {
-            get;
-            private set;
+            _listeners[port] = new ListenerInfo(acceptCallback, connectedCallback, socket);
+            StartReceivingListener(_listeners[port]);
         }
 
-        public Socket Socket
+        public static void StopListener(int port)
         {
-            get;
-            private set;
-        }
-
-        public IPEndPoint LocalEndpoint
-        {
-            get;
-            private set;
-        }
-
-        public int ChannelCount { get { return _channels.Count; } }
-
-        public bool Closed
-        {
-            get;
-            private set;
-        }
-
-        Dictionary<IPEndPoint, MQChannelInfo> _channels = new Dictionary<IPEndPoint, MQChannelInfo>();
-
-        public ListenerInfo(MQChannelFactoryAcceptChannel acceptCallback, MQChannelFactoryConnected connectedCallback, Socket socketAccept)
-        {
-            this.AcceptCallback = acceptCallback;
-            this.ConnectedCallback = connectedCallback;
-            this.Socket = socketAccept;
-            this.LocalEndpoint = (IPEndPoint)socketAccept.LocalEndPoint;
-        }
-
-        /// <summary>
-        /// Reads both callbacks under the same lock Close uses, so a caller gets either both set or
-        /// both null, never a mix.
-        /// </summary>
-        public void GetAcceptAndConnectedCallbacks(out MQChannelFactoryAcceptChannel acceptCallback,
-            out MQChannelFactoryConnected connectedCallback)
-        {
-            lock (_lock)
+            var info = _listeners[port];
+            if (info == null)
             {
-                acceptCallback = this.AcceptCallback;
-                connectedCallback = this.ConnectedCallback;
+                throw new InvalidOperationException("Was not listening.");
             }
+
+            // Disposing the socket aborts the pending receive, which then completes with
+            // OperationAborted and stops the receive loop.
+            info.Socket.Dispose();
+            info.Close();
         }
 
-        public void Close()
+        public static MQChannel Connect(IPEndPoint ipEndpoint, long userId, IMQChannelToken token)
         {
-            // Closed is set before the lock so readers that check it without locking see the
-            // shutdown as early as possible.
-            this.Closed = true;
-            lock (_lock)
+            // Client sockets are dual-mode IPv6 like the listener: a pooled args keeps the address
+            // size of the socket it last served, and an IPv4-sized one garbles the listener's senders.
+            ipEndpoint = new IPEndPoint(ipEndpoint.Address.MapToIPv6(), ipEndpoint.Port);
+            var socket = new Socket(ipEndpoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+            try
             {
-                this.Socket = null;
-                this.AcceptCallback = null;
-                this.ConnectedCallback = null;
-            }
-        }
-
-        /// <summary>
-        /// Returns null when no channel exists for the endpoint.
-        /// </summary>
-        public MQChannelInfo GetChannel(IPEndPoint remoteEndpoint)
-        {
-            MQChannelInfo toReturn;
-            lock (_channels)
-            {
-                _channels.TryGetValue(remoteEndpoint, out toReturn);
-            }
-            return toReturn;
-        }
-
-        public void RemoveChannel(IPEndPoint remoteEndpoint)
-        {
-            lock (_channels)
-            {
-                _channels.Remove(remoteEndpoint);
-            }
-        }
-
-        /// <summary>
-        /// Dictionary.Add throws if the endpoint is already registered.
-        /// </summary>
-        public void AddChannel(IPEndPoint remoteEndpoint, MQChannelInfo channelInfo)
-        {
-            lock (_channels)
-            {
-                _channels.Add(remoteEndpoint, channelInfo);
-            }
-        }
-    }
-
-    /// <summary>
-    /// Per-channel data the worker keeps: its socket source, the endpoint to send to, and its
-    /// disposal and timing state.
-    /// </summary>
-    class MQChannelInfo
-    {
-        Socket _socket;
-
-        public MQChannel MQChannel
-        {
-            get;
-            private set;
-        }
-
-        public bool IsServer
-        {
-            get;
-            private set;
-        }
-
-        public ListenerInfo Listener
-        {
-            get;
-            private set;
-        }
-
-        public IPEndPoint RemoteEndpoint
-        {
-            get;
-            private set;
-        }
-       
-
-        public bool IsDisposed { get; set; }
-        public DateTime LastProcessCalledAt;
-
-        /// <summary>
-        /// A server channel sends through its listener's socket, and that becomes null once the
-        /// listener is closed. A client channel owns its socket.
-        /// </summary>
-        public System.Net.Sockets.Socket Socket
-        {
-            get
-            {
-                if (IsServer)
+                socket.DualMode = true;
+                if (ipEndpoint.AddressFamily == AddressFamily.InterNetworkV6)
                 {
-                    var listener = this.Listener;
-                    if (listener == null) return null;
-                    return listener.Socket;
+                    // Port 0 lets the OS choose a free local port for the outgoing connection.
+                    socket.Bind(new IPEndPoint(IPAddress.IPv6Any, 0));
                 }
                 else
                 {
-                    return _socket;
+                    socket.Bind(new IPEndPoint(IPAddress.Any, 0));
                 }
+            }
+            catch (Exception ex)
+            {
+                Cpdr.Logger.LogError(ex);
+                socket.Dispose();
+                throw;
+            }
 
+            var channel = MQChannel.Connect(GetNextChannelId(), MQChannelSettings.CreateClientOutbound(),
+                userId, token);
+            var mInfo = MQChannelInfo.CreateClient(channel, socket, ipEndpoint);
+            // The connection must be registered with its worker before receiving starts, so that
+            // packets arriving right away have a channel to be processed on.
+            _workerDatas[channel.Id % _workerDatas.Length].AddNewConenction(mInfo);
+
+            StartClientReceving(socket, mInfo);
+            return channel;
+        }
+
+        private static void StartClientReceving(Socket socket, MQChannelInfo mInfo)
+        {
+            var args = MQSocketAsyncEventArgsPool.GetFromPool();
+            args.RemoteEndPoint = mInfo.RemoteEndpoint;
+            args.Completed += ClientArgsReceived_Completed;
+            args.UserToken = mInfo;
+            // ReceiveFromAsync returns false when it completed synchronously; the Completed event
+            // is then not raised, so the handler is called directly.
+            if (!socket.ReceiveFromAsync(args))
+            {
+                ClientArgsReceived_Completed(socket, args);
             }
         }
 
-        private MQChannelInfo()
+        internal static void MarkForProcessing(MQChannel channel)
         {
+            _workerDatas[channel.Id % _workerDatas.Length].MarkForProcessing(channel);
         }
 
-        public static MQChannelInfo CreateServer(MQChannel mqChannel, ListenerInfo listener, IPEndPoint remoteEndpoint)
+        private static void ClientArgsReceived_Completed(object sender, SocketAsyncEventArgs e)
         {
-            return new MQChannelInfo()
+            // The handler is detached because the args go back to the shared pool and may next be
+            // used by a different kind of receive.
+            e.Completed -= ClientArgsReceived_Completed;
+
+            var channelInfo = (MQChannelInfo)e.UserToken;
+            e.UserToken = null;
+
+            // The cancel decision is taken before the args are handed off or pooled, so it does
+            // not depend on the args afterwards.
+            var shouldCancel = e.SocketError == SocketError.OperationAborted || channelInfo.IsDisposed;
+            // Datagrams shorter than 20 bytes are dropped; ownership of the args passes to the
+            // channel only on this branch, and every other path returns them to the pool.
+            if (e.SocketError == SocketError.Success
+                && e.BytesTransferred >= 20
+                && channelInfo.MQChannel.State != MQChannelState.Closed)
             {
-                MQChannel = mqChannel,
-                Listener = listener,
-                RemoteEndpoint = remoteEndpoint,
-                IsServer = true
-            };
-        }
-
-        public static MQChannelInfo CreateClient(MQChannel mqChannel, Socket socket, IPEndPoint remoteEndpoint)
-        {
-            return new MQChannelInfo()
+                channelInfo.MQChannel.AddReceivedSaea(e);
+                MarkForProcessing(channelInfo.MQChannel);
+            }
+            else
             {
-                _socket = socket,
-                RemoteEndpoint = remoteEndpoint,
-                MQChannel = mqChannel
-            };
-        }
-    }
+                MQSocketAsyncEventArgsPool.ReturnToPool(e);
+            }
 
-    public struct MQChannelSettings
-    {
-        public int MaxInboundKBPerSecond;
-        public int MaxSendQueuePackages;
-
-        /// <summary>
-        /// Both limits must be at least 1. Settings built with default values fail this check.
-        /// </summary>
-        public void ValidateAndThrow()
-        {
-            if (MaxInboundKBPerSecond <= 0)
-                throw new InvalidOperationException(string.Format("MaxInboundKBPerSecond range is [1,int.MaxValue]. Current: {0}.", MaxInboundKBPerSecond));
-            if (MaxSendQueuePackages <= 0)
-                throw new InvalidOperationException(string.Format("MaxSendQueuePackages range is [1,int.MaxValue]. Current: {0}.", MaxSendQueuePackages));
-        }
-
-        public static MQChannelSettings CreateServerInbound()
-        {
-            return new MQChannelSettings
+            if (!shouldCancel)
             {
-                MaxInboundKBPerSecond = 1024 * 10,
-                MaxSendQueuePackages = 100,
-            };
+                StartClientReceving(channelInfo.Socket, channelInfo);
+            }
         }
 
-        public static MQChannelSettings CreateClientOutbound()
+        private static int GetNextChannelId()
         {
-            // int.MaxValue makes the inbound rate limit for outbound client connections
-            // effectively unlimited.
-            return new MQChannelSettings()
-            {
-                MaxInboundKBPerSecond = int.MaxValue,
-                MaxSendQueuePackages = 100,
-            };
+            // Ids start at 1 and are shared by inbound and outbound channels, so they are unique
+            // within the process.
+            lock(_channelIdLock)
+                return ++_channelId;
         }
-    }
 
-    public static class MQGlobalSettings
-    {
-        public static TimeSpan ConnectingTimeout = TimeSpan.FromSeconds(10);
+        private static void StartReceivingListener(ListenerInfo listener)
+        {
+            if (listener == null || listener.Closed)
+            {
+                return;
+            }
 
-        public static TimeSpan ReceiveTimeout = TimeSpan.FromSeconds(10);
+            var socket = listener.Socket;
+            if (socket == null)
+            {
+                return;
+            }
+
+            var args = MQSocketAsyncEventArgsPool.GetFromPool();
+            args.Completed += ListenerSocketEventArgs_ReceiveCompleted;
+            // RemoteEndPoint must be set before ReceiveFromAsync and is overwritten with the
+            // sender's address on completion.
+            args.RemoteEndPoint = listener.LocalEndpoint;
+            args.UserToken = listener;
+            if (!socket.ReceiveFromAsync(args))
+            {
+                ListenerSocketEventArgs_ReceiveCompleted(socket, args);
+            }
+        }
+
+        private static void ListenerSocketEventArgs_ReceiveCompleted(object sender, SocketAsyncEventArgs args)
+        {
+            args.Completed -= ListenerSocketEventArgs_ReceiveCompleted;
+
+            var socket = (Socket)sender;
+            var listener = (ListenerInfo)args.UserToken;
+            args.UserToken = null;
+
+            // Once the listener is closed, any datagram still received is handled but no new
+            // receive is posted.
+            var shouldCancel = args.SocketError == SocketError.OperationAborted || listener.Closed;
+            if (listener != null && args.SocketError == SocketError.Success
+                && args.BytesTransferred >= 6)
+            {
+                if (ConnectMessage.IsConnectionRequest(args))
+                {
+                    // The count is checked without the lock, so the 128 cap is approximate; once
+                    // it is exceeded, requests are dropped and the queue of 256 never fills up.
+                    if (_pendingConnectionRequests.Count < 128)
+                    {
+                        // The lock keeps enqueues from several completion threads apart, because
+                        // the queue allows only one writer.
+                        lock (_pendingConnectionRequests)
+                        {
+                            _pendingConnectionRequests.Enqueue(new PendingConnectionRequest(listener, args));
+                        }
+                    }
+                    else
+                    {
+                        MQSocketAsyncEventArgsPool.ReturnToPool(args);
+                    }
+                }
+                else
+                {
+                    // Non-connect datagrams are routed by sender endpoint; packets from unknown
+                    // endpoints are discarded.
+                    var channelInfo = listener.GetChannel((IPEndPoint)args.RemoteEndPoint);
+                    if (channelInfo != null)
+                    {
+                        channelInfo.MQChannel.AddReceivedSaea(args);
+                        MarkForProcessing(channelInfo.MQChannel);
+                    }
+                    else
+                    {
+                        MQSocketAsyncEventArgsPool.ReturnToPool(args);
+                    }
+                }
+            }
+            else
+            {
+                MQSocketAsyncEventArgsPool.ReturnToPool(args);
+            }
+
+            if (!shouldCancel)
+            {
+                StartReceivingListener(listener);
+            }
+        }
+
+        private static void CheckInitialized()
+        {
+            if (!Initialized)
+            {
+                throw new InvalidOperationException("Not initialized.");
+            }
+        }
+
+        private static void Worker_PendingConnectionRequests()
+        {
+            while (true)
+            {
+                try
+                {
+                    if (!_pendingConnectionRequests.TryDequeue(out var connectionRequest))
+                    {
+                        // Polls every 100 ms when idle, which bounds the added latency of
+                        // accepting a connection.
+                        Cpdr.Get<IThreading>().Sleep(100);
+                    }
+                    else
+                    {
+                        Worker_PendingConnectionRequestsCore(connectionRequest);
+                    }
+                }
+                catch (System.Threading.ThreadAbortException)
+                {
+                    throw;
+                }
+                catch (Exception ex)
+                {
+                    Cpdr.Get<Logger>().LogError(ex);
+                    // After any exception other than an abort, the loop goes on with the next
+                    // request a second later.
+                    Cpdr.Get<IThreading>().Sleep(1000);
+                }
+            }
+        }
+
+        private static void Worker_PendingConnectionRequestsCore(PendingConnectionRequest connectionRequest)
+        {
+            if (!connectionRequest.Listener.Closed)
+            {
+                connectionRequest.Listener.GetAcceptAndConnectedCallbacks(out var acceptCallback, out var connectedCallback);
+                if (acceptCallback != null || connectedCallback != null)
+                {
+                    var userId = ConnectMessage.GetUserId(connectionRequest.Args);
+                    var tokenId = ConnectMessage.GetTokenId(connectionRequest.Args);
+
+                    // long.MinValue marks a user id that could not be read from the request.
+                    if (userId != long.MinValue)
+                    {
+                        var endpoint = (IPEndPoint)connectionRequest.Args.RemoteEndPoint;
+                        var channelInfo = connectionRequest.Listener.GetChannel(endpoint);
+                        if (channelInfo == null)
+                        {
+                            var secret = GetSecret(acceptCallback, userId, tokenId);
+                            // The callbacks are compared again after the user callback runs,
+                            // because the listener may have been re-created on that port
+                            // meanwhile; a mismatch discards the request.
+                            if (secret != null 
+                                && connectionRequest.Listener.AcceptCallback == acceptCallback
+                                && connectionRequest.Listener.ConnectedCallback == connectedCallback)
+                            {
+                                MQChannel channel = MQChannel.Accept(
+                                    GetNextChannelId(), 
+                                    MQChannelSettings.CreateServerInbound(),
+                                    connectionRequest.Args, secret);
+                                if(channel == null)
+                                {
+                                    // The request args are not returned to the pool on this path.
+                                    return;
+                                }
+
+                                if (channelInfo != null)
+                                {
+                                    connectionRequest.Listener.RemoveChannel(endpoint);
+                                    channelInfo.MQChannel.Dispose();
+                                }
+
+                                // The connected callback runs before the channel is registered; if
+                                // it throws, the channel is disposed but is still added below.
+                                InvokeConnectedCallback(connectedCallback, channel);
+
+                                var cInfo = MQChannelInfo.CreateServer(channel, connectionRequest.Listener, endpoint);
+                                connectionRequest.Listener.AddChannel(endpoint, cInfo);
+
+                                _workerDatas[channel.Id % _workerDatas.Length].AddNewConenction(cInfo);
+                                return;
+                            }
+                        }
+                    }
+                }
+            }
+            MQSocketAsyncEventArgsPool.ReturnToPool(connectionRequest.Args);
+        }
+
+        private static byte[] GetSecret(MQChannelFactoryAcceptChannel acceptCallback, long userId, long tokenId)
+        {
+            try
+            {
+                // Returning null rejects the connection, and an exception thrown by the callback
+                // is treated the same way.
+                return acceptCallback(userId, tokenId);
+            }
+            catch (Exception ex)
+            {
+                Cpdr.Logger.LogError(ex);
+            }
+
+            return null;
+        }
+
+        private static void InvokeConnectedCallback(MQChannelFactoryConnected connectedCallback, MQChannel channel)
+        {
+            try
+            {
+                connectedCallback(channel);
+            }
+            catch (Exception ex)
+            {
+                Cpdr.Logger.LogError(ex);
+                channel.Dispose();
+            }
+        }
     }
 }
