@@ -201,7 +201,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 			{
 				using (var spMessage = np.GetSPMessages().First())
 				{
-					if (spMessage.TypeId == 0)
+					if (spMessage.TypeId == (byte)ControlMessageType.CONNECT)
 					{
 						var message = ControlMessageHelper.GetSinglePart<ConnectMessage>(spMessage);
 						if (message != null)
@@ -337,7 +337,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 						{
 							using (var spMessage = np.GetSPMessages().First())
 							{
-								if (spMessage.TypeId != 1)
+								if (spMessage.TypeId != (byte)ControlMessageType.CONNECT_ACK)
 								{
 									continue;
 								}
@@ -413,7 +413,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 				{
 					switch (spMessage.TypeId)
 					{
-					case 5:
+					case (byte)ControlMessageType.PACKAGE_RECEIVED_ACK:
 						var receivedAckMessage = ControlMessageHelper.GetSinglePart<PackageReceivedAckMessage>(spMessage);
 						if (receivedAckMessage != null)
 						{
@@ -423,7 +423,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 							}
 						}
 						break;
-					case 4:
+					case (byte)ControlMessageType.REQUEST_ACK:
 						var requestAckMessage = ControlMessageHelper.GetSinglePart<RequestAckMessage>(spMessage);
 						if (requestAckMessage != null)
 						{
@@ -437,7 +437,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 							}
 						}
 						break;
-					case 3:
+					case (byte)ControlMessageType.PING:
 						var pingMessage = ControlMessageHelper.GetSinglePart<PingMessage>(spMessage);
 						if (pingMessage != null)
 						{
@@ -447,7 +447,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 							}
 						}
 						break;
-					case 2:
+					case (byte)ControlMessageType.CLOSE:
 						// Type 2 is the peer's close. The channel is closed on the next Process
 						// call.
 						Dispose();

@@ -22,7 +22,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
         /// <summary>
         /// Indexed directly by port number, so every valid UDP port from 0 to 65535 has a slot.
         /// </summary>
-        private static ListenerInfo[] _listeners = new ListenerInfo[65536];
+        private static ListenerInfo[] _listeners = new ListenerInfo[IPEndPoint.MaxPort + 1];
 
         private static ChannelWorkerData[] _workerDatas;
 
@@ -63,7 +63,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
         public static void StartListening(int port, MQChannelFactoryAcceptChannel acceptCallback, MQChannelFactoryConnected connectedCallback)
         {
             CheckInitialized();
-            if (port > 65535 || port < 0)
+            if (port > IPEndPoint.MaxPort || port < IPEndPoint.MinPort)
             {
                 throw new ArgumentException("Incorrect port.");
             }

@@ -76,7 +76,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
         /// Every package carries 12 bytes ahead of the message data. The type id sits at 12, and in
         /// the first package the message id is at 14 and the full length at 18.
         /// </summary>
-        const int OffsetToMessage = 12;
+        const int OffsetToMessage = NetworkPackage.MultiPartHeaderSize;
 
         const int OffsetToMessageId = OffsetToMessage + 2;
         const int OffsetToMessageLength = OffsetToMessage + 6;

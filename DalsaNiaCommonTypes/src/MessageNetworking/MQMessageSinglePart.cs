@@ -27,7 +27,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 
 		public static MQMessageSinglePart GetReadonly(NetworkPackage networkPackage, int offset, int maxCount)
 		{
-			if (maxCount < 2)
+			if (maxCount < MQMessage.SmallMessageHeaderSize)
 			{
 				return null;
 			}
@@ -37,7 +37,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 			bool normalSize = ((buff[offset + 1] & 0x80) > 0);
 			if (normalSize)
 			{
-				if (maxCount < 10)
+				if (maxCount < MQMessage.NormalMessageHeaderSize)
 				{
 					return null;
 				}
@@ -49,7 +49,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 			}
 
 			var totalMessageBytes = GetMessageLength(normalSize, buff, offset);
-			if ((normalSize && totalMessageBytes < 10) || (!normalSize && totalMessageBytes < 2))
+			if ((normalSize && totalMessageBytes < MQMessage.NormalMessageHeaderSize) || (!normalSize && totalMessageBytes < MQMessage.SmallMessageHeaderSize))
 			{
 				return null;
 			}
@@ -63,13 +63,13 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 			int contentLength;
 			if (normalSize)
 			{
-				contentOffset = offset + 10;
-				contentLength = totalMessageBytes - 10;
+				contentOffset = offset + MQMessage.NormalMessageHeaderSize;
+				contentLength = totalMessageBytes - MQMessage.NormalMessageHeaderSize;
 			}
 			else
 			{
-				contentOffset = offset + 2;
-				contentLength = totalMessageBytes - 2;
+				contentOffset = offset + MQMessage.SmallMessageHeaderSize;
+				contentLength = totalMessageBytes - MQMessage.SmallMessageHeaderSize;
 			}
 
 			var r = _pool.GetFromPool();
@@ -95,14 +95,14 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 
 			if (r._isNormalSize)
 			{
-				SetMessageLength(r._isNormalSize, r._buffer, offset, contentLength + 10);
-				r._contenOffset = offset + 10;
+				SetMessageLength(r._isNormalSize, r._buffer, offset, contentLength + MQMessage.NormalMessageHeaderSize);
+				r._contenOffset = offset + MQMessage.NormalMessageHeaderSize;
 				r.MessageId = 0;
 			}
 			else
 			{
-				SetMessageLength(r._isNormalSize, r._buffer, offset, contentLength + 2);
-				r._contenOffset = offset + 2;
+				SetMessageLength(r._isNormalSize, r._buffer, offset, contentLength + MQMessage.SmallMessageHeaderSize);
+				r._contenOffset = offset + MQMessage.SmallMessageHeaderSize;
 			}
 
 			r._contenOffset = contentLength == 0 ? -1 : r._contenOffset;
@@ -219,7 +219,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 
 		public int TotalBytes
 		{
-			get { return ContentLength + (_isNormalSize ? 10 : 2); }
+			get { return ContentLength + (_isNormalSize ? MQMessage.NormalMessageHeaderSize : MQMessage.SmallMessageHeaderSize); }
 		}
 
 		public void Dispose()
@@ -258,8 +258,8 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 
 		static int GetContentLength(bool normalSize, byte[] buffer, int offset)
 		{
-			return normalSize ? GetMessageLength(normalSize, buffer, offset) - 10 :
-				GetMessageLength(normalSize, buffer, offset) - 2;
+			return normalSize ? GetMessageLength(normalSize, buffer, offset) - MQMessage.NormalMessageHeaderSize :
+				GetMessageLength(normalSize, buffer, offset) - MQMessage.SmallMessageHeaderSize;
 		}
 
 		static void SetMessageLength(bool normalSize, byte[] buffer, int offset, int messageLength)

@@ -20,8 +20,8 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 
 		Dictionary<int, MultiPartNetworkPackageR> _multiPartCollector = new Dictionary<int, MultiPartNetworkPackageR>();
 
-		Queue<MQMessageSinglePart>[] _subChannelSinglPartMessages = new Queue<MQMessageSinglePart>[2];
-		Queue<MQMessageMultiPart>[] _subChannelMultiPartMessages = new Queue<MQMessageMultiPart>[2];
+		Queue<MQMessageSinglePart>[] _subChannelSinglPartMessages = new Queue<MQMessageSinglePart>[MQMessage.SubchannelCount];
+		Queue<MQMessageMultiPart>[] _subChannelMultiPartMessages = new Queue<MQMessageMultiPart>[MQMessage.SubchannelCount];
 
 		List<int> _tempAckReceived = new List<int>();
 		List<int> _tempAckNotRecieved = new List<int>();
@@ -38,7 +38,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 			_receivedNP = new ReceivedNPTracker(windowSize);
 			_receivedNpff = new ReceivedNPTracker(windowSize * 4);
 
-			for (int i = 0; i < 2; i++)
+			for (int i = 0; i < MQMessage.SubchannelCount; i++)
 			{
 				_subChannelSinglPartMessages[i] = new Queue<MQMessageSinglePart>();
 				_subChannelMultiPartMessages[i] = new Queue<MQMessageMultiPart>();

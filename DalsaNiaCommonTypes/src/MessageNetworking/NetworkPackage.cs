@@ -678,7 +678,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
             if (!IsMultiPartNP(fullBuffer[args.Offset]))
             {
                 // Content length of a single-part package is everything after the 4-byte header.
-                networkPackage._contentLength = remainingBytes - 4;
+                networkPackage._contentLength = remainingBytes - SinglePartHeaderSize;
                 networkPackage.IsMultiPart = false;
 
                 if (!networkPackage.ParserMessages())

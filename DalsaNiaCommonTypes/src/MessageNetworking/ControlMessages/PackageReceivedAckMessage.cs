@@ -90,7 +90,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking.ControlMessages
                 var contentLength = 1 + (receivedPackages.Count * 3) + 1 + (notReceivedPackages.Count * 3);
 
                 // At most 478 content bytes are allowed, so the ack fits in a single part.
-                if (478 < contentLength)
+                if (MQMessage.MaxSinglePartMessageContentSize < contentLength)
                 {
                     throw new Exception("Implementation error.");
                 }

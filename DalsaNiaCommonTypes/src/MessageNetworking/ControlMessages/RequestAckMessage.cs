@@ -54,7 +54,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking.ControlMessages
                 // Three bytes per id, so at most 159 ids fit within the 478-byte limit.
                 var contentLength = toRequestAck.Count * 3;
 
-                if (478 < contentLength)
+                if (MQMessage.MaxSinglePartMessageContentSize < contentLength)
                 {
                     throw new Exception("Implementation error.");
                 }
