@@ -26,7 +26,7 @@ namespace DalsaNia.CommonTypes
 				if (count >= 4)
 					break;
 				
-				converter.UIntValue = (uint)(converter.UIntValue << 8);
+				converter.UIntValue = converter.UIntValue << 8;
 			}
 
 			return converter.FloatValue;

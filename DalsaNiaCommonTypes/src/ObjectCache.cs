@@ -210,7 +210,7 @@ namespace DalsaNia.CommonTypes
 						// An item whose monitor is taken is in use, maybe being filled again, so it stays;
 						// waiting for it here, under _lock, would deadlock with an add method that
 						// calls GetOrAdd.
-						if(cleanupItem.CacheItem != null && (object)cleanupItem.Key != null && Monitor.TryEnter(cleanupItem.CacheItem))
+						if(cleanupItem.CacheItem != null && cleanupItem.Key != null && Monitor.TryEnter(cleanupItem.CacheItem))
 						{
 							try
 							{

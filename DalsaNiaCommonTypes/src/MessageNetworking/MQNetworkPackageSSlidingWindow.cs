@@ -125,8 +125,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking {
             // A package is recorded on the wire before it is yielded, so an ack cannot arrive for
             // an id that is not yet tracked.
             while (_onWirePackageId2Data.Count < _windowSize && _pendingToSendPackages.TryDequeue(out np)) {
-                var now = DateTime.UtcNow;
-                AddOnWire(np, now, true);
+                AddOnWire(np, DateTime.UtcNow, true);
                 yield return np;
             }
         }

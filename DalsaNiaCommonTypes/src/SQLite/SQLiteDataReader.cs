@@ -162,8 +162,7 @@ namespace DalsaNia.CommonTypes.SQLite
 
     public bool IsNull( int columnIndex )
     {
-      object res = GetValueAsObject( columnIndex );
-      return res == null;
+      return GetValueAsObject( columnIndex ) == null;
     }
 
     public bool IsNull( string columnName )
