@@ -6,10 +6,10 @@ namespace DalsaNia.CommonTypes
 {
 	public static class PasswordHelper
 	{
-		private static string Compute(string strToEncrypt)
+		private static string Compute(string strToHash)
 		{
 			var utf8 = new UTF8Encoding();
-			var encodedBytes = utf8.GetBytes(strToEncrypt);
+			var encodedBytes = utf8.GetBytes(strToHash);
 			var md5 = new MD5CryptoServiceProvider();
 			return Convert.ToBase64String(md5.ComputeHash(encodedBytes));
 		}

@@ -118,17 +118,17 @@ namespace DalsaNia.CommonTypes.MessageNetworking
             yield return (byte)value;
         }
 
-        public static IEnumerable<byte> Long2Bytes(long userId)
+        public static IEnumerable<byte> Long2Bytes(long value)
         {
-            yield return (byte)(userId >> 56);
-            yield return (byte)(userId >> 48);
-            yield return (byte)(userId >> 40);
-            yield return (byte)(userId >> 32);
+            yield return (byte)(value >> 56);
+            yield return (byte)(value >> 48);
+            yield return (byte)(value >> 40);
+            yield return (byte)(value >> 32);
 
-            yield return (byte)(userId >> 24);
-            yield return (byte)(userId >> 16);
-            yield return (byte)(userId >> 8);
-            yield return (byte)userId;
+            yield return (byte)(value >> 24);
+            yield return (byte)(value >> 16);
+            yield return (byte)(value >> 8);
+            yield return (byte)value;
         }
 
         /// <summary>

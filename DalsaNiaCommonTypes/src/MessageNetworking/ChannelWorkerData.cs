@@ -13,7 +13,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
     {
         object _markLock = new object();
         volatile bool _workerRunning = true;
-        System.Threading.AutoResetEvent _mreWait = new System.Threading.AutoResetEvent(true);
+        System.Threading.AutoResetEvent _wakeUpEvent = new System.Threading.AutoResetEvent(true);
 
         Queue<MQChannelInfo> _newConnections = new Queue<MQChannelInfo>();
 
@@ -75,7 +75,7 @@ namespace DalsaNia.CommonTypes.MessageNetworking
 
                 if (!_workerRunning)
                 {
-                    _mreWait.Set();
+                    _wakeUpEvent.Set();
                 }
             }
         }
@@ -108,12 +108,12 @@ namespace DalsaNia.CommonTypes.MessageNetworking
                             _workerRunning = false;
                             // Reset happens under _markLock together with the idle flag, so a Set
                             // from MarkForProcessing after this point always wakes the wait below.
-                            _mreWait.Reset();
+                            _wakeUpEvent.Reset();
                         }
 
                         // The 100 ms timeout still lets the timer-driven regular and close-list
                         // passes run when nothing gets marked.
-                        _mreWait.WaitOne(100);
+                        _wakeUpEvent.WaitOne(100);
 
                         lock (_markLock)
                         {

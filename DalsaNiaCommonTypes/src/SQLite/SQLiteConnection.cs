@@ -33,9 +33,9 @@ namespace DalsaNia.CommonTypes.SQLite
     private SQLiteConnection( string dataBasePath, SQLiteOpenFlags openFlags )
     {
       Path = dataBasePath;
-      byte[] connectionStringNoNullTerminated = DataTypeConverter.GetNullTerminatingString( dataBasePath );
+      byte[] nullTerminatedPath = DataTypeConverter.GetNullTerminatingString( dataBasePath );
       // SQLite can hand back a handle even when open fails, so it is closed before throwing.
-      Results result = SQLiteImports.Open( connectionStringNoNullTerminated, out _connectionHandle, (int)openFlags, IntPtr.Zero );
+      Results result = SQLiteImports.Open( nullTerminatedPath, out _connectionHandle, (int)openFlags, IntPtr.Zero );
 
       if ( result != Results.OK )
       {

@@ -26,7 +26,7 @@ namespace DalsaNia.CommonTypes.SQLite
     {
       // Wait budget in milliseconds. Sleep returns the milliseconds slept, so about 50 waits of 50
       // ms are allowed.
-      int i = 2500;
+      int remainingWaitMilliseconds = 2500;
       using ( SQLiteConnection source = Open() )
       {
 
@@ -43,8 +43,8 @@ namespace DalsaNia.CommonTypes.SQLite
             case Results.OK:
             case Results.Busy:
             case Results.Locked:
-              i -= SQLiteImports.Sleep( 50 );
-              if ( i < 0 )
+              remainingWaitMilliseconds -= SQLiteImports.Sleep( 50 );
+              if ( remainingWaitMilliseconds < 0 )
               {
                 SQLiteImports.BackupFinish( backup );
                 throw new InvalidOperationException( "Timeout when performing backup." );
@@ -55,9 +55,9 @@ namespace DalsaNia.CommonTypes.SQLite
               SQLiteImports.BackupFinish( backup );
               if ( vacuum )
               {
-                using ( SQLiteCommand vitalizeCommand = destinationConnection.CreateCommand( "VACUUM" ) )
+                using ( SQLiteCommand vacuumCommand = destinationConnection.CreateCommand( "VACUUM" ) )
                 {
-                  vitalizeCommand.ExecuteNonQuery();
+                  vacuumCommand.ExecuteNonQuery();
                 }
               }
               return;

@@ -71,11 +71,11 @@ namespace DalsaNia.CommonTypes.SQLite
 
     }
 
-    private SQLiteDataReader( SQLiteCommand command, IntPtr statementHandle, IntPtr conectionHandler )
+    private SQLiteDataReader( SQLiteCommand command, IntPtr statementHandle, IntPtr connectionHandle )
     {
       _command = command;
       _statementHandle = statementHandle;
-      _connectionHandle = conectionHandler;
+      _connectionHandle = connectionHandle;
 
       ColumnCount = SQLiteImports.ColumnCount( statementHandle );
 
@@ -103,9 +103,9 @@ namespace DalsaNia.CommonTypes.SQLite
       }
     }
 
-    internal static SQLiteDataReader Create( SQLiteCommand command, IntPtr statemenentHandler, IntPtr conectionHandler )
+    internal static SQLiteDataReader Create( SQLiteCommand command, IntPtr statementHandle, IntPtr connectionHandle )
     {
-      return new SQLiteDataReader( command, statemenentHandler, conectionHandler );
+      return new SQLiteDataReader( command, statementHandle, connectionHandle );
     }
 
     public bool Read()

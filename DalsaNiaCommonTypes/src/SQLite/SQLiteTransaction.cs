@@ -33,9 +33,9 @@ namespace DalsaNia.CommonTypes.SQLite
         return;
       // ROLLBACK TO undoes the work but keeps the savepoint open, so RELEASE must follow to end
       // it.
-      using ( SQLiteCommand beginTransaction = _connection.CreateCommand( "ROLLBACK TO SAVEPOINT save" ) )
+      using ( SQLiteCommand rollbackTransaction = _connection.CreateCommand( "ROLLBACK TO SAVEPOINT save" ) )
       {
-        beginTransaction.ExecuteNonQuery();
+        rollbackTransaction.ExecuteNonQuery();
       }
       using ( SQLiteCommand releaseTransaction = _connection.CreateCommand( "RELEASE SAVEPOINT save" ) )
       {
