@@ -55,12 +55,12 @@ namespace DalsaNia.BasicClientServices
         {
             // The enum goes through int before long, so a channel enum and a raw id give the same
             // channel id.
-            JoinChannel((long)(int)channel, withHistory);
+            JoinChannel((int)channel, withHistory);
         }
 
         public void LeaveChannel(ChatChannels channel)
         {
-            LeaveChannel((long)(int)channel);
+            LeaveChannel((int)channel);
         }
         public void LeaveChannel(long channelId)
         {
@@ -78,7 +78,7 @@ namespace DalsaNia.BasicClientServices
 
         public void Send(ChatChannels channel, string text, object tag)
         {
-            Send((long) (int) channel, text, tag);
+            Send((int)channel, text, tag);
         }
 
         public void Send(long channelId, string text, object tag)

@@ -317,17 +317,13 @@ namespace DalsaNia.BasicClientServices
 
 				var result = Post("Users.GetByIds", data)["Users"].AsArray;
 				foreach (var jItem in result) {
-					var unmanagedObject = new {
-						jItem = jItem
-					};
-
-					var userId = unmanagedObject.jItem ["Id"].AsLong;
+					var userId = jItem ["Id"].AsLong;
 					// Users the server does not return are skipped, so the output can have fewer
 					// items than requested, and the order follows the cache first and then the
 					// server.
 					UserTG user = _userTGCache.GetOrAdd(userId, _ =>
 					{
-						return UserTG.Create (userId, unmanagedObject.jItem ["Name"].Value, unmanagedObject.jItem ["IsTechnicalUser"].AsBool);
+						return UserTG.Create (userId, jItem ["Name"].Value, jItem ["IsTechnicalUser"].AsBool);
 					});
 					yield return user;
 				}

@@ -83,8 +83,8 @@ namespace DalsaNia.BasicClientServices
 			var request = new JsonClass();
 			// The enum travels as its integer value, so renumbering ApplicationsTG changes what
 			// the server receives.
-			request.Add("ApplicationId", (JsonNode)(int)Application);
-			request.Add("Variant", (JsonNode)Variant);
+			request.Add("ApplicationId", (int)Application);
+			request.Add("Variant", Variant);
 
 			// Call the Service Resolver endpoint to get a list of all services.
 			var result = Cpdr.Get<HttpJsonNetworking>().Post(_url + _relativePath, new KeyValuePair<string, string>[0], request);
