@@ -215,10 +215,9 @@ namespace DalsaNia.BasicClientServices
             {
                 using (item)
                 {
-                    byte typeId = item.TypeId;
-                    switch (typeId)
+                    switch ((KnownMessageType)item.TypeId)
                     {
-                        case 243:
+                        case KnownMessageType.CHAT_ADD_MESSAGE_ACK:
                             {
                                 // An ack matches a posted message by LocalId. Once matched, it is
                                 // removed, so a repeated ack is skipped.
@@ -255,7 +254,7 @@ namespace DalsaNia.BasicClientServices
 
                             }
                             break;
-                        case 242:
+                        case KnownMessageType.CHAT_NOTIFY_NEW_MESSAGE:
                             {
                                 var msg = ChatNotifyNewMessageMessage.Wrap(item);
 
