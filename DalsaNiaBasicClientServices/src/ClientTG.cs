@@ -284,8 +284,8 @@ namespace DalsaNia.BasicClientServices
 			{
 				// Only the current player can be built locally. The null returned for other ids is
 				// assumed to be left out of the cache, so those ids are fetched from the server.
-				var user = _userTGCache.GetOrAdd(userId, _ => {
-					if (_ == this.Id)
+				var user = _userTGCache.GetOrAdd(userId, id => {
+					if (id == this.Id)
 						return UserTG.Create (this.Id, this.NickName, false);
 					else
 						return null;
@@ -302,17 +302,17 @@ namespace DalsaNia.BasicClientServices
 
 			do
 			{
-				var seqInepectedUsers = new List<long>();
+				var batchIds = new List<long>();
 				// Each request carries at most 50 ids. For example, 120 uncached ids make three
 				// requests: 50, 50 and 20.
-				while (queue.Count > 0 && seqInepectedUsers.Count < 50)
-					seqInepectedUsers.Add(queue.Dequeue());
+				while (queue.Count > 0 && batchIds.Count < 50)
+					batchIds.Add(queue.Dequeue());
 
 				var data = new JsonClass();
 
 				var jIds = new JsonArray();
 				data.Add("Ids", jIds);
-				foreach (var id in seqInepectedUsers)
+				foreach (var id in batchIds)
 					jIds.Add(id);
 
 				var result = Post("Users.GetByIds", data)["Users"].AsArray;
@@ -394,9 +394,9 @@ namespace DalsaNia.BasicClientServices
 			return client;
 		}
 
-		private static IPAddress GetIPAddress(string host)
+		private static IPAddress GetIPAddress(string hostName)
 		{
-			var ipAddresses = Dns.GetHostAddresses(host);
+			var ipAddresses = Dns.GetHostAddresses(hostName);
 			if (ipAddresses.Length == 0)
 				throw new ArgumentException("Unable to retrieve address from specified host name.", "hostName");
 			// Only the first resolved address is used; any others are ignored.
