@@ -16,7 +16,7 @@ namespace Tests.ClientServices
 {
 	/// <summary>
 	/// Runs stubs/TGServer in its own process on free loopback ports, and posts the client's JSON
-	/// with HttpClient (001's HttpNetworking needs the engine's frame loop).
+	/// with HttpClient (the scripts' HttpNetworking needs the engine's frame loop).
 	/// </summary>
 	public class ServerFixture : IDisposable
 	{
