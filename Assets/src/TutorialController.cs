@@ -25,7 +25,7 @@ public class TutorialController : MonoBehaviour
             if (tutorialController == null)
             {
                 var prefab = Resources.Load<GameObject>("Windows/TutorialCanvas");
-                var obj = (GameObject)Instantiate(prefab);
+                var obj = Instantiate(prefab);
                 obj.GetComponent<TutorialController>().Initialize();
             }
             

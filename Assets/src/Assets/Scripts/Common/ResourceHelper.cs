@@ -242,14 +242,12 @@ namespace Assets.Scripts.Common
 
         public static Texture2D GetClassTexture(CardClasses cardClass)
         {
-            var texture = ReadTexture("ClassIcons/" + cardClass);
-            return texture;
+            return ReadTexture("ClassIcons/" + cardClass);
         }
 
         public static Texture2D GetRaceTexture(Races race)
         {
-            var texture = ReadTexture("RaceIcons/" + race);
-            return texture;
+            return ReadTexture("RaceIcons/" + race);
         }
 
         public static Sprite GetRaceSprite(Races race)

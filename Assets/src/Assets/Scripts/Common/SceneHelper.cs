@@ -60,7 +60,7 @@ namespace Assets.Scripts.Common
 
             var handPrototypes = new List<BattleUnitPrototypeAndPosition>();
             foreach (UserCardAndPostion inHandCard in GameHelper.Current.GetInHandCards())
-                handPrototypes.Add(new BattleUnitPrototypeAndPosition((IBattleUnitPrototype)inHandCard.UserCard, inHandCard.Position));
+                handPrototypes.Add(new BattleUnitPrototypeAndPosition(inHandCard.UserCard, inHandCard.Position));
             battle.AddUser(BattleUserLocations.Bottom, GameHelper.CurrentSP, handPrototypes);
             return battle;
         }

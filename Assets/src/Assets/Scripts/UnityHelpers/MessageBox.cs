@@ -21,7 +21,7 @@ namespace Assets.Scripts.UnityHelpers
 
         public static void Show(string text, Action okAction, MessageBoxButtons buttons)
         {
-            Show(text, okAction, buttons, (Action)null);
+            Show(text, okAction, buttons, null);
         }
 
         /// <summary>

@@ -205,7 +205,7 @@ namespace Assets.Scripts.UnityHelpers
             {
                 // The stored focus is cleared before the lookup, so it stays null unless an
                 // ancestor with a focus-out handler is found.
-                args.AddObject("ScreenEventHelper.Focused", (GameObject) null);
+                args.AddObject("ScreenEventHelper.Focused", null);
                 var lastFocusOutDictionary = GetFocusOutDictionary();
                 // Walks the hierarchy from the hit object upward, and only the nearest object with
                 // a handler is notified.

@@ -108,7 +108,7 @@ namespace Assets.Scripts.Scenes.Battle
             var abilityObject = ResourceHelper.GetAbilityAnimation(step.Name);
             if (abilityObject != null)
             {
-                _abilityImplementation = Instantiate(abilityObject, this.transform.position, Quaternion.identity) as GameObject;
+                _abilityImplementation = Instantiate(abilityObject, this.transform.position, Quaternion.identity);
                 _abilityImplementation.transform.parent = this.transform;
             }
         }

@@ -351,8 +351,7 @@ namespace Assets.Scripts.Scenes.Battle
                 .Distinct()
                 .Select(CardController.GetByPosition);
 
-            var handle = AbilityAnimationManager.Play(c.CastedAbilityId, caster, targets);
-            return handle;
+            return AbilityAnimationManager.Play(c.CastedAbilityId, caster, targets);
         }
         private IAsyncResult BattleChange_Fullinfo(IBattleChange change)
         {
@@ -536,7 +535,7 @@ namespace Assets.Scripts.Scenes.Battle
             if (GameHelper.IsMultiplayer || _abilitiesConsumed)
                 return;
 
-            GameHelper.CurrentSP.ConsumeAbilities((CardGame.BattleEngine.Battle)_battle);
+            GameHelper.CurrentSP.ConsumeAbilities(_battle);
             _abilitiesConsumed = true;
         }
 

@@ -153,8 +153,8 @@ namespace Assets.Scripts.Scenes.Inventory
 			}
 			else
 			{
-				var ability = GameHelper.Current.Abilities.GetById((int)userCard.PerkAbilityId);
-				_perkIconResult.GetComponent<Image>().sprite = ResourceHelper.GetAbilitySprite((int)userCard.PerkAbilityId);
+				var ability = GameHelper.Current.Abilities.GetById(userCard.PerkAbilityId);
+				_perkIconResult.GetComponent<Image>().sprite = ResourceHelper.GetAbilitySprite(userCard.PerkAbilityId);
 
 				var name = ability.Name;
 				// Backslashes are stripped from the ability name before it goes into the rich-text
@@ -292,7 +292,7 @@ namespace Assets.Scripts.Scenes.Inventory
 				else
 				{
 					_perkIcon.SetActive(true);
-					_perkIcon.GetComponent<Image>().sprite = ResourceHelper.GetAbilitySprite((int)mergeInfo.ResultCard.PerkAbilityId);
+					_perkIcon.GetComponent<Image>().sprite = ResourceHelper.GetAbilitySprite(mergeInfo.ResultCard.PerkAbilityId);
 				}
 			}
 		}

@@ -316,8 +316,7 @@ namespace Assets.Scripts.Scenes.Inventory
             // Builds the slot name from the position number; values outside 8..14 match no slot
             // and return null.
             string cardName = "BattleFormationCard_" + position;
-            GameObject go = _battleFormation.Where(g => g.name == cardName).FirstOrDefault();
-            return go;
+            return _battleFormation.Where(g => g.name == cardName).FirstOrDefault();
         }
 
         /// <summary>

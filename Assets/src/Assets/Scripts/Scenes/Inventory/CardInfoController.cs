@@ -357,8 +357,7 @@ namespace Assets.Scripts.Scenes.Inventory
             fillAmount = (float) experienceInLevel / experienceMax;
             _experience.transform.localScale = new Vector3(fillAmount, 1f, 1f);
 
-            Text experienceText = _experienceText.GetComponent<Text>();
-            experienceText.text = string.Format("{0} / {1}", experienceInLevel, experienceMax);
+            _experienceText.GetComponent<Text>().text = string.Format("{0} / {1}", experienceInLevel, experienceMax);
         }
 
         private void UpdateAbilitiesContent(IUserCard userCard)
@@ -375,7 +374,7 @@ namespace Assets.Scripts.Scenes.Inventory
 
             foreach (int ability in userCard.AbilityIds)
             {
-                GameObject abilityPrefab = Instantiate(_abilitySample) as GameObject;
+                GameObject abilityPrefab = Instantiate(_abilitySample);
                 abilityPrefab.GetComponent<Image>().sprite = ResourceHelper.GetAbilitySprite(ability);
                 abilityPrefab.SetActive(true);
                 // worldPositionStays false keeps the prefab's local layout inside the ability

@@ -67,7 +67,7 @@ namespace Assets.Scripts.Scenes.Inventory
 			foreach (var c in GameHelper.Current.ConsumableAbilityIds.OrderBy(a => a))
 			{
 				//clone the sample
-				var clone = (GameObject)Instantiate(_sampleCard);
+				var clone = Instantiate(_sampleCard);
 				//set name of the clone according to the card's unique identifier
 				clone.SetActive(true);
 				// The clone name is the ability id; RefreshCard, GetCard and SelectCard look cards
@@ -139,8 +139,7 @@ namespace Assets.Scripts.Scenes.Inventory
 
 		private void CardFromList_Click(ControllerScreenEventArgs args)
 		{
-			GameObject card = args.SubscribedTo;
-			SelectCard(card);
+			SelectCard(args.SubscribedTo);
 		}
 
 		private void SelectCard(GameObject selectedCard)

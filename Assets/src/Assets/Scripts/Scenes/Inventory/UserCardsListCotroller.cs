@@ -102,7 +102,7 @@ namespace Assets.Scripts.Scenes.Inventory
 			
 			_allCards.Add(userCard);
 
-			var card = (GameObject)Instantiate(_sampleCard);
+			var card = Instantiate(_sampleCard);
 			// Null keeps the card's existing hidden state; true or false overrides it and updates
 			// _hiddenCards to match.
 			if (visible == null)
@@ -194,8 +194,7 @@ namespace Assets.Scripts.Scenes.Inventory
 		}
 		void CardFromList_Click(ControllerScreenEventArgs args)
 		{
-			var card = args.SubscribedTo;
-			SelectCard(card);
+			SelectCard(args.SubscribedTo);
 		}
 
 		void CardFromList_DoubleClick(ControllerScreenEventArgs args)

@@ -138,8 +138,7 @@ namespace Assets.Scripts.Scenes.MainMenu
             // includes the reload after a cloud save replaces local data.
             UpdateSettingsMenu();
             UpdateSlots();
-            var txtSBCLVersion = GOHelper.FindSingle("Canvas/Version");
-            txtSBCLVersion.SetText(VersionInfo.Major + "." + VersionInfo.Minor + "." + VersionInfo.Revision);
+            GOHelper.FindSingle("Canvas/Version").SetText(VersionInfo.Major + "." + VersionInfo.Minor + "." + VersionInfo.Revision);
 
 
             PopupWhatsNewController.ShowIfNeeded();
@@ -410,8 +409,7 @@ namespace Assets.Scripts.Scenes.MainMenu
         /// </summary>
         public static CardTemplate PickHero(Races race, CardClasses cardClass)
         {
-            CardTemplate hero = CardTemplate.GetAll().Where(c => c.IsHero && c.Race == race && c.CardClass == cardClass).First();
-            return hero;
+            return CardTemplate.GetAll().Where(c => c.IsHero && c.Race == race && c.CardClass == cardClass).First();
         }
     }
 }

@@ -176,7 +176,7 @@ namespace Assets.Scripts.Scenes.Multiplayer
                 item.name = id.ToString();
             item.transform.SetParent(_chatContent.transform, false);
 
-            item.SetText(GetChatMessageText(dateTime, text, user));
+            item.SetText(message);
             return item;
         }
         /// <summary>
@@ -388,10 +388,9 @@ namespace Assets.Scripts.Scenes.Multiplayer
 
         void UpdateLeaderboard(LeaderBoard leaderBoard)
         {
-            var ci = CultureInfo.InvariantCulture;
             // Position is zero-based. A negative value means not ranked and shows "NA", for
             // example 1520/NA.
-            var playerPosition = string.Format(ci, "{0}/{1}", ((Int32)leaderBoard.Rating).ToString(), leaderBoard.Position >= 0 ? (leaderBoard.Position + 1).ToString() : "NA");
+            var playerPosition = string.Format(CultureInfo.InvariantCulture, "{0}/{1}", ((Int32)leaderBoard.Rating).ToString(), leaderBoard.Position >= 0 ? (leaderBoard.Position + 1).ToString() : "NA");
             _ratingPositionText.SetText(playerPosition);
 
 
