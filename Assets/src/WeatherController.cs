@@ -19,7 +19,7 @@ public class WeatherController : MonoBehaviour
 		this._terrainSize = terrain.terrainData.size;
 		// These are the two x edges of the terrain; each cloud starts on one edge and heads for
 		// the other.
-		this._randomX = new float[] { this._terrainPosition.x, this._terrainPosition.x + this._terrainSize.x };
+		this._terrainEdgesX = new float[] { this._terrainPosition.x, this._terrainPosition.x + this._terrainSize.x };
 		base.StartCoroutine(this.CreateClouds());
 		// Range with int arguments excludes the upper bound, so this yields 0, 1 or 2. The value 2
 		// activates neither effect, giving each outcome a one-in-three chance.
@@ -42,22 +42,22 @@ public class WeatherController : MonoBehaviour
 		while (index < cloudCount)
 		{
 			// With a terrain at z = -500 and depth 1000, this gives a z between -500 and 500.
-			float zRange = UnityEngine.Random.Range(this._terrainPosition.z, this._terrainPosition.z + this._terrainSize.z);
-			float cloudStartPositionX = this._randomX[UnityEngine.Random.Range(0, 2)];
+			float cloudStartPositionZ = UnityEngine.Random.Range(this._terrainPosition.z, this._terrainPosition.z + this._terrainSize.z);
+			float cloudStartPositionX = this._terrainEdgesX[UnityEngine.Random.Range(0, 2)];
 			GameObject cloud = UnityEngine.Object.Instantiate<GameObject>((0 == UnityEngine.Random.Range(0, 2)) ? this._rainyCloud : this._clearCloud, this._cloudsContainer);
 			Transform cloudTransform = cloud.transform;
 			MovingCloud movingCloud = cloud.GetComponent<MovingCloud>();
 			// This exact float comparison holds because the value was copied from the same array.
-			if (cloudStartPositionX == this._randomX[0])
+			if (cloudStartPositionX == this._terrainEdgesX[0])
 			{
 				// EndPosition is set right after Instantiate, before the cloud's Start runs.
-				movingCloud.EndPosition = this._randomX[1];
+				movingCloud.EndPosition = this._terrainEdgesX[1];
 			}
 			else
 			{
-				movingCloud.EndPosition = this._randomX[0];
+				movingCloud.EndPosition = this._terrainEdgesX[0];
 			}
-			cloudTransform.position = new Vector3(cloudStartPositionX, 300f, zRange);
+			cloudTransform.position = new Vector3(cloudStartPositionX, 300f, cloudStartPositionZ);
 			index++;
 			yield return new WaitForSeconds(0.7f);
 		}
@@ -78,7 +78,7 @@ public class WeatherController : MonoBehaviour
 
 	private Vector3 _terrainSize;
 
-	private float[] _randomX;
+	private float[] _terrainEdgesX;
 
 	private const int cloudCount = 50;
 

@@ -33,8 +33,8 @@ namespace Assets.Scripts.Common
         {
             get
             {
-                var popupReview = FindObjectOfType<PopupOkCancelController>();
-                if (popupReview == null)
+                var instance = FindObjectOfType<PopupOkCancelController>();
+                if (instance == null)
                 {
                     var prefab = Resources.Load<GameObject>("Windows/PoupOkCancelCanvas");
                     var prefabInstance = Instantiate(prefab);

@@ -176,8 +176,8 @@ namespace Assets.Scripts.Common
             var multiplayer = gameObject.transform.Find("VerticalSwipePanel/SwipePanel/Multiplayer").GetComponent<Button>();
             multiplayer.interactable = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Multiplayer";
 
-            var shop2 = gameObject.transform.Find("VerticalSwipePanel/SwipePanel/Shop").GetComponent<Button>();
-            shop2.interactable = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Shop";
+            var shop = gameObject.transform.Find("VerticalSwipePanel/SwipePanel/Shop").GetComponent<Button>();
+            shop.interactable = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Shop";
             
             var cardCollection = gameObject.transform.Find("VerticalSwipePanel/SwipePanel/CardCollection").GetComponent<Button>();
             cardCollection.interactable = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "CardCollection";
@@ -271,17 +271,17 @@ namespace Assets.Scripts.Common
             // an open Y of 300 and a closed Y of 500.
             float parentY = gameObject.GetComponent<RectTransform>().rect.height / 2;
             var swipeRect = _swipePanel.GetComponent<RectTransform>();
-            float swipeWidth = swipeRect.rect.height * swipeRect.localScale.y;
+            float swipeHeight = swipeRect.rect.height * swipeRect.localScale.y;
 
             if (opened)
             {
                 // visible, therefore too low
-                return parentY - swipeWidth / 2;
+                return parentY - swipeHeight / 2;
             }
             else
             {
                 // hidden, therefore too high
-                return parentY + swipeWidth / 2;
+                return parentY + swipeHeight / 2;
             }
         }
 

@@ -152,17 +152,17 @@ namespace Assets.Scripts.UnityHelpers {
 			var bytes = File.ReadAllBytes(destinatioPath);
 
 			DateTime from;
-			using (var db2 = SQLiteDB.Create(destinatioPath)) {
-				from = ReadLastChangeDate(db2);
+			using (var backupDb = SQLiteDB.Create(destinatioPath)) {
+				from = ReadLastChangeDate(backupDb);
 			}
 
 			File.Delete(destinatioPath);
 			return new DBBackup(from, bytes);
 		}
 
-		static DateTime ReadLastChangeDate(SQLiteDB dbBackup) {
+		static DateTime ReadLastChangeDate(SQLiteDB db) {
 			// Read date from DB
-			using (var connection = dbBackup.Open()) {
+			using (var connection = db.Open()) {
 				using (var command = connection.CreateCommand("SELECT ChangedAt FROM TableChanges ORDER BY ChangedAt DESC LIMIT 1")) {
 					using (var reader = command.ExecuteReader()) {
 						if (reader.Read()) {

@@ -91,8 +91,8 @@ namespace Assets.Scripts.Scenes.Battle
                 var distance = _targetPosition.Value - _startPosition;
                 // Linear travel by elapsed fraction; with a 0.75 s life and 0.25 s left the effect
                 // sits two thirds of the way to the target.
-                var speed = distance * (1 - (_timeLeft / GetMaxLifeTime()));
-                this.transform.position = _startPosition + speed;
+                var travelled = distance * (1 - (_timeLeft / GetMaxLifeTime()));
+                this.transform.position = _startPosition + travelled;
             }
         }
 

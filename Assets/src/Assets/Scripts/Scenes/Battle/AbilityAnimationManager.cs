@@ -29,9 +29,9 @@ namespace Assets.Scripts.Scenes.Battle
                 var projectileGun = animation.Where(a => a.Type == "ProjectileGun").FirstOrDefault();
 
                 // Static steps play on the target card itself, all at the same time.
-                foreach (var name in animation.Where(a => a.Type == "Static"))
+                foreach (var staticStep in animation.Where(a => a.Type == "Static"))
                 {
-                    CreateStaticAnimationStep(name, item.transform.position, asyncResult);
+                    CreateStaticAnimationStep(staticStep, item.transform.position, asyncResult);
                 }
 
                 if (projectile != null)

@@ -322,8 +322,8 @@ namespace Assets.Scripts.Scenes.Battle
 
             foreach (var u in c.ImpactPositions)
             {
-                var door = CardController.GetByPosition(u).gameObject.GetComponent<BattleShowImpactHelper>();
-                door.Show(c.GetImpact(u).Total);
+                var impactHelper = CardController.GetByPosition(u).gameObject.GetComponent<BattleShowImpactHelper>();
+                impactHelper.Show(c.GetImpact(u).Total);
             }
 
             foreach (var u in c.ChangedUnits)

@@ -106,7 +106,7 @@ namespace Assets.Scripts.Scenes.Battle
             Ability ab = GameHelper.Current.Abilities.GetById(abilityId);
             string name = ab.Name;
 
-            string whiteColor = "#8585FFFF";
+            string blueColor = "#8585FFFF";
             string orangeColor = "#FF6900FF";
 
             // Drops a leading minus so that negative impacts print as positive amounts.
@@ -122,12 +122,12 @@ namespace Assets.Scripts.Scenes.Battle
                 case 7:
                 case 16:
                 case 17:
-                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, damage, whiteColor, orangeColor);
+                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, damage, blueColor, orangeColor);
                     break;
 
                 case 27:
                     // Level scaling, for example level 2 gives 2 + 2*3 = 8.
-                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 2 + level * 3, whiteColor);
+                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 2 + level * 3, blueColor);
                     break;
 
                 case 9:
@@ -139,47 +139,47 @@ namespace Assets.Scripts.Scenes.Battle
                 case 98:
                 case 114:
                 case 118:
-                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, damage, whiteColor);
+                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, damage, blueColor);
                     break;
 
                 case 38:
-                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 30 + level * 5, whiteColor);
+                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 30 + level * 5, blueColor);
                     break;
 
                 case 10:
-                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 100 + level * 15, 50 + level * 5, 5 + level * 3, whiteColor, orangeColor);
+                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 100 + level * 15, 50 + level * 5, 5 + level * 3, blueColor, orangeColor);
                     break;
 
                 case 11:
-                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 100 + level * 5, 10 + level * 3, whiteColor);
+                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 100 + level * 5, 10 + level * 3, blueColor);
                     break;
 
                 case 30:
-                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 130 + level * 20, -10 - level * 5, whiteColor, orangeColor);
+                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 130 + level * 20, -10 - level * 5, blueColor, orangeColor);
                     break;
 
                 case 42:
                 case 44:
                 case 57:
                 case 108:
-                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, whiteColor);
+                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, blueColor);
                     break;
 
                 case 51:
-                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 250 + level * 40, 35 + level * 4, whiteColor, orangeColor);
+                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 250 + level * 40, 35 + level * 4, blueColor, orangeColor);
                     break;
 
                 case 52:
-                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 20 + level * 6, whiteColor);
+                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 20 + level * 6, blueColor);
                     break;
 
                 case 53:
-                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 12 + level * 3, 80 + level * 20, whiteColor);
+                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 12 + level * 3, 80 + level * 20, blueColor);
                     break;
 
                 case 3:
                 case 50:
-                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 250 + level * 40, 100 + level * 10, whiteColor, orangeColor);
+                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, 250 + level * 40, 100 + level * 10, blueColor, orangeColor);
                     break;
 
                 case 2:
@@ -201,11 +201,11 @@ namespace Assets.Scripts.Scenes.Battle
                 case 144:
                 case 146:
                 case 148:
-                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, damage, whiteColor, orangeColor);
+                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, damage, blueColor, orangeColor);
                     break;
 
                 case 6:
-                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, damage, -10 - level * 3, whiteColor);
+                    text = String.Format(CultureInfo.InvariantCulture, ab.BattleDescription, name, damage, -10 - level * 3, blueColor);
                     break;
 
                 default:

@@ -64,9 +64,9 @@ namespace Assets.Scripts.Scenes.CardCollection
             // ability id.
             foreach (var cardSpell in _spellList.transform.Find("CardSpellList"))
             {
-                var controller = (Transform) cardSpell;
+                var spellTransform = (Transform) cardSpell;
 
-                GameObject cardGo = controller.gameObject;
+                GameObject cardGo = spellTransform.gameObject;
 
                 int id;
                 if (!int.TryParse(cardGo.name, out id))
@@ -98,12 +98,12 @@ namespace Assets.Scripts.Scenes.CardCollection
             // The unit list has two levels, class groups and then cards named by template id.
             foreach (var cardClass in _unitList.transform.Find("CardUnitList"))
             {
-                var controller = (Transform) cardClass;
+                var classGroup = (Transform) cardClass;
 
-                foreach (var cardUnit in controller.transform)
+                foreach (var cardUnit in classGroup.transform)
                 {
-                    var classController = (Transform)cardUnit;
-                    GameObject cardGo = classController.gameObject;
+                    var cardTransform = (Transform)cardUnit;
+                    GameObject cardGo = cardTransform.gameObject;
 
                     int id;
                     if (!int.TryParse(cardGo.name, out id))

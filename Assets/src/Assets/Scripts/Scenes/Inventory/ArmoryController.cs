@@ -117,10 +117,10 @@ namespace Assets.Scripts.Scenes.Inventory
 			// Of the two cards, the one with the higher LocalLevel is picked, and slot A wins a
 			// tie. Its stats are read before the merge call because both source cards are removed
 			// from the list afterwards.
-			var junk            = _slotA.UserCard.LocalLevel < _slotB.UserCard.LocalLevel ? _slotB : _slotA;
-			float attackBeforeMerge = junk.UserCard.GetAttributeValue(CardAttributes.Attack);
-			float defenceBeforeMerge = junk.UserCard.GetAttributeValue(CardAttributes.Defence);
-			float healthBeforeMerge = junk.UserCard.GetAttributeValue(CardAttributes.Health);
+			var higherLevelSlot = _slotA.UserCard.LocalLevel < _slotB.UserCard.LocalLevel ? _slotB : _slotA;
+			float attackBeforeMerge = higherLevelSlot.UserCard.GetAttributeValue(CardAttributes.Attack);
+			float defenceBeforeMerge = higherLevelSlot.UserCard.GetAttributeValue(CardAttributes.Defence);
+			float healthBeforeMerge = higherLevelSlot.UserCard.GetAttributeValue(CardAttributes.Health);
 
 			ProgressWindowController.Instance.Show(
 				() => { return GameHelper.Current.UserCards.Merge(_slotA.UserCard, _slotB.UserCard); },

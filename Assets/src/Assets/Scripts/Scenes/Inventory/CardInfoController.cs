@@ -293,20 +293,20 @@ namespace Assets.Scripts.Scenes.Inventory
         {
             // Each call clones the current material so the texture change affects only this Image
             // and not the shared asset material.
-            Material mat = new Material(_image.GetComponent<Image>().material);
-            mat.SetTexture("_MainTex", ResourceHelper.GetCardTexture(userCard.Template));
-            _image.GetComponent<Image>().material = mat;
+            Material cardMaterial = new Material(_image.GetComponent<Image>().material);
+            cardMaterial.SetTexture("_MainTex", ResourceHelper.GetCardTexture(userCard.Template));
+            _image.GetComponent<Image>().material = cardMaterial;
 
-            Material mat2 = new Material(_classIcon.GetComponent<Image>().material);
-            mat2.SetTexture("_MainTex", ResourceHelper.GetClassTexture(userCard.Template.CardClass));
-            _classIcon.GetComponent<Image>().material = mat2;
+            Material classMaterial = new Material(_classIcon.GetComponent<Image>().material);
+            classMaterial.SetTexture("_MainTex", ResourceHelper.GetClassTexture(userCard.Template.CardClass));
+            _classIcon.GetComponent<Image>().material = classMaterial;
             // Color takes components in the 0 to 1 range, so 255 is well above full white; the
             // result is a fully opaque, unclamped white tint.
             _classIcon.GetComponent<Image>().color = new Color(255f, 255f, 255f, 255f);
 
-            Material mat3 = new Material(_raceIcon.GetComponent<Image>().material);
-            mat3.SetTexture("_MainTex", ResourceHelper.GetRaceTexture(userCard.Template.Race));
-            _raceIcon.GetComponent<Image>().material = mat3;
+            Material raceMaterial = new Material(_raceIcon.GetComponent<Image>().material);
+            raceMaterial.SetTexture("_MainTex", ResourceHelper.GetRaceTexture(userCard.Template.Race));
+            _raceIcon.GetComponent<Image>().material = raceMaterial;
             _raceIcon.GetComponent<Image>().color = new Color(255f, 255f, 255f, 255f);
 
             // Markers fill up cumulatively: merge level 3 shows markers 1 to 3, and level 0 shows

@@ -51,9 +51,9 @@ namespace Assets.Scripts.Scenes.MainMenu
         public static void ShowIfNeeded()
         {
             string lastShown = PlayerPrefs.GetString("WhatsNewShownForVersion") ?? string.Empty;
-            string curShow = GetStringVersion();
+            string currentVersion = GetStringVersion();
 
-            if (lastShown == curShow)
+            if (lastShown == currentVersion)
                 return;
 
             string whatsNew = GetWhatsNew();
@@ -64,7 +64,7 @@ namespace Assets.Scripts.Scenes.MainMenu
 
             // Recorded and saved before the popup is shown, so a crash while it is open does not
             // show it again.
-            PlayerPrefs.SetString("WhatsNewShownForVersion", curShow);
+            PlayerPrefs.SetString("WhatsNewShownForVersion", currentVersion);
             PlayerPrefs.Save();
 
             Instance.ShowIsNededCore(whatsNew);

@@ -31,7 +31,7 @@ namespace Assets.Scripts.Scenes.Shop
         private GameObject _rewardImage;
         private GameObject _rewardDescription;
         private GameObject _detailedRarity;
-        private GameObject _afterBattleContinueButton;
+        private GameObject _afterPurchaseContinueButton;
 
         /// <summary>
         /// Set once a card is picked so further taps on cards or the blocker are ignored until the
@@ -47,11 +47,11 @@ namespace Assets.Scripts.Scenes.Shop
             _ec.FindChild("Blocker").OnClick(Blocker_Click);
 
             _afterPurchaseBlocker = _ec.FindChild("AfterPurchaseBlocker");
-            _afterBattleContinueButton = _afterPurchaseBlocker.FindChild("EnabledContainer/Background/ContinueButton");
+            _afterPurchaseContinueButton = _afterPurchaseBlocker.FindChild("EnabledContainer/Background/ContinueButton");
             _rewardDescription = _afterPurchaseBlocker.FindChild("EnabledContainer/Background/Text");
             _rewardImage = _afterPurchaseBlocker.FindChild("EnabledContainer/Background/Image");
             _detailedRarity = _rewardImage.FindChild("Rarity");
-            _afterBattleContinueButton.GetComponent<Button>().onClick.AddListener(() =>
+            _afterPurchaseContinueButton.GetComponent<Button>().onClick.AddListener(() =>
             {
                 _ec.SetActive(false);
             });
@@ -165,9 +165,9 @@ namespace Assets.Scripts.Scenes.Shop
         {
             var choicesArr = choices.ToArray();
 
-            var cardGO = _choices[choicesArr[0]];
+            var firstCardGO = _choices[choicesArr[0]];
 
-            while (cardGO.transform.eulerAngles.y < 90)
+            while (firstCardGO.transform.eulerAngles.y < 90)
             {
                 foreach (var i in choicesArr)
                 {
@@ -178,9 +178,9 @@ namespace Assets.Scripts.Scenes.Shop
 
             foreach (var i in choicesArr)
             {
-                var cardGO1 = _choices[i];
+                var cardGO = _choices[i];
 
-                var face = cardGO1.FindChild("Face");
+                var face = cardGO.FindChild("Face");
                 face.SetActive(true);
                 var chestItemIndex = i;
                 // Slot 5 is read as item 1.
@@ -237,7 +237,7 @@ namespace Assets.Scripts.Scenes.Shop
 
                         // Only card rewards show a rarity badge; coins and spells hide the
                         // detailed badge in the reward panel.
-                        var rarity = cardGO1.FindChild("Rarity");
+                        var rarity = cardGO.FindChild("Rarity");
                         rarity.SetActive(true);
                         rarity.GetComponent<Image>().sprite = ResourceHelper.GetCardRaritySprite(cardItem.Rarity);
                         rarity.FindChild("Text").GetComponent<Text>().text = ResourceHelper.GetRarityText(cardItem.Rarity);
@@ -258,7 +258,7 @@ namespace Assets.Scripts.Scenes.Shop
 
             // Euler angles are read back normalized, so the loop continues until the reading goes
             // past 180, and then the snap below fixes any overshoot.
-            while (cardGO.transform.eulerAngles.y <= 180)
+            while (firstCardGO.transform.eulerAngles.y <= 180)
             {
                 foreach (var i in choicesArr)
                 {

@@ -33,20 +33,20 @@ namespace Assets.Scripts.Scenes.Shop
 
 			_selectedVirtual = _ec.transform.Find("Selected/Virtual").gameObject;
 			_selectedReal = _ec.transform.Find("Selected/Real").gameObject;
-			_ec.FindChild("NonSelected/Virtual").OnClick(Creatures_Click);
-			_ec.FindChild("NonSelected/Real").OnClick(Magic_Click);
+			_ec.FindChild("NonSelected/Virtual").OnClick(Virtual_Click);
+			_ec.FindChild("NonSelected/Real").OnClick(Real_Click);
 
 			// Starts on the coin tab without raising the event, because listeners may not be
 			// subscribed yet during Awake.
 			SetSelectedCore(true, false);
 		}
 
-		private void Creatures_Click(ControllerScreenEventArgs args)
+		private void Virtual_Click(ControllerScreenEventArgs args)
 		{
 			IsVirtualSelected = true;
 		}
 
-		private void Magic_Click(ControllerScreenEventArgs args)
+		private void Real_Click(ControllerScreenEventArgs args)
 		{
 			IsVirtualSelected = false;
 		}
